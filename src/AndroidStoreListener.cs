@@ -1,0 +1,18 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty store listener component with no behavior.
+/// </summary>
+public class AndroidStoreListener : MonoBehaviour {
+
+    // Use this for initialization
+    void Start ()
+    {
+        
+    }
+    
+    // Update is called once per frame
+    void Update () {
+		
+	}
+}

@@ -1,0 +1,17 @@
+#region ReSharper settings
+
+// ReSharper disable RedundantNameQualifier
+// ReSharper disable InconsistentNaming
+// ReSharper disable RedundantUsingDirective
+// ReSharper disable MemberHidesStaticFromOuterClass
+#endregion
+
+namespace Firebase
+{
+    /// <summary>
+    /// An empty type with no members.
+    /// </summary>
+    public class FirebaseApp
+    {
+    }
+}

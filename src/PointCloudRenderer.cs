@@ -1,0 +1,98 @@
+using UnityEngine;
+
+public class PointCloudRenderer : MonoBehaviour {
+
+    [SerializeField] private TextAsset m_pointCloud;
+    [SerializeField] private ParticleSystem m_particleSystem;
+    [SerializeField, HideInInspector] private ParticleSystem.Particle[] m_points;
+    [SerializeField, HideInInspector] private Vector3 m_startOffset;
+    [SerializeField, HideInInspector] private int m_pointsCount = 10;
+
+	// Use this for initialization
+	void Start () {
+
+    }
+    private void _loadData() {
+        if( m_pointCloud == null ) {
+            Debug.LogError( "No Point Cloud Data is set" );
+            return;
+        }
+        // Splitting on a comma and a newline expects 5 fields per row, so one row spans 5 entries.
+        // A CR before the newline stays on the last field.
+        string[] positions = m_pointCloud.text.Split( new char[] { ',', '\n' } );
+        int skip = 100;
+        // Keeps one row in every 100. For example 50000 entries give 50000 / 500 = 100 points.
+        m_pointsCount = positions.Length / ( 5 * skip );
+        Debug.Log( positions.Length + " " + m_pointsCount );
+        MeshFilter mf = GetComponent<MeshFilter>();
+        Vector3[] vertices = new Vector3[m_pointsCount];
+        int[] indices;
+        Mesh mesh = new Mesh();
+        float xPos = 0f;
+        float yPos = 0f;
+        float zPos = 0f;
+        string data = positions[0];
+        float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out xPos );
+        data = positions[1];
+        float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out yPos );
+        data = positions[2];
+        float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out zPos );
+        // The first row is the origin, so the cloud is centred near zero and float precision is
+        // kept for large coordinates.
+        m_startOffset = new Vector3( xPos, yPos, zPos );
+        for( int j = 0; j < positions.Length; j += ( 5 * skip ) ) {
+            xPos = 0f;
+            yPos = 0f;
+            zPos = 0f;
+            // When the entry count is not a multiple of 5, j + 2 can run past the end of the
+            // array.
+            data = positions[j];
+            float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out xPos );
+            data = positions[j + 1];
+            float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out yPos );
+            data = positions[j + 2];
+            float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out zPos );
+            int currentPointsCount = j / ( 5 * skip );
+            // The loop can reach one more sampled row than the rounded-down count, and that extra
+            // row is dropped.
+            if( currentPointsCount < m_pointsCount ) {
+                vertices[j / ( 5 * skip )] = new Vector3( xPos, yPos, zPos ) - m_startOffset;
+            }
+        }
+        indices = new int[vertices.Length];
+        for( int i = 0; i < vertices.Length; ++i ) {
+            indices[i] = i;
+        }
+        // Throws if the MeshFilter has no sharedMesh. This clears the old mesh asset instead of
+        // destroying it.
+        mf.sharedMesh.Clear();
+        mesh.vertices = vertices;
+        // Point topology draws each vertex once, and the index array is simply 0 to n-1.
+        mesh.SetIndices( indices, MeshTopology.Points, 0 );
+        mf.sharedMesh = mesh;
+    }
+    public void load() {
+        _loadData();
+        update();
+    }
+    public void clear() {
+        m_points = new ParticleSystem.Particle[0];
+        m_pointsCount = 0;
+        update();
+    }
+
+    public void update() {
+        // m_pointsCount comes from _loadData, which never fills m_points, so the two sizes can
+        // differ and indexing can go out of range.
+        for( int i = 0; i < m_pointsCount; i++ ){
+            Vector3 temp = m_points[i].position;
+            // Y is overwritten with X and the green channel is set from it.
+            temp.y = temp.x;
+            m_points[i].position = temp;
+            Color tempC = m_points[i].color;
+            tempC.g = temp.y;
+            m_points[i].color = tempC;
+        }
+        m_particleSystem.SetParticles( m_points, m_points.Length );
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class RequestUserPasswordResponse
+{
+    /// <summary>
+    /// Reply to a password request.
+    /// </summary>
+    public bool sendPasswordSuccess;
+    public string error;
+}
