@@ -50,7 +50,7 @@ public class ActivateBehaviour : MonoBehaviour
 
   void Update()
   {
-    if(MainCameraManager.instance.cameraState == MainCameraManager.CameraState.Off)
+    if(!MainCameraManager.instance.CurrentMainCamera.enabled)
     {
       m_rawImage.material.SetColor("_Color", new Color(1.0f, 1.0f, 1.0f, 0.0f));
     }

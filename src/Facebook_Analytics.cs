@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using ZENRILIA_Analytics;
+using static ZENRILIA_Analytics;
 
 /// <summary>
 /// Receives every analytics event and does nothing with it.

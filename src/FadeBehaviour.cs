@@ -44,7 +44,7 @@ public class FadeBehaviour : MonoBehaviour
 	void Update () {
 
     // While the camera is off, the label is hidden and fadeValue is 0.
-    if(MainCameraManager.instance.cameraState == MainCameraManager.CameraState.Off)
+    if(!MainCameraManager.instance.CurrentMainCamera.enabled)
     {
       if (m_image != null)
       {

@@ -20,4 +20,22 @@ internal class FirebaseAnalytics
     public const string ParameterQuantity = "";
     public const string EventEcommercePurchase = "";
     public const string EventBeginCheckout = "";
+
+    private static bool m_collectionEnabled = true;
+
+    public static void SetAnalyticsCollectionEnabled(bool enabled)
+    {
+        m_collectionEnabled = enabled;
+    }
+
+    /// <summary>
+    /// Records the event as a log line while collection is enabled.
+    /// </summary>
+    public static void LogEvent(string name, params Parameter[] parameters)
+    {
+        if (m_collectionEnabled)
+        {
+            Debug.Log("Firebase event: " + name + " (" + string.Join(", ", (object[])parameters) + ")");
+        }
+    }
 }

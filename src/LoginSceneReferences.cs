@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System;
-using StringConstants = Language.StringConstants;
-using Language;
-using App;
 
 /// <summary>
 /// Scene-local singleton. It is not kept across loads, and the newest Awake wins.

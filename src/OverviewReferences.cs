@@ -1,7 +1,5 @@
 using System;
 using UnityEngine;
-using App;
-using UIButton = SBV_UI_Button.SBV_UIButton;
 
 /// <summary>
 /// Stores all references that are used in ReefOverviewScene.
@@ -249,11 +247,3 @@ public class Overview_Shaders {
     }
 }
 
-/// <summary>
-/// Refrences to textures that should be instantiated over the course of the app.
-/// All public properties should be accessed via properties and not directly over the instance of OverviewReferences.
-/// </summary>
-[Serializable]
-public class Overview_Textures {
-
-}

@@ -161,7 +161,7 @@ public class OverviewShaderManager : MonoBehaviour
 
         if (ReefLoader.instance.RegionList != null && ReefLoader.instance.RegionList.regions != null)
         {
-            for (int i = 0; i < ReefLoader.instance.RegionList.regions.Length; i++)
+            for (int i = 0; i < ReefLoader.instance.RegionList.regions.Count; i++)
             {
                 var region = ReefLoader.instance.RegionList.regions[i];
                 if (region.info.id == AppInfo.instance.currentLoadedRegionScene || region.info.id == AppInfo.instance.customAppId)
@@ -299,7 +299,7 @@ public class OverviewShaderManager : MonoBehaviour
     /// For the depth shader, we need to use white or black text.
     /// </summary>
     void applyDepthMarkerColorsForDepthShader() {
-        for (int i = 0; i < OverviewSceneIndex.instance.m_depthMarkerObjects.Length; i++)
+        for (int i = 0; i < OverviewSceneIndex.instance.m_depthMarkerObjects.Count; i++)
         {
             TextMesh[] textMesh = OverviewSceneIndex.instance.m_depthMarkerObjects[i].GetComponentsInChildren<TextMesh>();
             // The marker depth is normalised against the start max depth, for example y = -30 with
@@ -330,7 +330,7 @@ public class OverviewShaderManager : MonoBehaviour
     }
     void applyDepthMarkersColorScheme()
     {
-        for (int i = 0; i < OverviewSceneIndex.instance.m_depthMarkerObjects.Length; i++)
+        for (int i = 0; i < OverviewSceneIndex.instance.m_depthMarkerObjects.Count; i++)
         {
             TextMesh[] textMesh = OverviewSceneIndex.instance.m_depthMarkerObjects[i].GetComponentsInChildren<TextMesh>();
             for (int j = 0; j < textMesh.Length; j++)

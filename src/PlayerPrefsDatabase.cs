@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Purchasing;
 
 /// <summary>
 /// Singleton MonoBehaviour that wraps PlayerPrefs for settings, intro progress, user data, unlocked

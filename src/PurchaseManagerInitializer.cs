@@ -1,4 +1,3 @@
-using App;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -23,7 +22,7 @@ public class PurchaseManagerInitializer : MonoBehaviour {
             EventManager.instance.register(EventManager.GameEvent.OnAppInitialized, OnAppInitialized);
             // Covers the case where initialization already happened before this Awake, when the
             // event would never fire again.
-            if (App.AppInitializer.instance.IsInitialized) OnAppInitialized();
+            if (AppInitializer.instance.IsInitialized) OnAppInitialized();
         }
     }
 

@@ -1,5 +1,4 @@
 using UnityEngine.Events;
-using App;
 
 /// <summary>
 /// Holds the currently selected reef. Every Awake overwrites the singleton, so the most recently

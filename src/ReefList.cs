@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Reef;
+using static Reef;
 
 /** This class holds the meta data about dive spots that are available to the user.
  * It gets filled with data as soon as the App starts. To get an instance of it you need to wait

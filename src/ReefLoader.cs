@@ -260,7 +260,7 @@ public class ReefLoader : MonoBehaviour
         }
     }
 
-    public static string GetPathToCachedFile(string groupId, string filename, bool forWWW)
+    public static string GetPathToCachedFile(string groupId, string filename, bool forWWW = true)
     {
         return LocalDataManager.FindFile(groupId, filename, forWWW);
     }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Reef;
+using static Reef;
 
 public class RegionList
 {

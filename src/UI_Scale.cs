@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CyraLix;
 
 /// <summary>
 /// Map scale readout, shown only in the 2D top-down view.

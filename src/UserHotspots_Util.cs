@@ -4,7 +4,6 @@ using Amazon.CognitoSync.SyncManager;
 using Amazon.DynamoDBv2.DocumentModel;
 using Amazon.DynamoDBv2.Model;
 using UnityEngine;
-using UnityExtensions;
 using AttributeValue = Amazon.DynamoDBv2.Model.AttributeValue;
 
 public class UserHotspots_Util {

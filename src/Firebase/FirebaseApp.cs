@@ -9,9 +9,14 @@
 namespace Firebase
 {
     /// <summary>
-    /// An empty type with no members.
+    /// Made by Create, which logs the options' tracking id.
     /// </summary>
     public class FirebaseApp
     {
+        internal static FirebaseApp Create(AppOptions options)
+        {
+            UnityEngine.Debug.Log("Firebase app created, tracking id: " + options.GoogleAnalyticsTrackingId);
+            return new FirebaseApp();
+        }
     }
 }

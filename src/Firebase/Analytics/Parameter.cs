@@ -1,7 +1,7 @@
 namespace Firebase.Analytics
 {
     /// <summary>
-    /// Holds a key with either a string or a numeric value, and exposes neither.
+    /// Holds a key with either a string or a numeric value; ToString gives key=value.
     /// </summary>
     public class Parameter
     {
@@ -19,6 +19,11 @@ namespace Firebase.Analytics
         {
             this.key = key;
             this.value = value;
+        }
+
+        public override string ToString()
+        {
+            return key + "=" + (value1 ?? value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }
