@@ -49,7 +49,7 @@ public class EventManager
     }
 
     // Calls a snapshot, so listeners may (un)register during the fire; one removed meanwhile is
-    // skipped. An exception in one listener is logged and the others still run.
+    // skipped.
     private void dispatch<T>(string eventName, T arg, bool hasArg)
     {
         List<Delegate> list;
@@ -57,20 +57,13 @@ public class EventManager
         foreach (Delegate d in list.ToArray())
         {
             if (!list.Contains(d)) continue;
-            try
+            if (d is Action a) a();
+            else if (!hasArg) continue;
+            else if (d is Action<T> at) at(arg);
+            else
             {
-                if (d is Action a) a();
-                else if (!hasArg) continue;
-                else if (d is Action<T> at) at(arg);
-                else
-                {
-                    Type p = d.GetType().GetGenericArguments()[0];
-                    if (arg == null ? !p.IsValueType : p.IsInstanceOfType(arg)) d.DynamicInvoke(arg);
-                }
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+                Type p = d.GetType().GetGenericArguments()[0];
+                if (arg == null ? !p.IsValueType : p.IsInstanceOfType(arg)) d.DynamicInvoke(arg);
             }
         }
     }

@@ -108,7 +108,9 @@ namespace UnityEngine
             foreach (var mb in go.GetComponents<MonoBehaviour>()) if (mb.isActiveAndEnabled) Engine.SendMessageTo(mb, message);
         }
 
+        // Joins BeforeUpdate at the first frame, so it runs after Input has taken this frame's injected events.
         [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Init() => Engine.BeforeUpdate += MouseMessages;
+        internal static void Init() => Engine.BeforeUpdate += JoinAfterInput;
+        static void JoinAfterInput() { Engine.BeforeUpdate -= JoinAfterInput; Engine.BeforeUpdate += MouseMessages; }
     }
 }
