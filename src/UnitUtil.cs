@@ -221,16 +221,14 @@ public static class UnitUtil
 		public SpeedUnit(string symbol, float metersPerSecond)
 		{
 			m_unitSymbol = symbol;
-			// Unlike DistanceUnit, the value here is the reverse factor: local units per m/s, e.g.
-			// 1.943844 for knots. ToSiUnits multiplies by it, so knots convert the opposite way
-			// from distances.
+			// As DistanceUnit: the value is how many m/s one local unit is, e.g. 0.514444 for knots.
 			m_SI_to_LocalUnits = metersPerSecond;
 			m_LocalUnits_to_SI = 1f / metersPerSecond;
 		}
 
 		public static SpeedUnit GetKnotsUnit()
 		{
-			return new SpeedUnit("kn", 1.943844f);
+			return new SpeedUnit("kn", 1f / 1.943844f);
 		}
 
 		public static SpeedUnit GetMetersPerSecondUnit()

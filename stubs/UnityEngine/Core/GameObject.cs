@@ -186,7 +186,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName, object value = null)
         {
             var m = Engine.FindMethod(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+            Coroutine co = StartCoroutine((IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }));
+            if (co != null) co.m_method = methodName;
+            return co;
         }
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine, null, null);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, null, routine, null);
