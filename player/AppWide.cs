@@ -24,32 +24,33 @@ namespace Player
                 ("m_regionList", Kit.Data("RegionList.json")), ("m_assetBundleVersion", BundleVersion),
                 ("m_infoJsonVersion", InfoVersion), ("m_regionSceneBundleVersion", RegionSceneVersion));
             init.Add<ReefLoader>();
-            // ScreenState has no duplicate guard (it only keeps itself in Start): the first scene loaded carries it.
-            if (Object.FindObjectOfType<ScreenState>() == null) Kit.Go("ScreenState").Add<ScreenState>();
 
             Kit.Go("AppInfo").Add<AppInfo>(("m_fullAppName", "Dive Sites"), ("m_buildTypeIdentifier", "standalone"),
-                ("m_availableSceneNames", Scenes.Names), ("m_customAppId", ""));
+                ("m_availableSceneNames", Scenes.Names));
             Kit.Go("AppSettings").Add<AppSettings>(("m_localization", new Localization { m_setLanguageFromUserSystem = true }));
             Kit.Go("LocalizationManager").Add<LocalizationManager>(("m_localizationAsset", Localization()));
             Kit.Go("PlayerPrefsDatabase").Add<PlayerPrefsDatabase>();
 
+            // The analytics and the purchase logger have no DontDestroyOnLoad of their own: they sit on the kept AWS object,
+            // where their guards meet the copy each later scene brings.
             var aws = Kit.Go("AWS");
             aws.Add<AWS_Util>();
-            aws.Add<LambdaLogger>(("m_useDistributionEnvironment", false));
-
-            var analytics = Kit.Go("Analytics");
-            analytics.Add<ZENRILIA_Analytics>();
-            analytics.Add<Firebase_Analytics>(("m_trackingCode", "UA-00000000-1"));
-            analytics.Add<Google_Analytics>(("m_trackingCode", "UA-00000000-1"), ("m_productName", "Dive Sites"),
+            aws.Add<LambdaLogger>();
+            aws.Add<ZENRILIA_Analytics>();
+            aws.Add<Firebase_Analytics>(("m_trackingCode", "UA-00000000-1"));
+            aws.Add<Google_Analytics>(("m_trackingCode", "UA-00000000-1"), ("m_productName", "Dive Sites"),
                 ("m_bundleIdentifier", "com.example.divesites"), ("m_bundleVersion", "1.0"));
-            analytics.Add<Unity_Analytics>();
-            analytics.Add<Facebook_Analytics>();
+            aws.Add<Unity_Analytics>();
+            aws.Add<Facebook_Analytics>();
 
             Kit.Go("PurchaseManagerInitializer").Add<PurchaseManagerInitializer>(("m_freeReefs", new List<string>()));
             Kit.Go("InternetConnectionState").Add<InternetConnectionState>();
             Kit.Go("MemoryMonitor").Add<MemoryMonitor>();
             Kit.Go("iOS_API").Add<iOS_API>();
             Kit.Go("WebGL_API").Add<WebGL_API>();
+            // ScreenState has no duplicate guard (it only keeps itself in Start): the first scene loaded carries it. It reads
+            // AppInfo's state on sceneLoaded, so it comes after AppInfo.
+            if (Object.FindObjectOfType<ScreenState>() == null) Kit.Go("ScreenState").Add<ScreenState>();
         }
 
         /// <summary>One LocalizationKeys asset from every src/Data/Localization/*.json (by file name; a key's first entry wins).</summary>

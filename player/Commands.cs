@@ -111,7 +111,7 @@ namespace Player
         public static string Show()
         {
             var sb = new StringBuilder("== scene " + SceneManager.GetActiveScene().name + "\n");
-            foreach (var canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.isRootCanvas).OrderBy(c => c.sortingOrder))
+            foreach (var canvas in Object.FindObjectsOfType<Canvas>().Where(c => c.isRootCanvas && c.enabled).OrderBy(c => c.sortingOrder))
                 Describe(canvas.transform, 0, sb);
             return sb.ToString();
         }
@@ -127,14 +127,23 @@ namespace Player
         static string Describe(GameObject go)
         {
             if (go.GetComponent<InputField>() is InputField f) return " [input] \"" + f.text + "\"";
-            if (go.GetComponent<Toggle>() is Toggle tg) return tg.isOn ? " [x]" : " [ ]";
+            if (go.GetComponent<Toggle>() is Toggle tg) return (tg.isOn ? " [x]" : " [ ]") + Caption(go);
             if (go.GetComponent<Slider>() is Slider s) return " [slider " + s.value.ToString("0.##", CultureInfo.InvariantCulture) + "]";
             if (go.GetComponent<Dropdown>() is Dropdown d) return " [dropdown " + d.value + (d.options.Count > d.value && d.value >= 0 ? " " + d.options[d.value].text : "") + "]";
-            if (go.GetComponent<Button>() is Button b) return b.interactable ? " [button]" : " [button, off]";
+            if (go.GetComponent<Button>() is Button b) return (b.interactable ? " [button]" : " [button, off]") + Caption(go);
             if (go.GetComponent<Canvas>() is Canvas c && c.isRootCanvas) return "";
             if (go.GetComponent<Text>() is Text t && t.enabled && !string.IsNullOrWhiteSpace(t.text))
-                return go.GetComponentInParent<InputField>() != null ? null : ": " + t.text.Replace("\n", " / ");
+                return go.GetComponentInParent<InputField>() != null || IsCaption(t) ? null : ": " + t.text.Replace("\n", " / ");
             return null;
+        }
+
+        // A button's or toggle's own label is shown on its line.
+        static bool IsCaption(Text t) => t.transform.parent != null && (t.transform.parent.GetComponent<Button>() != null || t.transform.parent.GetComponent<Toggle>() != null);
+        static string Caption(GameObject go)
+        {
+            foreach (Transform child in go.transform)
+                if (child.gameObject.activeInHierarchy && child.GetComponent<Text>() is Text t && !string.IsNullOrWhiteSpace(t.text)) return " \"" + t.text.Replace("\n", " / ") + "\"";
+            return "";
         }
     }
 }

@@ -15,14 +15,14 @@ namespace Player
 
             var canvas = Kit.Canvas("Canvas").transform;
             var login = canvas.gameObject.AddComponent<UI_LoginScreen>();
-            Loc(canvas, "Title", "login_welcome").gameObject.Place(0.2f, 0.85f, 0.8f, 0.95f);
 
-            var loginPanel = Kit.Ui("LoginPanel", canvas).Place(0.3f, 0.2f, 0.7f, 0.8f).transform;
-            var user = Input(loginPanel, "Username", "login_username", 0.8f);
-            var password = Input(loginPanel, "Password", "login_password", 0.65f);
-            Btn(loginPanel, "LoginButton", login, "login", "login_button").gameObject.Place(0.2f, 0.4f, 0.8f, 0.55f);
-            Btn(loginPanel, "ForgotPasswordButton", login, "openRequestPasswordPanel", "login_forgot_password").gameObject.Place(0.2f, 0.22f, 0.8f, 0.34f);
-            Btn(loginPanel, "SupportButton", login, "contactSupportByEmail", "login_support").gameObject.Place(0.2f, 0.05f, 0.8f, 0.17f);
+            var loginPanel = Kit.Ui("LoginPanel", canvas).Place(0.3f, 0.1f, 0.7f, 0.9f).transform;
+            Loc(loginPanel, "Title", "login_welcome").gameObject.Place(0f, 0.88f, 1f, 1f);
+            var user = Input(loginPanel, "Username", "login_username", 0.7f);
+            var password = Input(loginPanel, "Password", "login_password", 0.55f);
+            Btn(loginPanel, "LoginButton", login, "login", "login_button").gameObject.Place(0.2f, 0.38f, 0.8f, 0.5f);
+            Btn(loginPanel, "ForgotPasswordButton", login, "openRequestPasswordPanel", "login_forgot_password").gameObject.Place(0.2f, 0.21f, 0.8f, 0.31f);
+            Btn(loginPanel, "SupportButton", login, "contactSupportByEmail", "login_support").gameObject.Place(0.2f, 0.04f, 0.8f, 0.14f);
 
             var requestPanel = Kit.Ui("RequestPasswordPanel", canvas, false).Place(0.3f, 0.2f, 0.7f, 0.8f).transform;
             Loc(requestPanel, "Text", "request_password_title").gameObject.Place(0f, 0.9f, 1f, 1f);
@@ -31,12 +31,13 @@ namespace Player
             Btn(requestPanel, "RequestPasswordButton", login, "requestPassword", "request_password_button").gameObject.Place(0.2f, 0.32f, 0.8f, 0.47f);
             Btn(requestPanel, "BackButton", login, "closeRequestPasswordPanel", "back").gameObject.Place(0.2f, 0.1f, 0.8f, 0.22f);
 
-            var downloadPanel = Kit.Ui("DownloadAllContentPanel", canvas, false).Place(0.25f, 0.1f, 0.75f, 0.8f).transform;
+            // Active in the scene, as UI_LoginScreen.Awake finds the bars' texts in it (active objects only); Start hides it.
+            var downloadPanel = Kit.Ui("DownloadAllContentPanel", canvas).Place(0.25f, 0.1f, 0.75f, 0.8f).transform;
             Loc(downloadPanel, "Text", "download_all_title").gameObject.Place(0f, 0.88f, 1f, 1f);
             var start = Kit.Ui("Start", downloadPanel).Place(0f, 0f, 1f, 0.85f).transform;
             Btn(start, "DownloadAllButton", login, "downloadAllContent", "download_all_button").gameObject.Place(0.2f, 0.6f, 0.8f, 0.75f);
             Btn(start, "GoToRegionMapButton", login, "loadRegionMapScene", "go_to_region_map").gameObject.Place(0.2f, 0.35f, 0.8f, 0.5f);
-            var downloading = Kit.Ui("Downloading", downloadPanel, false).Place(0f, 0f, 1f, 0.85f).transform;
+            var downloading = Kit.Ui("Downloading", downloadPanel).Place(0f, 0f, 1f, 0.85f).transform;
             string[] bars = { "Bundles", "Infos", "Pictures", "Thumbnails" };
             for (int i = 0; i < 4; i++)
             {
@@ -44,6 +45,7 @@ namespace Player
                 Loc(downloading, bars[i] + "Label", "download_" + bars[i].ToLowerInvariant()).gameObject.Place(0f, y, 0.35f, y + 0.12f);
                 var slider = Kit.Slider(downloading, bars[i] + "Progress");
                 slider.gameObject.Place(0.4f, y, 1f, y + 0.12f);
+                slider.interactable = false;
                 Kit.Label(slider.transform, "Percent", "0%");
                 login.Set("m_" + bars[i].ToLowerInvariant() + "ProgressSlider", slider);
             }

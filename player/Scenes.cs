@@ -9,7 +9,7 @@ namespace Player
 
         /// <summary>The content server's address, or null when it is not started (the app then finds no server).</summary>
         public static string ContentUrl;
-        public static string ReefListUrl => (ContentUrl ?? "http://127.0.0.1:9") + "/reeflist.json";
+        public static string ReefListUrl => (ContentUrl ?? "http://127.0.0.1:9") + "/reefList.json";
 
         public static void Register()
         {

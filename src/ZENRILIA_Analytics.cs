@@ -81,7 +81,6 @@ public class ZENRILIA_Analytics : MonoBehaviour
     EventManager.instance.register("OnPlanModeStarted", OnPlanModeStarted);
     EventManager.instance.register<PlanSavingMethod>("OnPlanModePlanSaved", OnPlanModePlanSaved);
 
-    // "OnScreenChanged" has no matching unregister in OnDisable.
     EventManager.instance.register<ScreenState.Screen>("OnScreenChanged", OnScreenChanged);
   }
 
@@ -144,6 +143,7 @@ public class ZENRILIA_Analytics : MonoBehaviour
     EventManager.instance.unregister<ProductData>("OnCheckout", OnCheckout);
     EventManager.instance.unregister("OnPlanModeStarted", OnPlanModeStarted);
     EventManager.instance.unregister<PlanSavingMethod>("OnPlanModePlanSaved", OnPlanModePlanSaved);
+    EventManager.instance.unregister<ScreenState.Screen>("OnScreenChanged", OnScreenChanged);
   }
 
   private void OnToggleWater(bool enable)

@@ -130,9 +130,14 @@ namespace UnityEngine
             AfterLateUpdate?.Invoke();
             ResumeCoroutines(true);
             EndOfFrame?.Invoke();
+            FlushDestroys();
+            if (s_pendingLoad.HasValue) ProcessSceneLoad();
+        }
+
+        static void FlushDestroys()
+        {
             foreach (var d in s_destroyQueue.ToArray())
                 if (d.due <= Time.time) { s_destroyQueue.Remove(d); if (!d.obj.m_destroyed) d.obj.DestroyNow(); }
-            if (s_pendingLoad.HasValue) ProcessSceneLoad();
         }
 
         static void Guard(Action a)
@@ -158,6 +163,8 @@ namespace UnityEngine
             finally { s_loadingScene = null; }
             foreach (var root in s_roots.ToArray())
                 if (root.gameObject.m_scene == s_activeScene && !root.gameObject.m_isAsset) ActivateNew(root.gameObject);
+            // Duplicates that destroyed themselves while the scene woke up are gone before its first frame.
+            FlushDestroys();
             SceneManager.RaiseLoaded(SceneManager.GetActiveScene());
             s_loadOperation?.Complete();
             s_loadOperation = null;

@@ -166,8 +166,18 @@ namespace UnityEngine.SceneManagement
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        internal static void RaiseLoaded(Scene s) => sceneLoaded?.Invoke(s, LoadSceneMode.Single);
-        internal static void RaiseUnloaded(Scene s) => sceneUnloaded?.Invoke(s);
+        // As Unity: an exception in one listener is logged and the others still run.
+        internal static void RaiseLoaded(Scene s) => Raise(sceneLoaded, s, LoadSceneMode.Single);
+        internal static void RaiseUnloaded(Scene s) => Raise(sceneUnloaded, s);
+        static void Raise(Delegate d, params object[] args)
+        {
+            if (d == null) return;
+            foreach (var listener in d.GetInvocationList())
+            {
+                try { listener.DynamicInvoke(args); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            }
+        }
         internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
         public static int sceneCount => 1;
         public static int sceneCountInBuildSettings => Engine.SceneCountInBuild;
