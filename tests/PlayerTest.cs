@@ -1,0 +1,31 @@
+using UnityEngine;
+
+// A test that runs the app as the player does: the content server, the registered scenes, the first scene.
+public abstract class PlayerTest : IDisposable
+{
+    protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "dive-tests", Guid.NewGuid().ToString("N"));
+    protected readonly List<string> Log = new List<string>();
+    protected ContentServer.Server Server;
+    readonly Player.Commands m_commands = new Player.Commands(TextWriter.Null);
+
+    protected PlayerTest(bool serveContent = true)
+    {
+        Application.logMessageReceived += Record;
+        Server = Player.Program.Start(DataPath, serveContent);
+    }
+
+    void Record(string text, string trace, LogType type) => Log.Add(text);
+
+    protected static string Screen => Player.Commands.Show();
+    protected void Do(params string[] lines) { foreach (var line in lines) m_commands.Run(line); }
+    protected static bool WaitFor(Func<bool> condition, float seconds = 10f) => Engine.RunUntil(condition, seconds);
+    protected bool Logged(string start) => Log.Exists(l => l.StartsWith(start));
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= Record;
+        Server?.Dispose();
+        Engine.Reset();
+        try { Directory.Delete(DataPath, true); } catch (IOException) { }
+    }
+}
