@@ -93,7 +93,28 @@ namespace UnityEngine
             if (type.IsArray || typeof(IList).IsAssignableFrom(type)) throw new ArgumentException("JSON must represent an object type.");
             object target = NewObject(type);
             FromJsonOverwrite(json, target);
+            FillNulls(target, 0);
             return target;
+        }
+
+        // Unity's serializer knows no null for lists, arrays and serializable classes: what the JSON lacks comes out empty
+        // (nested at most 10 deep, as Unity's limit).
+        static void FillNulls(object o, int depth)
+        {
+            if (o == null || depth > 10 || o is string || o.GetType().IsPrimitive) return;
+            if (o is IList list) { foreach (object item in list) FillNulls(item, depth + 1); return; }
+            foreach (var f in Object.SerializedFieldsOf(o.GetType()))
+            {
+                Type t = f.FieldType;
+                if (t == typeof(string) || t.IsPrimitive || t.IsEnum || !IsSerializableType(t)) continue;
+                object v = f.GetValue(o);
+                if (v == null)
+                {
+                    v = t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : t.IsValueType ? null : NewObject(t);
+                    if (v != null) f.SetValue(o, v);
+                }
+                if (!t.IsValueType) FillNulls(v, depth + 1);
+            }
         }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
