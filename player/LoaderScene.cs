@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using static Player.LoginScene;
-using Object = UnityEngine.Object;
 
 namespace Player
 {
@@ -102,7 +101,8 @@ namespace Player
             // ---- the list, search and filter (left), top bar, info, menu, payment ----
             var ui = Kit.Canvas("UI", 0).transform;
             var top = Kit.Image(ui, "TopBar").gameObject.Place(0f, 0.92f, 1f, 1f).transform;
-            Loc(top, "Title", isRegion ? "rm_title_reefs" : "rm_title_regions").gameObject.Place(0.3f, 0f, 0.6f, 1f);
+            var title = Loc(top, "Title", isRegion ? "rm_title_reefs" : "rm_title_regions").gameObject.Place(0.3f, 0f, 0.6f, 1f);
+            top.gameObject.Add<UI_Reeflist_ProjectModifier>(("m_regionTitleTransform", title.transform), ("m_y40LogoGO", Kit.Image(top, "Y40Logo", false).gameObject));
             var panel = Kit.Image(ui, "ListPanel").gameObject.Place(0f, 0f, 0.3f, 0.92f).transform;
 
             var list = Kit.Ui("Reeflist", panel).Place(0f, 0f, 0.95f, 0.86f);

@@ -245,7 +245,13 @@ public class UI_LoginScreen : MonoBehaviour {
     }
 
     private void showErrorMsgClosePopupCallbackFunc() {
-        StartCoroutine(applyStartAppBehaviour());
+        // The logout failed, so the stored user stays; an expired one stays locked out.
+        if (m_user.isLicenseExpired()) {
+            applyLicenseExpiredBehaviour();
+        }
+        else {
+            StartCoroutine(applyStartAppBehaviour());
+        }
     }
 
     public void logout() {

@@ -1,0 +1,75 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The login scene's jobs with a stored user: a test's own call stores it, as the app does after a login the stand-in refuses.
+public class LoginJobTests : PlayerTest
+{
+    void StoreUserAndRestart(string expires, params string[] reefs)
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
+            license_expiration_date_string = expires, accessible_reefs = new List<string>(reefs) });
+        Engine.LoadScene(0);
+        Engine.RunFrames(2);
+    }
+
+    static string SceneName => SceneManager.GetActiveScene().name;
+
+    [Fact]
+    public void ExpiredUserSeesTheExpiredPanelAndARefusedUnregisterKeepsItLocked()
+    {
+        StoreUserAndRestart("01.01.2001", "FL_KEYS001");
+        Assert.Contains("Your licence has expired", Screen);
+        Do("tap UnregisterButton");
+        Assert.True(WaitFor(() => Screen.Contains("NO LICENCE IS ACTIVATED FOR 'DIVER'")));
+        Do("tap OkButton", "wait 1");
+        Assert.Equal("login", SceneName);
+        Assert.Contains("Your licence has expired", Screen);
+    }
+
+    [Fact]
+    public void ValidUserIsRecheckedAndGoesOnWithStoredRightsToTheRegionMap()
+    {
+        StoreUserAndRestart("31.12.2099", "FL_KEYS001", "EG_HRG001");
+        Assert.True(WaitFor(() => SceneName == "LoaderScene"));
+        Assert.True(Logged("Calling lambda 'GetUserAccessRights'"));
+        Assert.Equal(new[] { "FL_KEYS001", "EG_HRG001" }, PlayerPrefsDatabase.instance.getUser().accessible_reefs);
+    }
+
+    [Fact]
+    public void ForgottenPasswordIsRequestedAndAnsweredUnknownUser()
+    {
+        WaitFor(() => AppInitializer.instance.IsInitialized);
+        Do("tap ForgotPasswordButton", "type RequestUsername diver", "type RequestEmail diver@example.org", "tap RequestPasswordButton");
+        Assert.True(WaitFor(() => Screen.Contains("UNKNOWN USER: 'DIVER'")));
+        Do("tap OkButton", "tap BackButton");
+        Assert.Contains("LoginButton", Screen);
+    }
+
+    [Fact]
+    public void SupportMailAndPreviewAreOpenWithoutLogin()
+    {
+        WaitFor(() => AppInitializer.instance.IsInitialized);
+        Do("tap SupportButton");
+        Assert.StartsWith("mailto:support@", Assert.Single(Application.OpenedURLs));
+        Do("tap PreviewButton", "wait 1");
+        Assert.Equal("preview", SceneName);
+        Do("tap BackButton", "wait 1");
+        Assert.Equal("login", SceneName);
+    }
+
+    [Fact]
+    public void DownloadAllStoresTheAccessibleReefsAndMovesTheBars()
+    {
+        StoreUserAndRestart("31.12.2099", "FL_KEYS001", "FL_KEYS002");
+        UI_LoginScreen.DOWNLOAD_ALL_CONTENT_INSTANTLY();
+        Assert.True(WaitFor(() => Log.Contains("all thumbnails created"), 20f));
+        Assert.True(LocalDataManager.isLocalReefBundleAvailable("FL_KEYS002"));
+        Assert.True(LocalDataManager.isLocalReefInfoAvailable("FL_KEYS001"));
+        Assert.False(LocalDataManager.isLocalReefBundleAvailable("EG_HRG001"));
+        Assert.Equal(1f, ((UnityEngine.UI.Slider)Kit(typeof(UI_LoginScreen), "m_bundlesProgressSlider")).value);
+    }
+
+    static object Kit(Type t, string field) => Player.Kit.Get(UnityEngine.Object.FindObjectOfType(t), field);
+}
