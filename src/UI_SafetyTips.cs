@@ -22,8 +22,9 @@ public class UI_SafetyTips : MonoBehaviour
 
         public string getSafetyTip(SystemLanguage lang)
         {
-            // Throws if the user's language has no entry. The default tips only contain English.
-            return m_localizedEntry[lang];
+            // The default tips only contain English, which stands in for a language without an entry.
+            string tip;
+            return m_localizedEntry.TryGetValue(lang, out tip) ? tip : m_localizedEntry[SystemLanguage.English];
         }
     }
 
@@ -98,13 +99,12 @@ public class UI_SafetyTips : MonoBehaviour
         // This region replaces the list with a single tip, then re-runs Start to show it.
         if (regionID == "AT_WOL000")
         {
-            m_safetyTips.Clear();
+            m_safetyTips = new List<SafetyTipEntry>();
             m_safetyTips.Add(new SafetyTipEntry(new KeyValuePair<SystemLanguage, string>[]{ new KeyValuePair<SystemLanguage, string>(SystemLanguage.English, "Willkommen im Ferienhort!"), new KeyValuePair<SystemLanguage, string>(SystemLanguage.German, "Willkommen im Ferienhort!") }));
             Start();
         }
         else
         {
-            m_safetyTips.Clear();
             // Setting the list to null makes Start rebuild the default tips.
             m_safetyTips = null;
             Start();

@@ -1,0 +1,52 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The region map of a region loaded from its bundle, entered from the preview scene as a user does.
+public class RegionMapTests : PlayerTest
+{
+    static string SceneName => SceneManager.GetActiveScene().name;
+
+    void OpenFloridaMap()
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        Do("tap PreviewButton", "wait 0.5", "tap Region_FL_KEYS000");
+        Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene" && Screen.Contains("Count: [3]")));
+        Do("tap Skip");
+    }
+
+    [Fact]
+    public void ReefListHoldsTheRegionsReefsWithMarkersPlacedByGps()
+    {
+        OpenFloridaMap();
+        Assert.DoesNotContain("EG_HRG", Screen);
+        var cardsTopDown = UnityEngine.Object.FindObjectsOfType<UI_ReeflistElement>().OrderByDescending(c => c.transform.position.y).Select(c => c.reefID);
+        Assert.Equal(new[] { "FL_KEYS001", "FL_KEYS002", "FL_KEYS003" }, cardsTopDown);
+        var markersWestToEast = UnityEngine.Object.FindObjectsOfType<UI_ReefMarker>().OrderBy(m => m.transform.position.x).Select(m => m.name.Substring(0, 10));
+        Assert.Equal(new[] { "FL_KEYS003", "FL_KEYS002", "FL_KEYS001" }, markersWestToEast);
+    }
+
+    [Fact]
+    public void SearchNarrowsTheListAndClearingRestoresIt()
+    {
+        OpenFloridaMap();
+        Do("type SearchField wreck");
+        Assert.True(WaitFor(() => Screen.Contains("Count: [1]")));
+        Do("type SearchField xyz");
+        Assert.True(WaitFor(() => Screen.Contains("Count: [0]")));
+        Do("tap ClearSearch");
+        Assert.True(WaitFor(() => Screen.Contains("Count: [3]")));
+    }
+
+    [Fact]
+    public void InfoPanelShowsTheSelectedReefAndClosesAgain()
+    {
+        OpenFloridaMap();
+        Do("tap Reeflist/FL_KEYS002_title/Info", "wait 0.5");
+        string screen = Screen;
+        Assert.Contains("Anchor Wreck", screen);
+        Assert.Contains("MaxDepth: 85 ft", screen);
+        Do("tap CloseInfo");
+        Assert.True(WaitFor(() => Screen.Contains("Back [button]") && !Screen.Contains("MaxDepth")));
+    }
+}
