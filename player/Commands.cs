@@ -14,8 +14,8 @@ namespace Player
     /// <summary>The typed commands: what a user does with the app, one a line.</summary>
     public sealed class Commands
     {
-        public const string Help = "tap <object|x y>, drag <object|x y> <dx> <dy>, type <field> <text>, choose <dropdown> <index>, " +
-            "key <KeyCode> [seconds], scroll <dy>, wait <seconds>, frames <n>, show, quit";
+        public const string Help = "tap <object|x y>, drag <object|x y> <dx> <dy>, drag2 <object|x y> <dx> <dy>, pinch <object|x y> <from> <to>, " +
+            "point <x> <y>, type <field> <text>, choose <dropdown> <index>, key <KeyCode> [seconds], scroll <dy>, wait <seconds>, frames <n>, show, quit";
         readonly TextWriter m_out;
         public Commands(TextWriter output) { m_out = output; }
 
@@ -34,16 +34,30 @@ namespace Player
             switch (w[0])
             {
                 case "tap":
-                    InputSimulation.Click(Point(w, 1, out _));
+                    InputSimulation.Tap(Point(w, 1, out _));
                     Settle();
                     break;
                 case "drag":
+                case "drag2":
                     {
-                        Vector2 from = Point(w, 1, out int next);
-                        InputSimulation.Drag(from, from + new Vector2(F(w[next]), F(w[next + 1])), 10);
-                        Settle();
+                        // A finger (two fingers side by side for drag2) moves by dx, dy in ten steps.
+                        Vector2 from = Point(w, 1, out int next), by = new Vector2(F(w[next]), F(w[next + 1]));
+                        Vector2[] fingers = w[0] == "drag" ? new[] { from } : new[] { from - new Vector2(40f, 0f), from + new Vector2(40f, 0f) };
+                        Touches(fingers, fingers.Select(f => f + by).ToArray());
                         break;
                     }
+                case "pinch":
+                    {
+                        // Two fingers on a horizontal line through the point, from one distance apart to another.
+                        Vector2 c = Point(w, 1, out int next), half = new Vector2(0.5f, 0f);
+                        float a = F(w[next]), b = F(w[next + 1]);
+                        Touches(new[] { c - half * a, c + half * a }, new[] { c - half * b, c + half * b });
+                        break;
+                    }
+                case "point":
+                    InputSimulation.SetMousePosition(Point(w, 1, out _));
+                    Settle();
+                    break;
                 case "type":
                     {
                         var field = Find(w[1]).GetComponent<InputField>() ?? throw new ArgumentException(w[1] + " is no input field");
@@ -79,6 +93,15 @@ namespace Player
         }
 
         static void Settle() { Engine.RunUntil(() => !InputSimulation.Pending, 5f); Engine.RunFrames(2); }
+
+        static void Touches(Vector2[] from, Vector2[] to)
+        {
+            for (int f = 0; f < from.Length; f++) InputSimulation.BeginTouch(f, from[f]);
+            for (int i = 1; i <= 10; i++)
+                for (int f = 0; f < from.Length; f++) InputSimulation.MoveTouch(f, Vector2.Lerp(from[f], to[f], i / 10f));
+            for (int f = 0; f < from.Length; f++) InputSimulation.EndTouch(f);
+            Settle();
+        }
 
         Vector2 Point(string[] w, int i, out int next)
         {
