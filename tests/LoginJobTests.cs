@@ -73,3 +73,46 @@ public class LoginJobTests : PlayerTest
 
     static object Kit(Type t, string field) => Player.Kit.Get(UnityEngine.Object.FindObjectOfType(t), field);
 }
+
+public class LoginRegionTests : PlayerTest
+{
+    static string SceneName => SceneManager.GetActiveScene().name;
+
+    void StoreUserAndRestart(params string[] reefs)
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
+            license_expiration_date_string = "31.12.2099", accessible_reefs = new List<string>(reefs) });
+        Engine.LoadScene(0);
+    }
+
+    [Fact]
+    public void UserOfOneRegionGoesStraightToItsRegionScene()
+    {
+        StoreUserAndRestart("FL_KEYS001", "FL_KEYS003");
+        Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene" && Screen.Contains("Count: [2]")));
+        Assert.True(AppInfo.instance.is_specific_region_loaded_instantly);
+    }
+
+    [Fact]
+    public void RegionThatCannotBeLoadedOffersARetry()
+    {
+        StoreUserAndRestart("EG_HRG002");
+        Server.Dispose();
+        Assert.True(WaitFor(() => Screen.Contains("The region could not be loaded")));
+        Do("tap RetryButton");
+        Assert.True(WaitFor(() => Logged("Retry") && SceneName == "login"));
+    }
+
+    [Fact]
+    public void RefusedUnregisterOfAValidUserGoesBackToTheRegion()
+    {
+        StoreUserAndRestart("FL_KEYS001");
+        Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene"));
+        Do("tap Skip", "tap MenuToggle", "tap UnregisterDevice");
+        Assert.True(WaitFor(() => SceneName == "login" && Screen.Contains("NO LICENCE IS ACTIVATED FOR 'DIVER'")));
+        Do("tap OkButton");
+        Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene"));
+        Assert.NotNull(PlayerPrefsDatabase.instance.getUser());
+    }
+}
