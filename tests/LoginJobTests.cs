@@ -71,6 +71,20 @@ public class LoginJobTests : PlayerTest
         Assert.Equal(1f, ((UnityEngine.UI.Slider)Kit(typeof(UI_LoginScreen), "m_bundlesProgressSlider")).value);
     }
 
+    [Fact]
+    public void CancelStopsDownloadAllAndGoesOn()
+    {
+        StoreUserAndRestart("31.12.2099", "FL_KEYS001", "FL_KEYS002", "FL_KEYS003", "EG_HRG001", "EG_HRG002");
+        Assert.True(WaitFor(() => SceneName == "LoaderScene"));
+        Do("tap Skip");
+        Server.Delay = TimeSpan.FromSeconds(0.3);
+        UI_LoginScreen.DOWNLOAD_ALL_CONTENT_INSTANTLY();
+        Assert.True(WaitFor(() => Log.Count(l => l == "LoginState: LOGGED_IN_OK") == 2));
+        Do("tap CancelButton");
+        Assert.True(WaitFor(() => SceneName == "LoaderScene"));
+        Assert.False(LocalDataManager.isLocalReefBundleAvailable("EG_HRG002"));
+    }
+
     static object Kit(Type t, string field) => Player.Kit.Get(UnityEngine.Object.FindObjectOfType(t), field);
 }
 

@@ -18,6 +18,8 @@ namespace ContentServer
         public string Url { get; }
         /// <summary>Paths asked for, in order, with the method ("GET /reeflist.json"); for tests.</summary>
         public readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        /// <summary>How long each answer takes (a slow network); zero by default.</summary>
+        public TimeSpan Delay = TimeSpan.Zero;
 
         Server(string root, int port)
         {
@@ -54,6 +56,7 @@ namespace ContentServer
             {
                 string rel = Uri.UnescapeDataString(req.Url.AbsolutePath).TrimStart('/');
                 Requests.Enqueue(req.HttpMethod + " /" + rel);
+                Thread.Sleep(Delay);
                 string path = Path.GetFullPath(Path.Combine(m_root, rel));
                 if ((req.HttpMethod != "GET" && req.HttpMethod != "HEAD")) { res.StatusCode = 405; return; }
                 if (!path.StartsWith(m_root) || !File.Exists(path)) { res.StatusCode = 404; return; }
@@ -65,7 +68,7 @@ namespace ContentServer
                 res.ContentLength64 = bytes.Length;
                 if (req.HttpMethod == "GET") res.OutputStream.Write(bytes, 0, bytes.Length);
             }
-            catch (Exception) { res.StatusCode = 500; }
+            catch (Exception) { try { res.StatusCode = 500; } catch (Exception) { } }
             finally { try { res.Close(); } catch (Exception) { } }
         }
 
