@@ -53,6 +53,9 @@ namespace Player
             if (Object.FindObjectOfType<ScreenState>() == null) Kit.Go("ScreenState").Add<ScreenState>();
         }
 
+        /// <summary>The language dropdowns' authored options: the available languages in their own names, in AvailableLanguages' order.</summary>
+        public static List<UnityEngine.UI.Dropdown.OptionData> Languages() => new List<UnityEngine.UI.Dropdown.OptionData> { new("Deutsch"), new("English") };
+
         /// <summary>One LocalizationKeys asset from every src/Data/Localization/*.json (by file name; a key's first entry wins).</summary>
         public static LocalizationKeys Localization()
         {

@@ -352,7 +352,7 @@ namespace Player
             Loc(settings.transform, "LanguageLabel", "rm_language").gameObject.Place(0.05f, 0.7f, 0.45f, 0.8f);
             var dropdown = Kit.Ui("LanguageDropdown", settings.transform).Place(0.5f, 0.7f, 0.95f, 0.8f);
             dropdown.Add<Image>();
-            dropdown.Add<Dropdown>(("m_CaptionText", Kit.Label(dropdown.transform, "Label")));
+            dropdown.Add<Dropdown>(("m_CaptionText", Kit.Label(dropdown.transform, "Label")), ("m_Options", AppWide.Languages()));
             dropdown.Add<UI_LanguageSelector>();
             Close(settings, Tab("Settings", "rm_settings", "toggleSettingsPanel", 0));
 
@@ -415,7 +415,8 @@ namespace Player
             return loading;
         }
 
-        /// <summary>UI_Introduction (kept across scenes): one child per IntroductionState.Flags step, and the dive-mode intro.</summary>
+        /// <summary>UI_Introduction (kept across scenes): one child per IntroductionState.Flags step, and the dive-mode intro; the
+        /// text boxes sit above the middle, clear of the list, the info panel and the overview's buttons.</summary>
         static void Introduction()
         {
             var canvas = Kit.Canvas("Introduction", 25).transform;
@@ -425,7 +426,7 @@ namespace Player
                 var step = Kit.Ui(flag, canvas, false);
                 if (key != null)
                 {
-                    var box = Kit.Image(step.transform, "Box").gameObject.Place(0.32f, 0.02f, 0.98f, 0.2f).transform;
+                    var box = Kit.Image(step.transform, "Box").gameObject.Place(0.32f, 0.6f, 0.6f, 0.8f).transform;
                     Loc(box, "Text", key).gameObject.Place(0.02f, 0.45f, 0.98f, 0.98f);
                     for (int i = 0; i < buttons.Length; i++)
                     {

@@ -32,7 +32,7 @@ public class FloraAndFaunaVis : MonoBehaviour {
 		}
 	}
 
-	void Start () {
+	void Awake () {
 		// Keys must match the reef's flora_and_fauna strings exactly, so alternate spellings point
 		// to the same thumbnail path. Add throws on a duplicate key, so each spelling may appear
 		// only once.
@@ -178,6 +178,6 @@ public class FloraAndFaunaVis : MonoBehaviour {
 	}
 
 	public void onMaximizeFloraAndFaunaImg(List<Reef.Picture> pictures,string title){
-	   OverviewReferences.refs.UI_Gallery.showGallery(pictures,title);
+	   OverviewReferences.refs.UI_Gallery.showGallery(pictures,title,0,true);
 	}
 }

@@ -102,7 +102,7 @@ public class GridDepthLabels : MonoBehaviour
 		Transform _t = Instantiate(
 			OverviewReferences.prefabs.m_depthLabel, hitPoint + (new Vector3(0f, 2f, 0f)), OverviewSceneIndex.instance.m_truenorth.rotation);
 		Text _text = _t.GetComponent<Text>();
-		_text.text = string.Format("▼{0:f1}", hitPoint.y);
+		_text.text = string.Format("▼{0:f1}", AppSettings.instance.Localization.UserDistanceUnit.FromSiUnits(hitPoint.y));
 		_t.SetParent(transform);
 		// Mirror x because LookAt points the label's forward at the camera, which would show the
 		// text reversed.

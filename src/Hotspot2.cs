@@ -20,6 +20,7 @@ public class Hotspot2 : MonoBehaviour {
 	float m_deltaMovement;
 	bool m_isValidClick;
 	bool m_mouseDown;
+	bool m_snapped;
 
 	const int m_clickMoveTolerance = 15; // m_clickMoveTolerance = 15 means 15 / 600 * screen height which corresponds to 45 pixels at a 1800 pixel height high resolution
 
@@ -37,6 +38,8 @@ public class Hotspot2 : MonoBehaviour {
 	void OnEnable() {
 		EventManager.instance.register("OnSceneInitialized", OnSceneInitialized);
 		EventManager.instance.register<SystemLanguage>("onLanguageChange", OnLanguageChange);
+		// A hotspot shown only after the scene is initialized (when its thumbnail arrives) snaps then.
+		if (SceneInitializer.instance.isSceneInitialized && !m_snapped) OnSceneInitialized();
 	}
 	void OnDisable() {
 		EventManager.instance.unregister("OnSceneInitialized", OnSceneInitialized);
@@ -46,6 +49,7 @@ public class Hotspot2 : MonoBehaviour {
 	void OnSceneInitialized() {
 		// Runs only once: the handler unregisters itself on the first call.
 		EventManager.instance.unregister("OnSceneInitialized", OnSceneInitialized);
+		m_snapped = true;
 
 		// raycast down to get height where there is terrain
 		float SEARCH_RANGE = m_image.bounds.size.z;
@@ -85,7 +89,7 @@ public class Hotspot2 : MonoBehaviour {
 
 	void HotspotClicked() {		
 		EventManager.instance.fire("OnHotspot3dClicked", this);
-		Reef.LanguageContent content = ReefDataUtil.GetLanguageContent(m_hotspotData.languages, Localization.GetLanguageId(Application.systemLanguage));
+		Reef.LanguageContent content = ReefDataUtil.GetLanguageContent(m_hotspotData.languages, AppSettings.instance.Localization.UserLanguageId);
 		string title = content != null ? content.title : string.Empty;
 		OverviewReferences.refs.UI_Gallery.showGallery(m_hotspotData.pictures, title, 0, false);
 	}

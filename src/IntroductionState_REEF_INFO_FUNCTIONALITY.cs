@@ -37,7 +37,7 @@ public class IntroductionState_REEF_INFO_FUNCTIONALITY : IntroductionState
         GameObject.Destroy(m_reefInfoButtonTransform.GetComponent<UnityEngine.UI.Button>());
         Transform arrow1 = m_correspondingGO.transform.Find("Arrow");
         // Sets the arrow before reparenting it, so the copy carries it along.
-        arrow1.localPosition = m_reefInfoButtonTransform.position;
+        arrow1.position = m_reefInfoButtonTransform.position;
         arrow1.SetParent(m_reefInfoButtonTransform);
     }
 

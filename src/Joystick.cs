@@ -47,10 +47,10 @@ public class Joystick : MonoBehaviour {
 
             //determine if the user clicked with a mouse or touched a display
             Vector2 screenPoint = Input.mousePosition;
-            // With a single touch, mousePosition is used. GetTouch takes an index, and a pointer
-            // id passed in here may not match that index.
+            // With a single touch, mousePosition is used; with more, the touch whose fingerId is
+            // the pointer id.
             if (Input.touchCount > 1)
-                screenPoint = Input.GetTouch(m_pointerID).position;
+                foreach (Touch touch in Input.touches) if (touch.fingerId == m_pointerID) screenPoint = touch.position;
 
             //create object to keep track of what the stick should do
             var stickDeformationVector = new Vector3(screenPoint.x,screenPoint.y,0)-m_transform.position;

@@ -212,7 +212,7 @@ public static class Loader
             GameObject go = new GameObject();
             WWW_Helper_Mono wwww_helperMono = go.AddComponent<WWW_Helper_Mono>();
 
-            yield return wwww_helperMono.StartCoroutine(wwww_helperMono.asynchRequest(streamingAssetsTexturePath, new WWW_Helper.Callback((WWW www) => {
+            yield return wwww_helperMono.StartCoroutine(wwww_helperMono.asynchRequest((streamingAssetsTexturePath.Contains("://") ? "" : LocalDataManager.FILE_PREFIX) + streamingAssetsTexturePath, new WWW_Helper.Callback((WWW www) => {
                 Texture2D texture = www.texture;
                 if (string.IsNullOrEmpty(www.error) && texture != null)
                 {
@@ -1135,6 +1135,13 @@ public static class Loader
                 else if (www.error != null)
                 {
                     Debug.LogError(www.error + " [" + www.url + "]");
+                    // A picture that fails to load is skipped, so the rest still get thumbnails.
+                    if (progressCallback != null)
+                        progressCallback(currPictureIdx+1, correspondingPicturePaths.Count);
+                    if (++currPictureIdx < correspondingPicturePaths.Count)
+                        createThumbnailsRecursivelyOneAfterAnother(cancelAllDownloads_helper, correspondingPicturePaths, saveThumbnailPaths, currPictureIdx, allThumbnailsCreatedCallback, progressCallback);
+                    else
+                        allThumbnailsCreatedCallback();
                 }
                 else
                 {

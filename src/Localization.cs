@@ -60,9 +60,9 @@ public class Localization {
 		{
 			m_userLanguage = value;
 			PlayerPrefsDatabase.instance.setUserLanguage(m_userLanguage);
-			// The language event is held back until ReefInfo exists and is initialised, so
-			// listeners never see it during startup, but the preference is always saved.
-			if(ReefInfo.instance != null && ReefInfo.instance.IsInit)
+			// The language event is held back while ReefInfo exists but is not yet initialised, so
+			// reef listeners never see it during startup; the preference is always saved.
+			if(ReefInfo.instance == null || ReefInfo.instance.IsInit)
 			{
 				EventManager.instance.fire("onLanguageChange", m_userLanguage);
 			}

@@ -19,9 +19,7 @@ public class MouseOverDepth : MouseTool
     public Text m_label;
     public Transform m_cursorObject;
     /// <summary>
-    /// "&lt;unit&gt;" is replaced with the user's unit symbol when the unit changes. Until then
-    /// m_labelFormatUnit stays null, so the label format depends on OnDistanceUnitChanged having
-    /// been fired.
+    /// "&lt;unit&gt;" is replaced with the user's unit symbol on enable and when the unit changes.
     /// </summary>
     public string m_labelFormat = "{0:f1}<unit>";
     string m_labelFormatUnit;
@@ -95,6 +93,7 @@ public class MouseOverDepth : MouseTool
     void OnEnable()
     {
         EventManager.instance.register<UnitUtil.DistanceUnit>("OnDistanceUnitChanged", OnDistanceUnitChanged);
+        OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
     }
 
     void OnDisable()

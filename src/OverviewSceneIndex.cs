@@ -223,11 +223,11 @@ public class OverviewSceneIndex : MonoBehaviour
 
                 float currentDepthMeter = 0.0f;
 
-                // For OverrideValue markers the name holds the depth in hundredths, e.g. a marker
-                // named 1250 gives 12.5; a non-numeric name makes int.Parse throw.
+                // For OverrideValue markers the name holds the depth in hundredths of a metre, e.g. a
+                // marker named 1250 gives 12.5 m; a non-numeric name makes int.Parse throw.
                 if (marker.tag == "OverrideValue")
                 {
-                    currentDepthMeter = int.Parse(marker.name) * 0.01f;
+                    currentDepthMeter = UnitUtil.ConvertUnit(globalUnit, localUnit, int.Parse(marker.name) * 0.01f, -1);
                 }
                 else //OceanReader
                 {

@@ -541,6 +541,7 @@ public class PerspectiveCameraController : MonoBehaviour
 
         // Turns around the pivot, so the focused spot stays put while the heading changes.
         m_cameraTargetTransform.RotateAround(m_rotationPivot, Vector3.up, ang);
+        m_absoluteYrot += ang;
         m_rotationPivot = findRotationPivot(m_rotationPivot, m_cameraTargetTransform.position, m_cameraTargetTransform.forward);
     }   
 }

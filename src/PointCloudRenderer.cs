@@ -40,6 +40,7 @@ public class PointCloudRenderer : MonoBehaviour {
         // The first row is the origin, so the cloud is centred near zero and float precision is
         // kept for large coordinates.
         m_startOffset = new Vector3( xPos, yPos, zPos );
+        m_points = new ParticleSystem.Particle[m_pointsCount];
         for( int j = 0; j < positions.Length; j += ( 5 * skip ) ) {
             xPos = 0f;
             yPos = 0f;
@@ -57,6 +58,7 @@ public class PointCloudRenderer : MonoBehaviour {
             // row is dropped.
             if( currentPointsCount < m_pointsCount ) {
                 vertices[j / ( 5 * skip )] = new Vector3( xPos, yPos, zPos ) - m_startOffset;
+                m_points[currentPointsCount].position = vertices[currentPointsCount];
             }
         }
         indices = new int[vertices.Length];
@@ -82,8 +84,7 @@ public class PointCloudRenderer : MonoBehaviour {
     }
 
     public void update() {
-        // m_pointsCount comes from _loadData, which never fills m_points, so the two sizes can
-        // differ and indexing can go out of range.
+        // _loadData fills m_points with one particle per sampled row, so both sizes match.
         for( int i = 0; i < m_pointsCount; i++ ){
             Vector3 temp = m_points[i].position;
             // Y is overwritten with X and the green channel is set from it.

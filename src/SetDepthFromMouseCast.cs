@@ -24,6 +24,7 @@ public class SetDepthFromMouseCast : MonoBehaviour {
 
 	void OnEnable() {
 		EventManager.instance.register<UnitUtil.DistanceUnit>("OnDistanceUnitChanged", OnDistanceUnitChanged);
+		OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
 	}
 
 	void OnDisable() {
@@ -31,8 +32,6 @@ public class SetDepthFromMouseCast : MonoBehaviour {
 	}
 
 	void OnDistanceUnitChanged(UnitUtil.DistanceUnit unit) {
-		// Until the unit event fires, m_labelFormatUnit is null and string.Format in Update would
-		// throw.
 		m_labelFormatUnit = m_labelFormat.Replace("<unit>", unit.UnitSymbol);
 	}
 

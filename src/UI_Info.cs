@@ -164,8 +164,7 @@
          // Depth is rounded up to a whole number, so 12.1 becomes 13 and a site is never shown
          // shallower than it is.
          int depth = Mathf.CeilToInt(UnitUtil.ConvertUnit(toUnit, fromUnit, reefElement.reefInfo.maxTourDepth));
-         // The suffix is always " ft", whatever unit the conversion produced.
-         m_maxTourDepthText.text = depth + " ft";       
+         m_maxTourDepthText.text = depth + " " + fromUnit.UnitSymbol;       
 
          GeoUtil.LatLon_DegMinSec latLon_DegMinSec = new GeoUtil.LatLon_DegMinSec(reefElement.gpsPosition.x, (double)reefElement.gpsPosition.y , 0);
          string _latSign    = latLon_DegMinSec.m_lat_sign ? "N" : "S";

@@ -116,7 +116,8 @@
          }
          else if (appState == AppInfo.AppState.REGION && m_currentIntroductionState!=null && m_currentIntroductionState.flag == IntroductionState.Flags.OVERVIEW_END)
          {
-             changeIntroductionState(IntroductionState.Flags.END);
+             // Back on the map after the overview tour, the region map tour follows (its skip ends at END).
+             changeIntroductionState(IntroductionState.Flags.REEFLIST_FUNCTIONALITY);
          }
          else if (appState == AppInfo.AppState.REGION && m_currentIntroductionState!=null && (m_currentIntroductionState.flag == IntroductionState.Flags.OVERVIEW_BEGIN || m_currentIntroductionState.flag == IntroductionState.Flags.OVERVIEW_NAVIGATION || m_currentIntroductionState.flag==IntroductionState.Flags.OVERVIEW_SHADER || m_currentIntroductionState.flag==IntroductionState.Flags.OVERVIEW_DIVE_MODE))
          {
@@ -127,11 +128,13 @@
      private void OnEnable()
      {
          EventManager.instance.register<AppInfo.AppState>("onSceneLoaded", onSceneLoaded);
+         EventManager.instance.register<bool>("OnToggleDivemode", onToggleDivemode);
      }
 
      private void OnDisable()
      {
          EventManager.instance.unregister<AppInfo.AppState>("onSceneLoaded", onSceneLoaded);
+         EventManager.instance.unregister<bool>("OnToggleDivemode", onToggleDivemode);
      }
 
      private void onToggleDivemode(bool isDivemodeOn)

@@ -127,7 +127,9 @@ public class UI_LoginScreen : MonoBehaviour {
 
         if (m_doLogoutOnStart) {
             m_doLogoutOnStart = false;
-            this.logout();
+            // With no stored user (e.g. the preview) there is nobody to log out.
+            if (m_user == null) applyHasToLoginBehaviour();
+            else this.logout();
         }
         else if (m_user != null) {
 

@@ -250,7 +250,8 @@ public class UI_ReeflistController : MonoBehaviour
             // makes the ratio positive. Example: 5 elements at 70 with one at 140 end at y = -420;
             // adding the last height gives -350, so the bar is 140/350 = 0.4 of the background,
             // capped at the full height.
-            m_scrollbar_bar.sizeDelta = new Vector2(m_scrollbar_bar.sizeDelta.x, Mathf.Min(-m_heighlightedElementHeight / m_filteredListPixelLength * m_scrollbar_background.rect.height, m_scrollbar_background.rect.height));
+            // One element has nothing to scroll (length 0): the divisor is capped so the bar fills the track.
+            m_scrollbar_bar.sizeDelta = new Vector2(m_scrollbar_bar.sizeDelta.x, Mathf.Min(-m_heighlightedElementHeight / Mathf.Min(m_filteredListPixelLength, -m_heighlightedElementHeight) * m_scrollbar_background.rect.height, m_scrollbar_background.rect.height));
         }
         else
         {
@@ -613,7 +614,7 @@ public class UI_ReeflistController : MonoBehaviour
 			// The start offset of 70 * initialHighlighted_idx is subtracted again so the length
 			// measures only the stacked element heights, as in the filtered-list version above.
 			m_filteredListPixelLength = currentWorldPos_y + m_reefElementsReferenceList[m_reefElementsReferenceList.Count - 1].rectTransform.rect.height - m_reefElementHeight * initialHighlighted_idx;
-			m_scrollbar_bar.sizeDelta = new Vector2 (m_scrollbar_bar.sizeDelta.x, Mathf.Min (-m_heighlightedElementHeight / m_filteredListPixelLength * m_scrollbar_background.rect.height, m_scrollbar_background.rect.height));
+			m_scrollbar_bar.sizeDelta = new Vector2 (m_scrollbar_bar.sizeDelta.x, Mathf.Min (-m_heighlightedElementHeight / Mathf.Min (m_filteredListPixelLength, -m_heighlightedElementHeight) * m_scrollbar_background.rect.height, m_scrollbar_background.rect.height));
 
 			// The lookup maps each element back to its list position. Both lists start identical
 			// because no filter is applied yet.

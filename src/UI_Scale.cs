@@ -41,7 +41,7 @@ public class UI_Scale : MonoBehaviour
             UnitUtil.DistanceUnit userDistanceUnit = AppSettings.instance.Localization.UserDistanceUnit;
             // Half the orthographic height in meters divided by 1.97, converted to the user's unit
             // and shown with one decimal place.
-            float userDistanceConv = UnitUtil.ConvertUnit(UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter), userDistanceUnit, (MainCameraManager.instance.mainCameraTopDown.orthographicSize/1.97f));
+            float userDistanceConv = UnitUtil.ConvertUnit(UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter), userDistanceUnit, (MainCameraManager.instance.mainCameraTopDown.orthographicSize/1.97f), 1);
             m_text.text = string.Format("{0:N1}", userDistanceConv) + " " + userDistanceUnit.UnitSymbol;
         }
     }

@@ -229,6 +229,7 @@ public class WaterLook : MonoBehaviour {
             // condition, which is worked out again in each; the temporary texture is released
             // there.
             m_postProcessRenderTexture = RenderTexture.GetTemporary(Screen.width, Screen.height, 24);
+            if(m_postProcessRenderTexture2 == null) m_postProcessRenderTexture2 = new RenderTexture(Screen.width, Screen.height, 0);
             m_prevCamRT = m_thisCam.targetTexture;
             m_thisCam.targetTexture = m_postProcessRenderTexture;
         }

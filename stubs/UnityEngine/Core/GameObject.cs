@@ -95,12 +95,13 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => (T)(object)InParent(typeof(T)).FirstOrDefault();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => InParent(typeof(T), includeInactive).Cast<T>().ToArray();
 
+        // Unity's documented rule: the object called on is always searched; includeInactive decides which children are.
         IEnumerable<Component> InChildren(Type type, bool includeInactive)
         {
-            if (!includeInactive && !activeInHierarchy) yield break;
             foreach (var c in GetComponents(type)) yield return c;
             foreach (Transform child in m_transform.m_children.ToArray())
-                foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
+                if (includeInactive || child.gameObject.activeSelf)
+                    foreach (var c in child.gameObject.InChildren(type, includeInactive)) yield return c;
         }
         IEnumerable<Component> InParent(Type type, bool includeInactive = false)
         {
