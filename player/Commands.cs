@@ -160,8 +160,8 @@ namespace Player
             return null;
         }
 
-        // A button's or toggle's own label is shown on its line.
-        static bool IsCaption(Text t) => t.transform.parent != null && (t.transform.parent.GetComponent<Button>() != null || t.transform.parent.GetComponent<Toggle>() != null);
+        // A button's, toggle's or dropdown's own label is shown on its line.
+        static bool IsCaption(Text t) => t.transform.parent is Transform p && (p.GetComponent<Button>() != null || p.GetComponent<Toggle>() != null || p.GetComponent<Dropdown>() != null);
         static string Caption(GameObject go)
         {
             foreach (Transform child in go.transform)
