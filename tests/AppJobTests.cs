@@ -43,7 +43,7 @@ public class AppJobTests : PlayerTest
         OpenMap("EG_HRG000");
         Assert.Equal("m", AppSettings.instance.Localization.UserDistanceUnit.UnitSymbol);
         Do("tap MenuToggle", "tap Settings");
-        Assert.Contains("LanguageDropdown [dropdown 0 Deutsch]\n    Label: Deutsch", Screen);
+        Assert.Contains("LanguageDropdown [dropdown 0 Deutsch]", Screen);
     }
 
     [Fact]

@@ -207,13 +207,14 @@ public class RegionMapJobTests : PlayerTest
         OpenFloridaMap(null);
         Do("tap Load(Clone)");
         Assert.True(WaitFor(() => SceneName == "ReefScene" && Screen.Contains("This is the 3D view")));
+        Assert.True(WaitFor(() => SceneInitializer.instance.isSceneInitialized));
         foreach (string next in new[] { "Drag to turn", "Switch between water" })
         {
             Do("tap OK");
             Assert.True(WaitFor(() => Screen.Contains(next)));
         }
         Do("tap Skip");
-        Assert.Contains("Go back to the map", Screen);
+        Assert.True(WaitFor(() => Screen.Contains("Go back to the map")));
         Do("tap BackButton");
         Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene" && Screen.Contains("Drag the list")));
         Do("drag Reeflist/FL_KEYS001_title 0 90");
