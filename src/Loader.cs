@@ -1138,7 +1138,7 @@ public static class Loader
                     // A picture that fails to load is skipped, so the rest still get thumbnails.
                     if (progressCallback != null)
                         progressCallback(currPictureIdx+1, correspondingPicturePaths.Count);
-                    if (++currPictureIdx < correspondingPicturePaths.Count)
+                    if (++currPictureIdx < correspondingPicturePaths.Count && !cancelAllDownloads_helper.cancelAllDownloads)
                         createThumbnailsRecursivelyOneAfterAnother(cancelAllDownloads_helper, correspondingPicturePaths, saveThumbnailPaths, currPictureIdx, allThumbnailsCreatedCallback, progressCallback);
                     else
                         allThumbnailsCreatedCallback();
