@@ -387,10 +387,10 @@ namespace Player
             return otherApps;
         }
 
-        /// <summary>The temporary reef-id loader (bottom right).</summary>
+        /// <summary>The temporary reef-id loader (bottom right): a debug entry, switched off as a shipped scene holds it.</summary>
         static void Provisional(Transform ui)
         {
-            var go = Kit.Ui("Provisional", ui).Place(0.82f, 0.01f, 0.99f, 0.07f);
+            var go = Kit.Ui("Provisional", ui, false).Place(0.82f, 0.01f, 0.99f, 0.07f);
             var input = Kit.Input(go.transform, "ReefIdInput", "reef id");
             input.gameObject.Place(0f, 0f, 0.6f, 1f);
             var button = Kit.Button(go.transform, "LoadById", null, null, "load");

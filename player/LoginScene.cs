@@ -61,7 +61,8 @@ namespace Player
             Btn(retryPanel, "RetryButton", login, "retryLoadRegionButtonPressed", "retry").gameObject.Place(0.2f, 0.4f, 0.8f, 0.55f);
             Btn(retryPanel, "SupportButton", login, "contactSupportByEmail", "login_support").gameObject.Place(0.2f, 0.15f, 0.8f, 0.3f);
 
-            Btn(canvas, "PreviewButton", login, "loadPreviewScene", "login_preview").gameObject.Place(0.82f, 0.03f, 0.98f, 0.11f);
+            // The preview (debug) scene's button: in the scene, switched off as a shipped scene holds it.
+            Btn(canvas, "PreviewButton", login, "loadPreviewScene", "login_preview").gameObject.Place(0.82f, 0.03f, 0.98f, 0.11f).SetActive(false);
             var loadingPanel = Kit.Image(canvas, "LoadingPanel", false).gameObject;
             Loc(loadingPanel.transform, "Text", "loading");
 

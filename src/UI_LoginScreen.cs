@@ -127,9 +127,7 @@ public class UI_LoginScreen : MonoBehaviour {
 
         if (m_doLogoutOnStart) {
             m_doLogoutOnStart = false;
-            // With no stored user (e.g. the preview) there is nobody to log out.
-            if (m_user == null) applyHasToLoginBehaviour();
-            else this.logout();
+            this.logout();
         }
         else if (m_user != null) {
 

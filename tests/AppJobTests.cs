@@ -13,7 +13,8 @@ public class AppJobTests : PlayerTest
     void OpenMap(string region)
     {
         Started();
-        Do("tap PreviewButton", "wait 0.5", "tap Region_" + region);
+        OpenPreview();
+        Do("tap Region_" + region);
         Assert.True(WaitFor(() => SceneName == region + "_LoaderScene" && Screen.Contains("Count: [")));
         Do("tap Skip");
     }
@@ -89,7 +90,8 @@ public class AppJobTests : PlayerTest
     public void ReefThatCannotBeLoadedShowsAPopupAndEscapeOpensTheExitPopupWhoseYesQuits()
     {
         Restart(serve: false);
-        Do("tap PreviewButton", "wait 0.5", "tap Reef_EG_HRG001");
+        OpenPreview();
+        Do("tap Reef_EG_HRG001");
         Assert.True(WaitFor(() => Screen.Contains("The reef could not be loaded."), 20f));
         Assert.Equal("preview", SceneName);
         Do("tap OkButton", "key Escape");
@@ -153,13 +155,16 @@ public class AppJobTests : PlayerTest
     public void PreviewAsksAnOutdatedAppToUpdateAndLoadsAFixedReef()
     {
         Started();
-        Do("tap PreviewButton", "wait 0.5");
+        OpenPreview();
         Player.Kit.Set(AppInitializer.instance, "m_assetBundleVersion", "000");
         Do("tap Reef_FL_KEYS001");
         Assert.Contains("A new version of the app is available.", Screen);
         Do("tap UpdateButton");
         Assert.Equal(new[] { AppInitializer.instance.thisAppUrlAndroid }, Application.OpenedURLs);
         Assert.DoesNotContain("UpdateButton", Screen);
+        Do("tap BackButton", "wait 1");
+        Assert.Equal("login", SceneName);
+        OpenPreview();
 
         Player.Kit.Set(AppInitializer.instance, "m_assetBundleVersion", Player.AppWide.BundleVersion);
         Do("tap StaticReef_FL_KEYS002");

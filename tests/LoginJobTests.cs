@@ -48,14 +48,12 @@ public class LoginJobTests : PlayerTest
     }
 
     [Fact]
-    public void SupportMailAndPreviewAreOpenWithoutLogin()
+    public void SupportMailIsOpenWithoutLoginAndThePreviewButtonIsSwitchedOff()
     {
         WaitFor(() => AppInitializer.instance.IsInitialized);
         Do("tap SupportButton");
         Assert.StartsWith("mailto:support@", Assert.Single(Application.OpenedURLs));
         Do("tap PreviewButton", "wait 1");
-        Assert.Equal("preview", SceneName);
-        Do("tap BackButton", "wait 1");
         Assert.Equal("login", SceneName);
     }
 

@@ -180,7 +180,8 @@ public class OverviewFeatureTests : PlayerTest
     public void BackReturnsToThePreviewOrTheRegionSceneTheReefWasOpenedFrom()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        Do("tap PreviewButton", "wait 0.5", "tap Reef_FL_KEYS001");
+        OpenPreview();
+        Do("tap Reef_FL_KEYS001");
         Assert.True(WaitFor(() => SceneName == "ReefScene" && SceneInitializer.instance.isSceneInitialized));
         Do("tap BackButton");
         Assert.True(WaitFor(() => SceneName == "preview"));

@@ -69,13 +69,6 @@ public class OverviewTests : PlayerTest
         Assert.Contains("DivesiteName: Coral Garden", Screen);
     }
 
-    [Fact]
-    public void AReefTheServerLacksAbortsToTheRegionMapWithThePopup()
-    {
-        OpenReef("FL_KEYS999");
-        Assert.True(WaitFor(() => SceneManager.GetActiveScene().name == "LoaderScene" && Screen.Contains("The reef could not be loaded.")));
-    }
-
     [Theory]
     [InlineData(Localization.DistanceUnitType.Meter, "d001 14m", "d002 5m", "950 9.5m")]
     [InlineData(Localization.DistanceUnitType.Foot, "d001 46ft", "d002 16ft", "950 31.15ft")]

@@ -20,6 +20,8 @@ public abstract class PlayerTest : IDisposable
     protected void Do(params string[] lines) { foreach (var line in lines) m_commands.Run(line); }
     protected static bool WaitFor(Func<bool> condition, float seconds = 10f) => Engine.RunUntil(condition, seconds);
     protected bool Logged(string start) => Log.Exists(l => l.StartsWith(start));
+    /// <summary>The preview (debug) scene, whose button the login scene holds switched off: a test opens it directly.</summary>
+    protected static void OpenPreview() { Engine.LoadScene(Array.IndexOf(Player.Scenes.Names, "preview")); Engine.RunSeconds(0.5f); }
 
     public void Dispose()
     {

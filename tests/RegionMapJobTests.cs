@@ -15,7 +15,8 @@ public class RegionMapJobTests : PlayerTest
     void OpenFloridaMap(string tutorialButton = "Skip")
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        Do("tap PreviewButton", "wait 0.5", "tap Region_FL_KEYS000");
+        OpenPreview();
+        Do("tap Region_FL_KEYS000");
         Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene" && Screen.Contains("Count: [3]")));
         if (tutorialButton != null) Do("tap " + tutorialButton);
         Assert.True(WaitFor(Settled));
@@ -133,13 +134,13 @@ public class RegionMapJobTests : PlayerTest
     }
 
     [Fact]
-    public void UnregisterWithoutAStoredUserGoesToTheLoginPanel()
+    public void ReefIdLoaderIsSwitchedOffAndAnUnknownIdComesBackToTheMap()
     {
-        OpenFloridaMap();
-        Do("tap MenuToggle", "tap UnregisterDevice");
-        Assert.True(WaitFor(() => SceneName == "login" && Screen.Contains("LoginButton")));
-        Assert.DoesNotContain("Loading", Screen);
-        Assert.False(Logged("Exception"));
+        StoreUserAndOpenRegionList();
+        Assert.DoesNotContain("ReefIdInput", Screen);
+        GameObject.Find("UI").transform.Find("Provisional").gameObject.SetActive(true); // a debug entry: the test switches it on
+        Do("type ReefIdInput FL_KEYS999", "tap LoadById");
+        Assert.True(WaitFor(() => SceneName == "LoaderScene" && Screen.Contains("The reef could not be loaded."), 15f));
     }
 
     [Fact]

@@ -10,7 +10,8 @@ public class RegionMapTests : PlayerTest
     void OpenFloridaMap()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        Do("tap PreviewButton", "wait 0.5", "tap Region_FL_KEYS000");
+        OpenPreview();
+        Do("tap Region_FL_KEYS000");
         Assert.True(WaitFor(() => SceneName == "FL_KEYS000_LoaderScene" && Screen.Contains("Count: [3]")));
         Do("tap Skip");
     }
