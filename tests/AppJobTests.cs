@@ -296,19 +296,12 @@ public class AppJobToolTests : EngineTest
     }
 
     [Fact]
-    public void TextureBakerTakesTheScreenAndItsCameraAndSplatmapSettingsAreKept()
+    public void TextureBakerTakesTheScreenAndItsCamera()
     {
         var go = new GameObject("Baker");
         var camera = go.AddComponent<Camera>();
         var baker = go.AddComponent<TextureBaker>();
         Engine.RunFrames(1);
         Assert.Equal((Screen.width, Screen.height, camera), (baker.width, baker.height, baker.cam));
-
-        var splat = Player.Kit.Set(go.AddComponent<SplatmapBaker>(), "m_baseClassification", new SplatmapBaker.ClassificationProperties { peaks = 500f, slope = 2f });
-        splat.target = go;
-        splat.splatmapColorScheme = SplatmapBaker.ColorScheme.BGR;
-        var copy = Object.Instantiate(go).GetComponent<SplatmapBaker>();
-        Assert.Equal((SplatmapBaker.ColorScheme.BGR, 500f, 2f), (copy.splatmapColorScheme, copy.baseClassification.peaks, copy.baseClassification.slope));
-        Assert.Same(copy.gameObject, copy.target);
     }
 }

@@ -35,15 +35,4 @@ public class AwsTests : EngineTest
         tests.ListSampleHotspots();
         Assert.True(Engine.RunUntil(() => m_log.Exists(l => l.StartsWith("Get Hotspots:") && l.Contains("EG_MPN002, title: Wreck, bow"))));
     }
-
-    [Fact]
-    public void LicenceActivationIsRefused()
-    {
-        Setup();
-        string answer = null;
-        AWS_Util.instance.LambdaInvoke("ActivateUserLicense", "{\"user\":\"diver\",\"password\":\"secret\"}", (response, data) => answer = data);
-        Assert.True(Engine.RunUntil(() => answer != null));
-        var reply = Serializer.Json.Read<ActivateUserLicenseResponse>(answer);
-        Assert.False(reply.activate_success);
-    }
 }

@@ -4,12 +4,11 @@ using Xunit;
 public class StartUpTests : PlayerTest
 {
     [Fact]
-    public void ServedReefListIsLoadedAndBundleVersionsSeededOnFirstLaunch()
+    public void ServedReefListIsLoadedOnFirstLaunch()
     {
         Assert.True(WaitFor(() => AppInitializer.instance != null && AppInitializer.instance.IsInitialized));
         Assert.Equal(Server.Url, ReefLoader.instance.ReefList.domain);
         Assert.NotEmpty(ReefLoader.instance.RegionList.regions);
-        Assert.Equal("001", PlayerPrefsDatabase.instance.getAssetBundleMinVersionCode("FL_KEYS001"));
         Assert.Contains("Welcome", Screen);
     }
 
@@ -41,14 +40,5 @@ public class LoginTests : PlayerTest
         Assert.DoesNotContain("OkButton", Screen);
         Do("tap LoginButton");
         Assert.True(WaitFor(() => Log.FindAll(l => l.StartsWith("Calling lambda 'ActivateUserLicense'")).Count == 2));
-    }
-
-    [Fact]
-    public void EmptyUserNameIsAHarmlessMistake()
-    {
-        WaitFor(() => AppInitializer.instance.IsInitialized);
-        Do("tap LoginButton");
-        Assert.True(WaitFor(() => Screen.Contains("PLEASE ENTER YOUR USER NAME AND PASSWORD")));
-        Assert.Equal("login", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 }

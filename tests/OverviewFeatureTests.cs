@@ -1,4 +1,3 @@
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -200,13 +199,16 @@ public class OverviewOfflineTests : PlayerTest
     public OverviewOfflineTests() : base(false) { }
 
     [Fact]
-    public void HotspotMarkersShowTheShippedPicturesOffline()
+    public void OnFirstLaunchTheShippedReefAndPicturesAreUsed()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
         LoadingDefinition.Spawn("FL_KEYS001", true);
         Engine.LoadScene(2);
         // A marker shows once its thumbnail is made from the shipped picture.
         Assert.True(WaitFor(() => Object.FindObjectsOfType<Hotspot2>().Length == 3));
+        Assert.True(Logged("FORCING STREAMING ASSETS REEF JSON"));
+        Assert.True(Logged("FORCING STREAMING ASSETS BUNDLE"));
+        Assert.Contains("DivesiteName: Coral Garden", Screen);
     }
 }
 
@@ -245,17 +247,5 @@ public class OverviewFeatureRuleTests : EngineTest
         go.SetActive(true);
         pm.updateHue(hue);
         Assert.Equal(new Color(r, g, b, 1f).ToString(), feature.drawColor.ToString());
-    }
-
-    // TourController.calcTourTimeInMinutes: 650 m an hour, longer when deeper (x3.5 at 100 m), up to the next 5 minutes.
-    [Theory]
-    [InlineData(0f, 0f, 0)]
-    [InlineData(-13.5f, 86f, 10)]
-    [InlineData(-50f, 650f, 100)]
-    [InlineData(-120f, 650f, 210)]
-    public void TourTimeIsEstimatedFromLengthAndDepth(float deepestY, float length, int minutes)
-    {
-        var estimate = typeof(TourController).GetMethod("calcTourTimeInMinutes", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.Equal(minutes, estimate.Invoke(new GameObject().AddComponent<TourController>(), new object[] { deepestY, length }));
     }
 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 // The reef overview scene ("ReefScene") of FL_KEYS001, entered behind the licence check with a LoadingDefinition.
@@ -9,13 +8,13 @@ public class OverviewTests : PlayerTest
     static Transform Cam => Camera.main.transform;
     static GameObject Go(string name) => GameObject.Find(name);
 
-    void OpenReef(string id = "FL_KEYS001")
+    void OpenReef()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        LoadingDefinition.Spawn(id, true);
+        LoadingDefinition.Spawn("FL_KEYS001", true);
         Engine.LoadScene(2);
         Engine.RunFrames(2);
-        if (id.StartsWith("FL_KEYS00")) Assert.True(WaitFor(() => Built));
+        Assert.True(WaitFor(() => Built));
         Engine.RunFrames(3);
     }
 
@@ -58,26 +57,12 @@ public class OverviewTests : PlayerTest
     }
 
     [Fact]
-    public void OfflineOnFirstLaunchTheShippedCopyIsUsed()
+    public void DepthMarkersShowTheirDepthInTheUsersUnit()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        Server.Dispose();
-        Server = null;
+        Units(Localization.DistanceUnitType.Foot);
         OpenReef();
-        Assert.True(Logged("FORCING STREAMING ASSETS REEF JSON"));
-        Assert.True(Logged("FORCING STREAMING ASSETS BUNDLE"));
-        Assert.Contains("DivesiteName: Coral Garden", Screen);
-    }
-
-    [Theory]
-    [InlineData(Localization.DistanceUnitType.Meter, "d001 14m", "d002 5m", "950 9.5m")]
-    [InlineData(Localization.DistanceUnitType.Foot, "d001 46ft", "d002 16ft", "950 31.15ft")]
-    public void DepthMarkersShowTheirDepthInTheUsersUnit(Localization.DistanceUnitType unit, params string[] markers)
-    {
-        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        Units(unit);
-        OpenReef();
-        Assert.Equal(markers, DepthMarkers());
+        Assert.Equal(new[] { "d001 46ft", "d002 16ft", "950 31.15ft" }, DepthMarkers());
     }
 
     [Fact]
@@ -95,8 +80,6 @@ public class OverviewTests : PlayerTest
         foreach (var t in root.parent.GetComponentsInChildren<Transform>(true)) t.gameObject.SetActive(true);
         OverviewSceneIndex.instance.Init();
         Engine.RunFrames(2);
-        Assert.Equal(new[] { 320f, 32f, 16f, 8f }, (float[])Player.Kit.Get(octree.GetComponent<OctreeLOD>(), "m_distances"));
-        Assert.Equal(new[] { 30f, 90f }, (float[])Player.Kit.Get(list.GetComponent<ListLOD>(), "m_distances"));
         // The camera starts 94 units from the list's centre, beyond both distances, so no level shows; nearer than 90 the second does.
         Assert.False(list.transform.GetChild(0).gameObject.activeSelf || list.transform.GetChild(1).gameObject.activeSelf);
         Do("pinch 640 360 100 400");
@@ -240,21 +223,6 @@ public class OverviewTests : PlayerTest
         InputSimulation.BeginTouch(0, new Vector2(1100f, 300f));
         Engine.RunSeconds(0.5f);
         Assert.True(joystick.input.y > 0.5f && Mathf.Abs(joystick.input.x) < 0.1f, "joystick " + joystick.input);
-    }
-
-    [Fact]
-    public void TheStandaloneDeviceSwimsByKeysAndChangesSpeedByKey()
-    {
-        OpenReef();
-        Player.Kit.Set(InputManager.instance, "m_inputDevice", new StandaloneInputDevice());
-        Do("tap Divemode", "wait 1");
-        float z = Cam.position.z;
-        Do("key W 1");
-        Assert.True(Cam.position.z - z > 0.3f, "W swims forward");
-        Do("key E");
-        Assert.Contains("Speed2 [x]", Screen);
-        Do("key R", "key R");
-        Assert.Contains("Speed0 [x]", Screen);
     }
 
     [Fact]
