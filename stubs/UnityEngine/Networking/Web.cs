@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: WWW and Ping, on a real background request (HttpClient for http(s), the disk for file://).
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -173,20 +172,20 @@ namespace UnityEngine
     public sealed class Ping
     {
         volatile int m_time = -1;
+        volatile bool m_done;
         public Ping(string address)
         {
             if (!IPAddress.TryParse(address, out var a) && IPEndPoint.TryParse(address, out var ep)) a = ep.Address;
             if (a == null || !IPAddress.IsLoopback(a)) return;
             Task.Run(() =>
             {
-                var clock = Stopwatch.StartNew();
-                long ms;
-                try { var r = new System.Net.NetworkInformation.Ping().Send(a, 1000); ms = r.Status == System.Net.NetworkInformation.IPStatus.Success ? r.RoundtripTime : clock.ElapsedMilliseconds; }
-                catch (Exception) { ms = clock.ElapsedMilliseconds; }
-                m_time = (int)ms;
+                // The time stays -1 unless the answer came back.
+                try { var r = new System.Net.NetworkInformation.Ping().Send(a, 1000); if (r.Status == System.Net.NetworkInformation.IPStatus.Success) m_time = (int)r.RoundtripTime; }
+                catch (Exception) { }
+                m_done = true;
             });
         }
-        public bool isDone => m_time >= 0;
+        public bool isDone => m_done;
         public int time => m_time;
     }
 }
