@@ -19,7 +19,7 @@ public class MouseOverDepth : MouseTool
     public Text m_label;
     public Transform m_cursorObject;
     /// <summary>
-    /// "&lt;unit&gt;" is replaced with the user's unit symbol on enable and when the unit changes.
+    /// "&lt;unit&gt;" is replaced with the user's unit symbol on enable (once the unit is set) and when the unit changes.
     /// </summary>
     public string m_labelFormat = "{0:f1}<unit>";
     string m_labelFormatUnit;
@@ -93,7 +93,7 @@ public class MouseOverDepth : MouseTool
     void OnEnable()
     {
         EventManager.instance.register<UnitUtil.DistanceUnit>("OnDistanceUnitChanged", OnDistanceUnitChanged);
-        OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
+        if (AppSettings.instance.Localization.UserDistanceUnit != null) OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
     }
 
     void OnDisable()

@@ -87,8 +87,7 @@ public class PointCloudRenderer : MonoBehaviour {
         // _loadData fills m_points with one particle per sampled row, so both sizes match.
         for( int i = 0; i < m_pointsCount; i++ ){
             Vector3 temp = m_points[i].position;
-            // Y is overwritten with X and the green channel is set from it.
-            temp.y = temp.x;
+            // The green channel is set from the height.
             m_points[i].position = temp;
             Color tempC = m_points[i].color;
             tempC.g = temp.y;

@@ -24,7 +24,7 @@ public class SetDepthFromMouseCast : MonoBehaviour {
 
 	void OnEnable() {
 		EventManager.instance.register<UnitUtil.DistanceUnit>("OnDistanceUnitChanged", OnDistanceUnitChanged);
-		OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
+		if (AppSettings.instance.Localization.UserDistanceUnit != null) OnDistanceUnitChanged(AppSettings.instance.Localization.UserDistanceUnit);
 	}
 
 	void OnDisable() {

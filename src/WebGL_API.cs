@@ -47,9 +47,7 @@ public class WebGL_API : MonoBehaviour
     System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(url, @"([A-Z]{2})_([A-Z]{3,4}\d{3})");
     if (m.Success)
     {
-      // Group 1 holds only the two-letter prefix, and that prefix is what gets spawned as the reef
-      // id.
-      string reefId = m.Groups[1].Value;
+      string reefId = m.Groups[0].Value;
 
       Debug.Log("Found Reef Id (" + reefId + ") in URL (" + url + ")");
 
