@@ -15,7 +15,7 @@ namespace Player
     public sealed class Commands
     {
         public const string Help = "tap <object|x y>, drag <object|x y> <dx> <dy>, drag2 <object|x y> <dx> <dy>, pinch <object|x y> <from> <to>, " +
-            "point <x> <y>, type <field> <text>, choose <dropdown> <index>, key <KeyCode> [seconds], scroll <dy>, wait <seconds>, frames <n>, show, quit";
+            "point <x> <y>, type <field> <text>, choose <dropdown> <index>, key <KeyCode> [seconds], scroll <dy>, send <object> <method> [argument], wait <seconds>, frames <n>, show, quit";
         readonly TextWriter m_out;
         public Commands(TextWriter output) { m_out = output; }
 
@@ -84,6 +84,14 @@ namespace Player
                     InputSimulation.Scroll(new Vector2(0f, F(w[1])));
                     Settle();
                     break;
+                case "send":
+                    {
+                        // As the host app's UnitySendMessage: the named object's method gets the rest of the line as its string.
+                        string[] parts = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+                        (GameObject.Find(w[1]) ?? throw new ArgumentException("no active object " + w[1])).SendMessage(w[2], parts.Length > 3 ? parts[3] : "");
+                        Settle();
+                        break;
+                    }
                 case "wait": Engine.RunSeconds(F(w[1])); break;
                 case "frames": Engine.RunFrames(int.Parse(w[1])); break;
                 case "show": m_out.Write(Show()); break;

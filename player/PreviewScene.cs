@@ -39,6 +39,16 @@ namespace Player
                 element.gameObject.Place(0.68f, y, 0.98f, y + 0.07f);
                 element.onClick.AddPersistentListener(element.gameObject.Add<ReefElement_Static>(("m_reefID", id)), "loadReef");
             }
+
+            // The user-hotspot test panel (AWS_Tests): a sample hotspot on a reef of the content with a placeholder photo,
+            // its three buttons and the image that shows the photo fetched back.
+            var panel = Kit.Ui("AWS_Tests", canvas).Place(0.35f, 0.02f, 0.98f, 0.28f);
+            var tests = panel.Add<AWS_Tests>(("m_image", Kit.Image(panel.transform, "Photo").gameObject.Place(0.78f, 0f, 1f, 1f)),
+                ("m_hotspotPhoto", new Texture2D(8, 6) { name = "SamplePhoto" }),
+                ("m_sampleHotspot", JsonUtility.FromJson<UserHotspot>("{\"reefId\":\"FL_KEYS001\",\"title\":\"Sample hotspot\",\"description\":\"Coral head by the mooring line\"}")));
+            string[] calls = { "PushSampleHotspot", "GetSampleHotspot", "ListSampleHotspots" };
+            for (int i = 0; i < calls.Length; i++)
+                Kit.Button(panel.transform, calls[i], tests, calls[i], calls[i]).gameObject.Place(i * 0.26f, 0.4f, i * 0.26f + 0.24f, 1f);
         }
     }
 }

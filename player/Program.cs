@@ -42,6 +42,8 @@ namespace Player
         {
             Engine.Reset();
             Engine.SetPersistentDataPath(persistentDataPath);
+            // A development build (Unity's build option) when DEVELOPMENT_BUILD=1.
+            Debug.isDebugBuild = Environment.GetEnvironmentVariable("DEVELOPMENT_BUILD") == "1";
             Application.streamingAssetsPath = Path.Combine(Kit.Root, "src", "StreamingAssets");
             Resources.RootPath = Path.Combine(Kit.Root, "src", "Resources");
             ContentServer.Server server = serveContent ? ContentServer.Server.Start(Path.Combine(Kit.Root, "stubs", "content")) : null;

@@ -101,16 +101,16 @@ public class AppJobTests : PlayerTest
     }
 
     [Fact]
-    public void ConnectionIsPingedOnTheRegionMapAndMemoryIsLoggedInADebugBuild()
+    public void ConnectionIsPingedOnTheRegionMapAndMemoryIsLoggedInADevelopmentBuild()
     {
         bool? online = null;
         Action<bool> heard = b => online = b;
-        Debug.isDebugBuild = true;
+        Environment.SetEnvironmentVariable("DEVELOPMENT_BUILD", "1");
         try
         {
             Restart();
             EventManager.instance.register("onIsOnlineNetworkStateUpdated", heard);
-            OpenMap("FL_KEYS000");
+            Do("send iOS_API UnloadReef");
             Assert.True(WaitFor(() => online != null));
             Assert.True(online);
             var monitor = Object.FindObjectOfType<MemoryMonitor>();
@@ -119,7 +119,7 @@ public class AppJobTests : PlayerTest
             Assert.StartsWith(MemorySample.GetHeader(), log);
             Assert.Contains("Log [", log);
         }
-        finally { Debug.isDebugBuild = false; EventManager.instance.unregister("onIsOnlineNetworkStateUpdated", heard); }
+        finally { Environment.SetEnvironmentVariable("DEVELOPMENT_BUILD", null); Debug.isDebugBuild = false; EventManager.instance.unregister("onIsOnlineNetworkStateUpdated", heard); }
     }
 
     [Fact]
@@ -166,46 +166,64 @@ public class AppJobTests : PlayerTest
         Assert.True(InReef("FL_KEYS002"));
     }
 
-    // The host app calls the bridge's methods by name on the iOS_API object (UnitySendMessage).
-    static void Host(string method, string arg = null) => GameObject.Find("iOS_API").SendMessage(method, arg);
     bool InReef(string id) => WaitFor(() => SceneInitializer.instance != null && SceneInitializer.instance.isSceneInitialized && ReefInfo.instance.m_reef.id == id, 20f);
 
     [Fact]
     public void HostAppLoadsAndUnloadsReefsAndSwitchesTheWaterThroughTheIosBridge()
     {
-        Started();
-        Assert.Null(Object.FindObjectOfType<WebGL_API>());
-        Host("LoadReef", "{\"reefId\":\"FL_KEYS001\"}");
+        Do("send iOS_API LoadReef {\"reefId\":\"FL_KEYS001\"}");
         Assert.True(InReef("FL_KEYS001"));
+        Assert.DoesNotContain(Log, l => l.Contains("NullReferenceException"));
         var water = new List<bool>();
         Action<bool> heard = water.Add;
         EventManager.instance.register("OnToggleWater", heard);
-        Host("EnableWater", "false");
-        Host("EnableWater", "maybe");
+        Do("send iOS_API EnableWater false", "send iOS_API EnableWater maybe");
         EventManager.instance.unregister("OnToggleWater", heard);
         Assert.Equal(new[] { false }, water);
-        Host("UnloadReef");
+        Do("send iOS_API UnloadReef");
         Assert.True(WaitFor(() => SceneName == "LoaderScene"));
-        Host("LoadReefById", "FL_KEYS003");
+        Do("send iOS_API LoadReef {\"reefId\":\"FL_KEYS002\"}", "send iOS_API LoadReefById FL_KEYS003");
         Assert.True(InReef("FL_KEYS003"));
+
+        // The obsolete web bridge, switched to read the reef id from the page's address, loads that reef.
+        Assert.Null(Object.FindObjectOfType<WebGL_API>());
+        Application.absoluteURL = "https://example.com/?reef=FL_KEYS002";
+        var web = new GameObject("WebGL_API");
+        web.SetActive(false);
+        web.AddComponent<WebGL_API>().m_loadReefFromUrlParsing = true;
+        web.SetActive(true);
+        Assert.True(InReef("FL_KEYS002"));
     }
 
     [Fact]
     public void ThreeSixtyCaptureByKeysWritesItsImages()
     {
-        Started();
-        Host("LoadReefById", "FL_KEYS001");
+        Do("send iOS_API LoadReefById FL_KEYS001");
         Assert.True(InReef("FL_KEYS001"));
-        Player.Kit.Set(new GameObject("ThreeSixty").AddComponent<ThreeSixtySlider_Renderer>(), "m_maxImageCount", 3);
-        var camera = MainCameraManager.instance.currentMainCameraTransform;
-        Do("key KeypadPlus");
-        camera.position += new Vector3(20f, 5f, 0f);
-        Do("key KeypadPlus", "key KeypadEnter", "frames 20");
+        Do("key KeypadPlus", "drag 640 360 300 0", "key KeypadPlus", "key KeypadEnter");
         string dir = Path.Combine(DataPath, "threesixty", "FL_KEYS001");
-        Assert.True(WaitFor(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == 3));
+        Assert.True(WaitFor(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == 60, 30f));
         var image = new Texture2D(2, 2);
-        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "2.png"))));
+        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "60.png"))));
         Assert.Equal((800, 600), (image.width, image.height));
+    }
+
+    [Fact]
+    public void SampleHotspotIsPushedReadBackWithItsPhotoAndListedFromThePreviewPanel()
+    {
+        Started();
+        Engine.LoadScene(3);
+        Assert.True(WaitFor(() => SceneName == "preview" && AWS_Util.instance.IdentityId != null));
+        Do("tap PushSampleHotspot");
+        Assert.True(WaitFor(() => Logged("Sync Success") && Logged("File uploaded: ")));
+        Do("tap GetSampleHotspot");
+        var image = Player.Commands.Find("AWS_Tests/Photo").GetComponent<UnityEngine.UI.Image>();
+        Assert.True(WaitFor(() => image.sprite != null));
+        Assert.Equal(8, image.sprite.texture.width);
+        Assert.Contains(Log, l => l.Contains("Title: Sample hotspot"));
+        Do("tap ListSampleHotspots");
+        Assert.True(WaitFor(() => Logged("Get Hotspots:")));
+        Assert.True(Logged("Received list of Hotspots (0)"));
     }
 }
 
@@ -261,12 +279,13 @@ public class AppJobToolTests : EngineTest
     {
         var go = Shape("PointCloud", new Mesh());
         var particles = go.AddComponent<ParticleSystem>();
-        string rows = string.Join("\n", Enumerable.Range(0, 1000).Select(i => (500 + i) + ",20,-3,7,1"));
+        string rows = string.Join("\n", Enumerable.Range(0, 1000).Select(i => (500 + i) + "," + (20 + 2 * i) + ",-3,7,1"));
         var cloud = Player.Kit.Set(Player.Kit.Set(go.AddComponent<PointCloudRenderer>(), "m_pointCloud", new TextAsset(rows)), "m_particleSystem", particles);
         cloud.load();
         var mesh = go.GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(MeshTopology.Points, mesh.GetTopology(0));
-        Assert.Equal(Enumerable.Range(0, 10).Select(k => new Vector3(100f * k, 0f, 0f)), mesh.vertices);
+        Assert.Equal(Enumerable.Range(0, 10).Select(k => new Vector3(100f * k, 200f * k, 0f)), mesh.vertices);
+        Assert.Equal(mesh.vertices, ((ParticleSystem.Particle[])Player.Kit.Get(cloud, "m_points")).Select(p => p.position));
         Assert.Equal(10, particles.particleCount);
     }
 
