@@ -48,12 +48,12 @@ public class LoginJobTests : PlayerTest
     }
 
     [Fact]
-    public void SupportMailIsOpenWithoutLoginAndThePreviewButtonIsSwitchedOff()
+    public void SupportMailIsOpenWithoutLoginAndNeitherThePreviewButtonNorTheHostGetsPastIt()
     {
         WaitFor(() => AppInitializer.instance.IsInitialized);
         Do("tap SupportButton");
         Assert.StartsWith("mailto:support@", Assert.Single(Application.OpenedURLs));
-        Do("tap PreviewButton", "wait 1");
+        Do("tap PreviewButton", "send iOS_API UnloadReef", "wait 1");
         Assert.Equal("login", SceneName);
     }
 
