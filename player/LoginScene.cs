@@ -31,8 +31,7 @@ namespace Player
             Btn(requestPanel, "RequestPasswordButton", login, "requestPassword", "request_password_button").gameObject.Place(0.2f, 0.32f, 0.8f, 0.47f);
             Btn(requestPanel, "BackButton", login, "closeRequestPasswordPanel", "back").gameObject.Place(0.2f, 0.1f, 0.8f, 0.22f);
 
-            // Active in the scene, as UI_LoginScreen.Awake finds the bars' texts in it (active objects only); Start hides it.
-            var downloadPanel = Kit.Ui("DownloadAllContentPanel", canvas).Place(0.25f, 0.1f, 0.75f, 0.8f).transform;
+            var downloadPanel = Kit.Ui("DownloadAllContentPanel", canvas, false).Place(0.25f, 0.1f, 0.75f, 0.8f).transform;
             Loc(downloadPanel, "Text", "download_all_title").gameObject.Place(0f, 0.88f, 1f, 1f);
             var start = Kit.Ui("Start", downloadPanel).Place(0f, 0f, 1f, 0.85f).transform;
             Btn(start, "DownloadAllButton", login, "downloadAllContent", "download_all_button").gameObject.Place(0.2f, 0.6f, 0.8f, 0.75f);
