@@ -324,7 +324,7 @@ namespace Player
             return pay;
         }
 
-        /// <summary>Top bar menu and back buttons, the side menu and its panels (settings, other apps, FAQ, terms of use).</summary>
+        /// <summary>Top bar menu and back buttons, the side menu with its panels (settings, other apps, FAQ) and terms of use.</summary>
         static OtherAppsPanel Menu(Transform ui, Transform top)
         {
             var menu = Kit.Ui("Menu", ui).Add<UI_MenuRegionMap>();
@@ -334,7 +334,7 @@ namespace Player
             var side = Kit.Image(menu.transform, "SideMenu", false).gameObject.Place(0f, 0f, 0.25f, 0.92f).transform;
             var group = side.gameObject.Add<ToggleGroup>();
             group.allowSwitchOff = true;
-            GameObject Panel(string name) => Kit.Image(menu.transform, name, false).gameObject.Place(0.26f, 0.08f, 0.74f, 0.9f);
+            GameObject Panel(string name) => Kit.Image(side, name, false).gameObject.Place(1.04f, 0.087f, 2.96f, 0.978f);
             GameObject Item(GameObject go, int row) => go.Place(0.05f, 0.9f - row * 0.11f, 0.95f, 0.99f - row * 0.11f);
             Toggle Tab(string name, string key, string method, int row)
             {
@@ -373,7 +373,7 @@ namespace Player
             Loc(faq.transform, "FAQText", "rm_faq_text").gameObject.Place(0.05f, 0.15f, 0.95f, 0.85f);
             Close(faq, Tab("FAQ", "rm_faq", "toggleFAQPanel", 2));
 
-            var terms = Panel("TermsOfUsePanel");
+            var terms = Kit.Image(menu.transform, "TermsOfUsePanel", false).gameObject.Place(0.26f, 0.08f, 0.74f, 0.9f);
             var tou = terms.Add<TermsOfUse>(("m_text", Kit.Label(terms.transform, "TermsText").gameObject.Place(0.05f, 0.15f, 0.95f, 0.95f)));
             Btn(terms.transform, "Close", tou, "HideTermsOfUse", "close").gameObject.Place(0.35f, 0.02f, 0.65f, 0.1f);
             Item(Btn(side, "TermsOfUse", tou, "ShowTermsOfUse", "rm_terms_of_use").gameObject, 3);
@@ -416,7 +416,8 @@ namespace Player
         }
 
         /// <summary>UI_Introduction (kept across scenes): one child per IntroductionState.Flags step, and the dive-mode intro; the
-        /// text boxes sit above the middle, clear of the list, the info panel and the overview's buttons.</summary>
+        /// text boxes sit above the middle, clear of the list, the info panel and the overview's buttons; the overview tour's sit
+        /// right of the overview menu's links.</summary>
         static void Introduction()
         {
             var canvas = Kit.Canvas("Introduction", 25).transform;
@@ -426,7 +427,8 @@ namespace Player
                 var step = Kit.Ui(flag, canvas, false);
                 if (key != null)
                 {
-                    var box = Kit.Image(step.transform, "Box").gameObject.Place(0.32f, 0.6f, 0.6f, 0.8f).transform;
+                    float x = flag.StartsWith("OVERVIEW") ? 0.67f : 0.32f;
+                    var box = Kit.Image(step.transform, "Box").gameObject.Place(x, 0.6f, x + 0.28f, 0.8f).transform;
                     Loc(box, "Text", key).gameObject.Place(0.02f, 0.45f, 0.98f, 0.98f);
                     for (int i = 0; i < buttons.Length; i++)
                     {
