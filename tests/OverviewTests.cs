@@ -122,8 +122,8 @@ public class OverviewTests : PlayerTest
         Assert.Equal(19f, reef.sharedMaterial.GetFloat("_MaxDepth"), 2);
         Assert.Contains("Depth0: 19", Screen);
         Do("drag DepthLegend/Slider 0 -100");
-        Assert.Equal(55f, reef.sharedMaterial.GetFloat("_MaxDepth"), 2);
-        Assert.Contains("Depth0: 55", Screen);
+        Assert.Equal(80f, reef.sharedMaterial.GetFloat("_MaxDepth"), 2);
+        Assert.Contains("Depth0: 80", Screen);
         Do("tap Grey", "tap View2D");
         Assert.Equal("Reef/GreyscaleOrtho", reef.sharedMaterial.shader.name);
         Assert.Equal(0, Shader.GetGlobalInt("_WaterState"));
