@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// A tour variant of the depth tooltip. It always uses metres and shows -y as the depth, so y = -8
+/// A tour variant of the depth tooltip. It shows -y as the depth in the user's unit, so y = -8
 /// reads "8.0m".
 /// </summary>
 public class MouseOverTour : MonoBehaviour
@@ -89,9 +89,7 @@ public class MouseOverTour : MonoBehaviour
 
     void onDistanceUnitChanged()
     {
-        const string meter = "m";
-        // The unit event is heard, but the symbol always stays metres.
-        m_labelFormatUnit = m_labelFormat.Replace("<unit>", meter);
+        m_labelFormatUnit = m_labelFormat.Replace("<unit>", AppSettings.instance.Localization.UserDistanceUnit.UnitSymbol);
     }
 
     void Update()
@@ -103,7 +101,7 @@ public class MouseOverTour : MonoBehaviour
         if (Physics.Raycast(ray, out hitInfo, float.MaxValue, layerMask))
         {
             // When the ray misses, the label, its position and the cursor keep their last values.
-            m_label.text = string.Format(m_labelFormatUnit, -hitInfo.point.y);
+            m_label.text = string.Format(m_labelFormatUnit, AppSettings.instance.Localization.UserDistanceUnit.FromSiUnits(-hitInfo.point.y));
 
             m_canvasRect = m_canvas.pixelRect;
             // Anchored position is relative to the canvas centre, so half the pixel size is

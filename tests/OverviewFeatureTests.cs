@@ -110,9 +110,10 @@ public class OverviewFeatureTests : PlayerTest
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
         AppSettings.instance.Localization.UserDistanceUnitType = Localization.DistanceUnitType.Foot;
         OpenReef(false);
-        Do("point 640 300");
-        Assert.Contains("DepthUnderPointer: 45.9 ft", Screen);
-        Assert.Contains("MouseOverDepth: -45.9ft", Screen);
+        Do("tap 640 300");
+        Assert.Contains("DepthUnderPointer: 44.6 ft", Screen);
+        Assert.Contains("MouseOverDepth: -44.6ft", Screen);
+        Assert.Contains("MouseOverTour: 44.6ft", Screen);
         Assert.Contains("DepthLabel(Clone): ▼-45.9", Screen);
         Do("tap View2D", "wait 0.5");
         Assert.Contains("Text: 108.3 ft", Screen);
