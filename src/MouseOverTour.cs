@@ -89,7 +89,8 @@ public class MouseOverTour : MonoBehaviour
 
     void onDistanceUnitChanged()
     {
-        m_labelFormatUnit = m_labelFormat.Replace("<unit>", AppSettings.instance.Localization.UserDistanceUnit.UnitSymbol);
+        // Until the user's unit is set (a reef loaded before start-up ends), the unit event sets the format.
+        if (AppSettings.instance.Localization.UserDistanceUnit != null) m_labelFormatUnit = m_labelFormat.Replace("<unit>", AppSettings.instance.Localization.UserDistanceUnit.UnitSymbol);
     }
 
     void Update()
