@@ -30,7 +30,7 @@ namespace Player
             Towns = new[] { ("Vienna", 48.21f, 16.37f), ("Hurghada", 27.26f, 33.81f), ("Miami", 25.76f, -80.19f) },
         };
 
-        /// <summary>The region scenes by scene name (stubs/content's region bundles); a region without one gets a map around its reefs.</summary>
+        /// <summary>The region scenes by scene name (stubs/content's region bundles).</summary>
         public static readonly Dictionary<string, Map> Regions = new Dictionary<string, Map>
         {
             ["EG_HRG000_LoaderScene"] = new Map
@@ -54,7 +54,7 @@ namespace Player
         static void Build(string regionScene, AssetBundle bundle)
         {
             bool isRegion = regionScene != null;
-            Map map = !isRegion ? World : Regions.TryGetValue(regionScene, out var m) ? m : AroundRegion();
+            Map map = isRegion ? Regions[regionScene] : World;
 
             var refs = Kit.Go("RegionMapReferences").Add<RegionMapReferences>();
             var cam = Camera();
@@ -493,23 +493,6 @@ namespace Player
             static double Y(double lat) => 180 / Math.PI * Math.Log(Math.Tan(Math.PI / 4 + lat * Math.PI / 360));
             double fx = (lon - map.Gps0.y) / (map.Gps1.y - map.Gps0.y), fy = (Y(lat) - Y(map.Gps0.x)) / (Y(map.Gps1.x) - Y(map.Gps0.x));
             return new Vector2((float)((fx - 0.5) * map.Size.x), (float)((0.5 - fy) * map.Size.y));
-        }
-
-        /// <summary>A region without its own map: the box around its reefs (from the loaded lists), its name as the one town.</summary>
-        static Map AroundRegion()
-        {
-            string id = AppInfo.instance != null ? AppInfo.instance.currentLoadedRegionScene : null;
-            var region = ReefLoader.instance?.RegionList?.regions.FirstOrDefault(r => r.info.id == id);
-            var reefs = region == null ? new List<ReefList.Item>() : ReefLoader.instance.ReefList.reefs.Where(r => region.reefs.Contains(r.id)).ToList();
-            if (reefs.Count == 0) return World;
-            float minLat = reefs.Min(r => r.gps.lat), maxLat = reefs.Max(r => r.gps.lat), minLon = reefs.Min(r => r.gps.lon), maxLon = reefs.Max(r => r.gps.lon);
-            float pad = Mathf.Max(0.05f, Mathf.Max(maxLat - minLat, maxLon - minLon) * 0.6f);
-            string name = region.info.languages?.FirstOrDefault(l => l.code == "en")?.title ?? id;
-            return new Map
-            {
-                Size = new Vector2(2400f, 1600f), Gps0 = new Vector2(maxLat + pad, minLon - pad), Gps1 = new Vector2(minLat - pad, maxLon + pad),
-                Towns = new[] { (name, region.info.gps.lat, region.info.gps.lon) },
-            };
         }
     }
 }
