@@ -25,19 +25,12 @@ public static class Finder
 
     /// <summary>
     /// Adds every transform under parent (itself included, inactive ones too) whose name matches,
-    /// in hierarchy order. Without a parent, the active scene objects are searched.
+    /// in hierarchy order.
     /// </summary>
-    public static void MatchAll(string regex, ref List<Transform> result, Transform parent = null)
+    public static void MatchAll(string regex, ref List<Transform> result, Transform parent)
     {
         if (result == null) result = new List<Transform>();
-        var regexObj = new Regex(regex);
-        if (parent != null)
-        {
-            collect(parent, regexObj, result);
-            return;
-        }
-        foreach (Transform root in roots())
-            if (root.gameObject.activeInHierarchy) collect(root, regexObj, result);
+        collect(parent, new Regex(regex), result);
     }
 
     static void collect(Transform t, Regex regex, List<Transform> result)

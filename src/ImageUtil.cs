@@ -4,11 +4,11 @@ public static class ImageUtil
 {
     /// <summary>
     /// Sizes image to the largest rect with the texture's aspect ratio that fits into parent. A
-    /// missing texture or parent leaves the image as it is.
+    /// missing texture leaves the image as it is.
     /// </summary>
     public static void FitImage(Texture2D texture, RectTransform image, RectTransform parent)
     {
-        if (texture == null || image == null || parent == null || texture.height == 0)
+        if (texture == null)
             return;
         float width = parent.rect.width, height = parent.rect.height;
         float aspect = (float)texture.width / texture.height;

@@ -24,7 +24,6 @@ public static class MathHelper
     {
         // decimal keeps the result free of binary noise, so 12.55 prints as 12.55.
         float steps = Mathf.Round(value / step);
-        if (float.IsNaN(steps) || float.IsInfinity(steps) || Mathf.Abs(steps) > 1e15f) return steps * step;
         return (float)((decimal)steps * (decimal)step);
     }
 
