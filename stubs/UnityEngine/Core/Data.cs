@@ -31,15 +31,11 @@ namespace UnityEngine
         }
         static void Set(string key, JValue v) { s_values[key] = v; Save(); }
         public static void SetInt(string key, int value) => Set(key, new JValue(value));
-        public static void SetFloat(string key, float value) => Set(key, new JValue(value));
         public static void SetString(string key, string value) => Set(key, new JValue(value));
         public static int GetInt(string key, int defaultValue = 0) => s_values.TryGetValue(key, out var v) && v.Type == JTokenType.Integer ? (int)v : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => s_values.TryGetValue(key, out var v) && v.Type == JTokenType.Float ? (float)v : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => s_values.TryGetValue(key, out var v) && v.Type == JTokenType.String ? (string)v : defaultValue;
-        public static bool HasKey(string key) => s_values.ContainsKey(key);
         public static void DeleteKey(string key) { if (s_values.Remove(key)) Save(); }
-        public static void DeleteAll() { s_values.Clear(); Save(); }
     }
 
     public static class JsonUtility
@@ -149,11 +145,7 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Assets the scenes or the engine register under a Resources path (prefabs, materials, shaders).</summary>
-        public static void Register(string path, Object asset) => s_loaded[path] = asset;
-
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (s_loaded.TryGetValue(path, out var cached) && cached != null && type.IsInstanceOfType(cached)) return cached;
@@ -182,7 +174,6 @@ namespace UnityEngine
         }
 
         public static AsyncOperation UnloadUnusedAssets() { var op = new AsyncOperation(); op.Complete(); return op; }
-        public static void UnloadAsset(Object asset) { }
         internal static void Reset() => s_loaded.Clear();
     }
 }

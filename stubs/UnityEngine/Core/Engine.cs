@@ -18,7 +18,6 @@ namespace UnityEngine
         static readonly List<GameObject> s_objects = new List<GameObject>();
         static readonly List<Transform> s_roots = new List<Transform>();
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
-        static readonly List<(MonoBehaviour owner, string method, double due, float repeat)> s_invokes = new List<(MonoBehaviour, string, double, float)>();
         static readonly List<(Object obj, double due)> s_destroyQueue = new List<(Object, double)>();
         static readonly ConcurrentQueue<Action> s_posted = new ConcurrentQueue<Action>();
         static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
@@ -34,8 +33,6 @@ namespace UnityEngine
         internal static string ActiveSceneName => s_activeIndex >= 0 ? s_scenes[s_activeIndex].name : "";
         internal static int ActiveSceneIndex => s_activeIndex;
         internal static int ActiveSceneHandle => s_activeScene;
-        internal static int SceneCountInBuild => s_scenes.Count;
-        internal static string SceneNameAt(int i) => i >= 0 && i < s_scenes.Count ? s_scenes[i].name : null;
 
         /// <summary>Hooks of the other stand-in parts into the frame; register them once from a [ModuleInitializer] (Reset keeps them).</summary>
         public static event Action BeforeUpdate, FixedStep, AfterLateUpdate, EndOfFrame, OnReset;
@@ -62,7 +59,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var root in s_roots.ToArray()) if (!root.gameObject.m_destroyed) DestroyGameObject(root.gameObject);
-            s_objects.Clear(); s_roots.Clear(); s_coroutines.Clear(); s_invokes.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
+            s_objects.Clear(); s_roots.Clear(); s_coroutines.Clear(); s_destroyQueue.Clear(); s_scenes.Clear();
             while (s_posted.TryDequeue(out _)) { }
             s_activeScene = 0; s_activeIndex = -1; s_loadingScene = null; s_pendingLoad = null; s_suspend = 0;
             QuitRequested = false;
@@ -76,7 +73,6 @@ namespace UnityEngine
 
         /// <summary>Loads a scene at once (as the player does for the first scene), then runs to its first frame.</summary>
         public static void LoadScene(int buildIndex) { s_pendingLoad = buildIndex; ProcessSceneLoad(); }
-        public static void LoadScene(string name) => LoadScene(SceneIndexOf(name));
         static AsyncOperation s_loadOperation;
         internal static int SceneIndexOf(string name) => s_scenes.FindIndex(s => s.name == name || s.name.EndsWith("/" + name));
         internal static AsyncOperation RequestLoad(int index)
@@ -125,7 +121,6 @@ namespace UnityEngine
                 }
             foreach (var mb in Behaviours()) if (mb.m_started && mb.isActiveAndEnabled) SendMessageTo(mb, "Update");
             ResumeCoroutines(false);
-            RunInvokes();
             foreach (var mb in Behaviours()) if (mb.m_started && mb.isActiveAndEnabled) SendMessageTo(mb, "LateUpdate");
             AfterLateUpdate?.Invoke();
             ResumeCoroutines(true);
@@ -170,18 +165,10 @@ namespace UnityEngine
             s_loadOperation = null;
         }
 
-        internal static Scene SceneOf(GameObject go)
-        {
-            int h = go.transform.root.gameObject.m_scene;
-            if (h == DontDestroyScene) return new Scene(h, "DontDestroyOnLoad", -1);
-            return h == s_activeScene ? SceneManager.GetActiveScene() : new Scene(h, "", -1);
-        }
-
         internal static void Register(GameObject go) { s_objects.Add(go); s_roots.Add(go.transform); }
         internal static void AddRoot(Transform t) { if (!s_roots.Contains(t)) s_roots.Add(t); }
         internal static void RemoveRoot(Transform t) => s_roots.Remove(t);
         internal static int RootIndex(Transform t) => s_roots.Where(r => r.gameObject.m_scene == t.gameObject.m_scene).ToList().IndexOf(t);
-        internal static IEnumerable<GameObject> Roots(int sceneHandle) => s_roots.Where(r => r.gameObject.m_scene == sceneHandle && !r.gameObject.m_destroyed && !r.gameObject.m_isAsset).Select(r => r.gameObject);
 
         static bool IsAsset(GameObject go) => go.transform.root.gameObject.m_isAsset;
         internal static IEnumerable<GameObject> LiveGameObjects() => s_objects.Where(g => !g.m_destroyed && !IsAsset(g)).ToArray();
@@ -302,7 +289,6 @@ namespace UnityEngine
             {
                 if (active) Sleep(mb);
                 StopAllCoroutines(mb);
-                CancelInvoke(mb, null);
                 if (mb.m_awoken) SendMessageTo(mb, "OnDestroy");
             }
             c.m_destroyed = true;
@@ -343,7 +329,7 @@ namespace UnityEngine
         // ---- coroutines ----
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { m_owner = owner, m_routine = routine };
+            var co = new Coroutine { m_owner = owner };
             co.m_stack.Push(routine);
             s_coroutines.Add(co);
             Advance(co);
@@ -390,30 +376,9 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine, string method)
-        {
-            foreach (var c in s_coroutines.ToArray())
-                if (c.m_owner == owner && (c == co || (routine != null && c.m_routine == routine) || (method != null && c.m_method == method))) Finish(c);
-        }
         internal static void StopAllCoroutines(MonoBehaviour owner)
         {
             foreach (var c in s_coroutines.ToArray()) if (ReferenceEquals(c.m_owner, owner)) Finish(c);
-        }
-
-        // ---- Invoke ----
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) => s_invokes.Add((owner, method, Time.time + time, repeat));
-        internal static void CancelInvoke(MonoBehaviour owner, string method) => s_invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => s_invokes.Any(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
-        static void RunInvokes()
-        {
-            foreach (var inv in s_invokes.ToArray())
-            {
-                if (inv.due > Time.time || !s_invokes.Contains(inv)) continue;
-                s_invokes.Remove(inv);
-                if (inv.owner.m_destroyed) continue;
-                if (inv.repeat > 0f) s_invokes.Add((inv.owner, inv.method, inv.due + inv.repeat, inv.repeat));
-                if (inv.owner.isActiveAndEnabled || inv.repeat <= 0f) SendMessageTo(inv.owner, inv.method);
-            }
         }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -13,7 +12,6 @@ namespace UnityEngine
         internal static float s_levelLoadTime;
         public static float deltaTime => s_delta * timeScale;
         public static float unscaledDeltaTime => s_delta;
-        public static float smoothDeltaTime => deltaTime;
         public static float time => s_time;
         public static float unscaledTime => s_unscaledTime;
         public static float timeSinceLevelLoad => s_time - s_levelLoadTime;
@@ -29,7 +27,6 @@ namespace UnityEngine
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16, WebGLPlayer = 17 }
     public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hugarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -41,22 +38,13 @@ namespace UnityEngine
         public static string persistentDataPath => s_persistentDataPath;
         /// <summary>The player points this at src/StreamingAssets (absent there: a folder with nothing in it).</summary>
         public static string streamingAssetsPath { get; set; } = System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string temporaryCachePath => System.IO.Path.Combine(s_persistentDataPath, "cache");
         public static string absoluteURL { get; set; } = "";
         public static string identifier { get; set; } = "com.standin.app";
         public static string version { get; set; } = "1.0.0";
-        public static string productName { get; set; } = "App";
-        public static string companyName { get; set; } = "";
         public static bool isFocused { get; set; } = true;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
 
         /// <summary>The URLs the app asked the system to open, in order (the stand-in opens nothing).</summary>
         public static readonly List<string> OpenedURLs = new List<string>();
@@ -74,7 +62,6 @@ namespace UnityEngine
     {
         /// <summary>Set by the player or a test; a development build logs more.</summary>
         public static bool isDebugBuild { get; set; }
-        public static bool developerConsoleVisible { get; set; }
         static readonly object s_lock = new object();
         static void Write(LogType type, string text, string trace)
         {
@@ -82,21 +69,9 @@ namespace UnityEngine
             Application.RaiseLog(text, trace ?? "", type);
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", null);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", null);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", null);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace);
-        public static void LogException(Exception e, Object context) => LogException(e);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f) { }
-        public static void Break() { }
     }
 
     public static class Screen
@@ -105,38 +80,24 @@ namespace UnityEngine
         public static int height { get; set; } = 720;
         public static float dpi { get; set; } = 96f;
         public static int sleepTimeout { get; set; } = -2;
-        public static bool fullScreen { get; set; }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
     }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public static class SystemInfo
     {
         public static string deviceUniqueIdentifier { get; set; } = Guid.NewGuid().ToString("N");
         public static int processorCount => Environment.ProcessorCount;
-        public static string deviceModel => "Stand-in";
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int graphicsMemorySize => 0;
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
-    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public sealed class HeaderAttribute : PropertyAttribute { public HeaderAttribute(string header) { } }
     public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
     public sealed class TooltipAttribute : PropertyAttribute { public TooltipAttribute(string tooltip) { } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int min, int max) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } }
+    public sealed class RangeAttribute : PropertyAttribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
-    [AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menu) { } }
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } public int order { get; set; } }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
-    [AttributeUsage(AttributeTargets.Method)] public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute { }
+    public sealed class CreateAssetMenuAttribute : Attribute { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -151,11 +112,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle, string name, int buildIndex) { m_handle = handle; m_name = name; m_buildIndex = buildIndex; }
         public string name => m_name;
         public int buildIndex => m_buildIndex;
-        public int handle => m_handle;
-        public bool isLoaded => m_handle != 0 && (m_handle == Engine.ActiveSceneHandle || m_handle == Engine.DontDestroyScene);
-        public bool IsValid() => m_handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
-        public GameObject[] GetRootGameObjects() => System.Linq.Enumerable.ToArray(Engine.Roots(m_handle));
         public static bool operator ==(Scene a, Scene b) => a.m_handle == b.m_handle;
         public static bool operator !=(Scene a, Scene b) => a.m_handle != b.m_handle;
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -179,14 +135,10 @@ namespace UnityEngine.SceneManagement
             }
         }
         internal static void ResetEvents() { sceneLoaded = null; sceneUnloaded = null; }
-        public static int sceneCount => 1;
-        public static int sceneCountInBuildSettings => Engine.SceneCountInBuild;
         public static Scene GetActiveScene() => new Scene(Engine.ActiveSceneHandle, Engine.ActiveSceneName, Engine.ActiveSceneIndex);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Engine.RequestLoad(sceneBuildIndex);
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(string sceneName, LoadSceneMode mode) => Engine.RequestLoad(Engine.SceneIndexOf(sceneName));
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { var op = Engine.RequestLoad(sceneBuildIndex); return op; }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(Engine.SceneIndexOf(sceneName));
     }
 }

@@ -11,8 +11,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
-
     [Serializable]
     public abstract class UnityEventBase : IInstantiateCopy
     {
@@ -24,16 +22,10 @@ namespace UnityEngine.Events
         internal List<PersistentCall> m_persistent = new List<PersistentCall>();
         [NonSerialized] internal List<Delegate> m_runtime = new List<Delegate>();
 
-        public int GetPersistentEventCount() => m_persistent.Count;
-        public string GetPersistentMethodName(int index) => m_persistent[index].method;
-        public Object GetPersistentTarget(int index) => m_persistent[index].target;
-
         /// <summary>Adds a call as a scene file would (not a Unity runtime API): the method is found by name on the target.</summary>
         public void AddPersistentListener(Object target, string method) => m_persistent.Add(new PersistentCall { target = target, method = method });
         public void AddPersistentListener(Object target, string method, object argument) =>
             m_persistent.Add(new PersistentCall { target = target, method = method, argument = argument, hasArgument = true });
-
-        public void RemoveAllListeners() => m_runtime.Clear();
 
         protected void AddDelegate(Delegate d) { if (d != null) m_runtime.Add(d); }
         protected void RemoveDelegate(Delegate d) { int i = m_runtime.FindLastIndex(x => x.Equals(d)); if (i >= 0) m_runtime.RemoveAt(i); }
@@ -78,14 +70,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) => InvokeAll(new object[] { arg0 });
-    }
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 });
     }
 }

@@ -85,14 +85,11 @@ namespace UnityEngine
     /// <summary>Java objects through JNI; there is no Java VM here, so, as Unity off an Android device, making one throws.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) => throw NoVm(GetType().Name);
         internal AndroidJavaObject() { }
         internal static Exception NoVm(string type) => new Exception("JNI: Init'd " + type + " with null ptr!");
         public T Call<T>(string methodName, params object[] args) => throw NoVm(GetType().Name);
-        public void Call(string methodName, params object[] args) => throw NoVm(GetType().Name);
         public T Get<T>(string fieldName) => throw NoVm(GetType().Name);
         public T GetStatic<T>(string fieldName) => throw NoVm(GetType().Name);
-        public T CallStatic<T>(string methodName, params object[] args) => throw NoVm(GetType().Name);
         public void Dispose() { }
     }
 

@@ -18,7 +18,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine.Networking;
 
@@ -46,15 +45,6 @@ namespace UnityEngine
         {
             if (!File.Exists(path)) { Debug.LogError("Unable to open archive file: " + path); return null; }
             return Open(File.ReadAllBytes(path), Path.GetDirectoryName(Path.GetFullPath(path)), path);
-        }
-        public static AssetBundle LoadFromMemory(byte[] binary) => Open(binary, null, "memory");
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => Later(() => LoadFromFile(path));
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => Later(() => LoadFromMemory(binary));
-        static AssetBundleCreateRequest Later(Func<AssetBundle> load)
-        {
-            var r = new AssetBundleCreateRequest();
-            Engine.Post(() => { r.assetBundle = load(); r.Complete(); });
-            return r;
         }
 
         internal static AssetBundle Open(byte[] data, string dir, string source)
@@ -88,11 +78,9 @@ namespace UnityEngine
             SceneBuilder?.Invoke(b, b.m_scenes.First(p => Path.GetFileNameWithoutExtension(p) == scene));
         }
 
-        public bool isStreamedSceneAssetBundle => m_scenes.Length > 0;
         public string[] GetAllAssetNames() => m_assets.Select(a => ((string)a["path"]).ToLowerInvariant()).ToArray();
         public string[] GetAllScenePaths() => (string[])m_scenes.Clone();
 
-        public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
         public Object LoadAsset(string name, Type type)
         {
@@ -109,7 +97,6 @@ namespace UnityEngine
             return null;
         }
         public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-        public AssetBundleRequest LoadAssetAsync<T>(string name) => LoadAssetAsync(name, typeof(T));
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var r = new AssetBundleRequest();
@@ -218,14 +205,8 @@ namespace UnityEngine
         }
     }
 
-    public class AssetBundleCreateRequest : AsyncOperation
-    {
-        public AssetBundle assetBundle { get; internal set; }
-    }
-
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets => asset != null ? new[] { asset } : new Object[0];
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         Fetch m_fetch;
-        readonly Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public UnityWebRequest(string url, string method) { this.url = url; this.method = method; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
@@ -20,17 +19,11 @@ namespace UnityEngine.Networking
         /// <summary>Seconds before the request gives up with "Request timeout"; 0 waits for ever.</summary>
         public int timeout { get; set; }
 
-        public void SetRequestHeader(string name, string value)
-        {
-            if (m_fetch != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot set request headers");
-            m_headers[name] = value;
-        }
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             if (m_fetch != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again");
             var op = new UnityWebRequestAsyncOperation(this);
-            var fetch = new Fetch(url, method, m_headers, timeout) { onDone = () => Engine.Post(op.Complete) };
+            var fetch = new Fetch(url, method, timeout) { onDone = () => Engine.Post(op.Complete) };
             if (downloadHandler != null) downloadHandler.m_fetch = fetch;
             m_fetch = fetch;
             return op;
@@ -49,7 +42,6 @@ namespace UnityEngine.Networking
         public string GetResponseHeader(string name) => isDone && m_fetch.headers != null && m_fetch.headers.TryGetValue(name, out var v) ? v : null;
         public Dictionary<string, string> GetResponseHeaders() => isDone && m_fetch.headers != null ? new Dictionary<string, string>(m_fetch.headers, StringComparer.OrdinalIgnoreCase) : null;
 
-        public void Abort() => m_fetch?.Abort();
         public void Dispose()
         {
             m_fetch?.Release();
@@ -97,12 +89,10 @@ namespace UnityEngine.Networking
                 return m_texture;
             }
         }
-        public static Texture2D GetContent(UnityWebRequest www) => ((DownloadHandlerTexture)www.downloadHandler).texture;
     }
 
     public static class UnityWebRequestTexture
     {
-        public static UnityWebRequest GetTexture(string uri) => GetTexture(uri, false);
         public static UnityWebRequest GetTexture(string uri, bool nonReadable) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerTexture(!nonReadable) };
     }
 }

@@ -27,13 +27,13 @@ namespace UnityEngine.Networking
         public bool done => m_done;
         public float progress => m_done ? 1f : length > 0 ? (float)Interlocked.Read(ref received) / length : 0f;
 
-        public Fetch(string url, string method, Dictionary<string, string> requestHeaders, int timeoutSeconds)
+        public Fetch(string url, string method, int timeoutSeconds)
         {
             if (timeoutSeconds > 0) m_cancel.CancelAfter(timeoutSeconds * 1000);
-            Task.Run(() => Run(url, method, requestHeaders));
+            Task.Run(() => Run(url, method));
         }
 
-        async Task Run(string url, string method, Dictionary<string, string> requestHeaders)
+        async Task Run(string url, string method)
         {
             byte[] body = null; long c = 0; string st = null, re = null, err = null;
             Dictionary<string, string> h = null;
@@ -50,7 +50,6 @@ namespace UnityEngine.Networking
                 else
                 {
                     using var req = new HttpRequestMessage(new HttpMethod(method), url);
-                    if (requestHeaders != null) foreach (var kv in requestHeaders) req.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
                     using var resp = await s_client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, token);
                     c = (long)resp.StatusCode; re = resp.ReasonPhrase;
                     st = "HTTP/" + resp.Version + " " + c + " " + re;
@@ -110,7 +109,7 @@ namespace UnityEngine
         AssetBundle m_bundle;
         bool m_bundleRead;
 
-        public WWW(string url) { this.url = url; m_fetch = new Fetch(url, "GET", null, 0); }
+        public WWW(string url) { this.url = url; m_fetch = new Fetch(url, "GET", 0); }
 
         public string url { get; }
         public bool isDone => m_fetch.done;
@@ -145,7 +144,6 @@ namespace UnityEngine
             tex.LoadImage(m_fetch.data, nonReadable);
             return tex;
         }
-        public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
 
         /// <summary>The bundle in the downloaded data, loaded once per WWW (null on error or when the data is no bundle).</summary>
         public AssetBundle assetBundle
@@ -166,7 +164,6 @@ namespace UnityEngine
 
         /// <summary>Form-style escaping in UTF-8: "Fish & Chips" gives "Fish+%26+Chips".</summary>
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-        public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
     }
 
     /// <summary>Answers only for loopback addresses (127.x.x.x, ::1); any other address never answers, as offline.</summary>

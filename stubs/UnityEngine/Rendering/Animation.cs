@@ -76,8 +76,6 @@ namespace UnityEngine
         public Animation() { s_all.Add(this); }
 
         public AnimationState this[string name] => m_states.TryGetValue(name, out var s) ? s : null;
-        public bool isPlaying => m_states.Values.Any(s => s.enabled);
-        public bool IsPlaying(string name) => this[name]?.enabled == true;
         public AnimationClip GetClip(string name) => this[name]?.clip;
         public void AddClip(AnimationClip clip, string newName)
         {
@@ -96,7 +94,6 @@ namespace UnityEngine
             return true;
         }
         public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-        public void Stop() { foreach (var s in m_states.Values) { s.enabled = false; s.time = 0f; } }
 
         // Advances the playing states and writes their curves to the bound Transform values.
         void Tick(float dt)

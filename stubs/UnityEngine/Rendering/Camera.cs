@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Camera with real projection maths; it draws no pixels, but each frame it
 // "renders" (OnPreRender/OnPostRender, its target texture keeps the clear colour).
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -40,14 +39,11 @@ namespace UnityEngine
                 return new Rect(r.x * w, r.y * h, r.width * w, r.height * h);
             }
         }
-        public int pixelWidth => (int)pixelRect.width;
-        public int pixelHeight => (int)pixelRect.height;
         public float aspect
         {
             get { if (m_aspect > 0f) return m_aspect; Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; }
             set => m_aspect = value;
         }
-        public void ResetAspect() => m_aspect = -1f;
 
         static bool Live(Camera c) => !c.m_destroyed && c.m_gameObject != null && c.isActiveAndEnabled && !c.transform.root.gameObject.m_isAsset;
         static IEnumerable<Camera> LiveCameras() { s_cameras.RemoveAll(c => c.m_destroyed); return s_cameras.Where(Live); }
@@ -55,7 +51,6 @@ namespace UnityEngine
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main => LiveCameras().FirstOrDefault(c => c.CompareTag("MainCamera"));
         public static Camera[] allCameras => LiveCameras().OrderBy(c => c.depth).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         // Camera space looks down -z, as Unity's (OpenGL) convention.
         public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Material and Shader keep their properties, keywords and globals (nothing is drawn).
+// Stand-in for the Unity engine: Material and Shader keep their properties and globals (nothing is drawn).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         // One table for every property kind (float, Color, Vector4, Texture), keyed by property name.
         [System.NonSerialized] Dictionary<string, object> m_props = new Dictionary<string, object>();
-        [System.NonSerialized] HashSet<string> m_keywords = new HashSet<string>();
         Shader m_shader;
 
         public Material(Shader shader) { m_shader = shader; }
@@ -21,7 +20,6 @@ namespace UnityEngine
         public Shader shader { get => m_shader; set => m_shader = value; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public string[] shaderKeywords { get => new List<string>(m_keywords).ToArray(); set => m_keywords = new HashSet<string>(value ?? new string[0]); }
 
         /// <summary>True when the material holds a value of that name (as its shader declares the properties it holds).</summary>
         public bool HasProperty(string name) => m_props.ContainsKey(name);
@@ -41,14 +39,9 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string name) { Vector4 st = TextureST(name); return new Vector2(st.z, st.w); }
         Vector4 TextureST(string name) => m_props.TryGetValue(name + "_ST", out var v) && v is Vector4 st ? st : new Vector4(1f, 1f, 0f, 0f);
 
-        public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
-
         public void CopyPropertiesFromMaterial(Material mat)
         {
             m_props = new Dictionary<string, object>(mat.m_props);
-            m_keywords = new HashSet<string>(mat.m_keywords);
         }
 
         internal override Object CloneAsset()
@@ -80,7 +73,6 @@ namespace UnityEngine
         public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
         public static void SetGlobalColor(string name, Color value) => s_globals[name] = (Vector4)value;
         public static Color GetGlobalColor(string name) => GetGlobalVector(name);
-        public static void SetGlobalVector(string name, Vector4 value) => s_globals[name] = value;
         public static Vector4 GetGlobalVector(string name) => s_globals.TryGetValue(name, out var v) && v is Vector4 c ? c : default;
 
         internal static void Reset() { s_shaders.Clear(); s_globals.Clear(); }

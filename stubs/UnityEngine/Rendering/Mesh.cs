@@ -29,7 +29,6 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])m_normals.Clone(); set => m_normals = Checked(value); }
         public Vector4[] tangents { get => (Vector4[])m_tangents.Clone(); set => m_tangents = Checked(value); }
         public Vector2[] uv { get => (Vector2[])m_uv.Clone(); set => m_uv = Checked(value); }
-        public Color[] colors { get => (Color[])m_colors.Clone(); set => m_colors = Checked(value); }
         public int vertexCount => m_vertices.Length;
         public int subMeshCount { get => m_indices.Length; set { Array.Resize(ref m_indices, Math.Max(1, value)); Array.Resize(ref m_topology, m_indices.Length); for (int i = 0; i < m_indices.Length; i++) m_indices[i] ??= new int[0]; } }
         public Bounds bounds { get => m_bounds; set => m_bounds = value; }
@@ -57,10 +56,7 @@ namespace UnityEngine
                 SetIndices(value, MeshTopology.Triangles, 0);
             }
         }
-        public int[] GetTriangles(int submesh) => m_topology[submesh] == MeshTopology.Triangles ? (int[])m_indices[submesh].Clone() : new int[0];
-        public int[] GetIndices(int submesh) => (int[])m_indices[submesh].Clone();
         public MeshTopology GetTopology(int submesh) => m_topology[submesh];
-        public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
@@ -88,20 +84,6 @@ namespace UnityEngine
             Vector3 min = m_vertices[0], max = m_vertices[0];
             foreach (var v in m_vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
             m_bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        /// <summary>Vertex normals as the normalized sum of the face normals of the triangles around each vertex.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_vertices.Length];
-            int[] t = triangles;
-            for (int i = 0; i + 2 < t.Length; i += 3)
-            {
-                Vector3 f = Vector3.Cross(m_vertices[t[i + 1]] - m_vertices[t[i]], m_vertices[t[i + 2]] - m_vertices[t[i]]).normalized;
-                n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_normals = n;
         }
 
         /// <summary>Appends the meshes, each moved by its matrix, as one sub-mesh (or one sub-mesh each).</summary>
@@ -142,42 +124,6 @@ namespace UnityEngine
             RecalculateBounds();
         }
 
-        /// <summary>Stand-in helper (not Unity API): a box centred on the origin, outward faces, with normals and uvs.</summary>
-        internal static Mesh CreateBox(Vector3 size)
-        {
-            var verts = new List<Vector3>(); var norms = new List<Vector3>(); var uvs = new List<Vector2>(); var tris = new List<int>();
-            for (int axis = 0; axis < 3; axis++)
-                for (int sign = -1; sign <= 1; sign += 2)
-                {
-                    Vector3 n = Vector3.zero, u = Vector3.zero, v = Vector3.zero;
-                    n[axis] = sign; u[(axis + (sign > 0 ? 1 : 2)) % 3] = 1f; v[(axis + (sign > 0 ? 2 : 1)) % 3] = 1f;
-                    AddQuad(verts, norms, uvs, tris, Vector3.Scale(n * 0.5f, size), Vector3.Scale(u, size), Vector3.Scale(v, size), n);
-                }
-            return Build("Box", verts, norms, uvs, tris);
-        }
-        /// <summary>Stand-in helper (not Unity API): a flat plane in x/z facing up, centred on the origin.</summary>
-        internal static Mesh CreatePlane(float width, float length)
-        {
-            var verts = new List<Vector3>(); var norms = new List<Vector3>(); var uvs = new List<Vector2>(); var tris = new List<int>();
-            AddQuad(verts, norms, uvs, tris, Vector3.zero, new Vector3(0f, 0f, length), new Vector3(width, 0f, 0f), Vector3.up);
-            return Build("Plane", verts, norms, uvs, tris);
-        }
-        // A quad whose triangles wind clockwise seen from the side its normal (u x v) points to.
-        static void AddQuad(List<Vector3> verts, List<Vector3> norms, List<Vector2> uvs, List<int> tris, Vector3 center, Vector3 u, Vector3 v, Vector3 n)
-        {
-            int b = verts.Count;
-            Vector3 p = center - u * 0.5f - v * 0.5f;
-            verts.AddRange(new[] { p, p + u, p + v, p + u + v });
-            norms.AddRange(new[] { n, n, n, n });
-            uvs.AddRange(new[] { new Vector2(0f, 0f), new Vector2(1f, 0f), new Vector2(0f, 1f), new Vector2(1f, 1f) });
-            tris.AddRange(new[] { b, b + 1, b + 2, b + 1, b + 3, b + 2 });
-        }
-        static Mesh Build(string name, List<Vector3> verts, List<Vector3> norms, List<Vector2> uvs, List<int> tris)
-        {
-            var m = new Mesh { name = name };
-            m.vertices = verts.ToArray(); m.normals = norms.ToArray(); m.uv = uvs.ToArray(); m.triangles = tris.ToArray();
-            return m;
-        }
     }
 
     public sealed class MeshFilter : Component

@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         MinMaxCurve m_rate = new MinMaxCurve(10f);
-        bool m_emissionEnabled = true;
         Particle[] m_particles = new Particle[0];
 
         public int particleCount => m_particles.Length;
@@ -18,18 +17,11 @@ namespace UnityEngine
             m_particles = new Particle[Math.Max(0, Math.Min(size, particles.Length))];
             Array.Copy(particles, m_particles, m_particles.Length);
         }
-        public int GetParticles(Particle[] particles)
-        {
-            int n = Math.Min(particles.Length, m_particles.Length);
-            Array.Copy(m_particles, particles, n);
-            return n;
-        }
 
         public struct EmissionModule
         {
             readonly ParticleSystem m_system;
             internal EmissionModule(ParticleSystem system) { m_system = system; }
-            public bool enabled { get => m_system.m_emissionEnabled; set => m_system.m_emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => m_system.m_rate; set => m_system.m_rate = value; }
             public MinMaxCurve rate { get => rateOverTime; set => rateOverTime = value; }
         }
@@ -38,7 +30,6 @@ namespace UnityEngine
         {
             public MinMaxCurve(float constant) { this.constant = constant; }
             public float constant { get; set; }
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         public struct Particle

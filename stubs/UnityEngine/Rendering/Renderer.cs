@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: renderers (materials, world bounds), LineRenderer, TextMesh and static batching; nothing is drawn.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -11,10 +10,8 @@ namespace UnityEngine
         bool m_enabled = true;
         // The material instances this renderer made or was given through .material(s): .material hands them out uncopied.
         [NonSerialized] HashSet<Material> m_owned = new HashSet<Material>();
-        [NonSerialized] internal GameObject m_staticBatchRoot;
 
         public bool enabled { get => m_enabled; set => m_enabled = value; }
-        public bool isPartOfStaticBatch => m_staticBatchRoot != null;
 
         public Material sharedMaterial
         {
@@ -79,11 +76,6 @@ namespace UnityEngine
         public void SetVertexCount(int count) => positionCount = count;
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
-        public void SetPosition(int index, Vector3 position)
-        {
-            if (index < 0 || index >= m_positions.Length) { Debug.LogError("LineRenderer.SetPosition index out of bounds!"); return; }
-            m_positions[index] = position;
-        }
         public Vector3 GetPosition(int index) => m_positions[index];
         public void SetPositions(Vector3[] positions) { for (int i = 0; i < positions.Length && i < m_positions.Length; i++) m_positions[i] = positions[i]; }
 
@@ -106,13 +98,8 @@ namespace UnityEngine
 
     public static class StaticBatchingUtility
     {
-        /// <summary>Marks the mesh renderers under root (active, with a mesh) as one static batch.</summary>
-        public static void Combine(GameObject staticBatchRoot) => Combine(staticBatchRoot.GetComponentsInChildren<MeshRenderer>().Select(r => r.gameObject).ToArray(), staticBatchRoot);
-        public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
-        {
-            foreach (var go in gos)
-                foreach (var r in go != null ? go.GetComponents<MeshRenderer>() : new MeshRenderer[0])
-                    if (r.gameObject.activeInHierarchy && r.GetComponent<MeshFilter>()?.sharedMesh != null) r.m_staticBatchRoot = staticBatchRoot ?? go;
-        }
+        /// <summary>A static batch only speeds up drawing, and nothing is drawn here.</summary>
+        public static void Combine(GameObject staticBatchRoot) { }
+        public static void Combine(GameObject[] gos, GameObject staticBatchRoot) { }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
 
         public RenderMode renderMode { get => m_RenderMode; set { m_RenderMode = value; UpdateRoot(); } }
         public Camera worldCamera { get => m_Camera; set { m_Camera = value; UpdateRoot(); } }
-        public float planeDistance { get => m_PlaneDistance; set { m_PlaneDistance = value; UpdateRoot(); } }
         public float scaleFactor { get => isRootCanvas ? m_ScaleFactor : rootCanvas.scaleFactor; set { m_ScaleFactor = value; UpdateRoot(); } }
         public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
         public bool isRootCanvas => rootCanvas == this;
@@ -75,9 +74,7 @@ namespace UnityEngine
 
     public sealed class CanvasGroup : Behaviour
     {
-        [SerializeField] float m_Alpha = 1f;
         [SerializeField] bool m_Interactable = true, m_BlocksRaycasts = true, m_IgnoreParentGroups;
-        public float alpha { get => m_Alpha; set => m_Alpha = Mathf.Clamp01(value); }
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
         public bool ignoreParentGroups { get => m_IgnoreParentGroups; set => m_IgnoreParentGroups = value; }
@@ -119,10 +116,6 @@ namespace UnityEngine.UI
         [SerializeField] Vector2 m_ReferenceResolution = new Vector2(800f, 600f);
         [SerializeField] ScreenMatchMode m_ScreenMatchMode;
 
-        public ScaleMode uiScaleMode { get => m_UiScaleMode; set { m_UiScaleMode = value; Apply(); } }
-        public float scaleFactor { get => m_ScaleFactor; set { m_ScaleFactor = Mathf.Max(0.01f, value); Apply(); } }
-        public Vector2 referenceResolution { get => m_ReferenceResolution; set { m_ReferenceResolution = value; Apply(); } }
-        public ScreenMatchMode screenMatchMode { get => m_ScreenMatchMode; set { m_ScreenMatchMode = value; Apply(); } }
         public float matchWidthOrHeight { get => m_MatchWidthOrHeight; set { m_MatchWidthOrHeight = value; Apply(); } }
 
         void OnEnable() => Apply();

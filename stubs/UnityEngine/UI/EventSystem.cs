@@ -66,10 +66,8 @@ namespace UnityEngine.EventSystems
         public GameObject gameObject { get; set; }
         public float distance;
         public int depth, sortingOrder;
-        public Vector2 screenPosition;
         internal Camera m_camera;
         internal Canvas m_root;
-        public bool isValid => gameObject != null;
     }
 
     // Unity's ExecuteEvents: a handler is a component on the object implementing T (behaviours only while active and enabled).
@@ -112,9 +110,7 @@ namespace UnityEngine.EventSystems
             get => s_systems.Count > 0 ? s_systems[0] : null;
             set { if (value == null) return; s_systems.Remove(value); s_systems.Insert(0, value); }
         }
-        public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
         public GameObject currentSelectedGameObject => m_selected;
-        public bool alreadySelecting => m_selecting;
 
         void OnEnable() => s_systems.Add(this);
         void OnDisable() => s_systems.Remove(this);
@@ -137,12 +133,6 @@ namespace UnityEngine.EventSystems
         /// <summary>Whether the pointer (mouse left: -1, or a touch's fingerId) was over a UI object when input was last processed.</summary>
         public bool IsPointerOverGameObject() => IsPointerOverGameObject(-1);
         public bool IsPointerOverGameObject(int pointerId) => s_pointers.TryGetValue(pointerId, out var p) && p.pointerEnter != null;
-
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-        {
-            raycastResults.Clear();
-            raycastResults.AddRange(Raycast(eventData.position));
-        }
 
         // ---- graphic raycaster: every active raycastTarget Graphic of each enabled canvas, topmost first ----
         internal static List<RaycastResult> Raycast(Vector2 screenPoint)
@@ -181,7 +171,7 @@ namespace UnityEngine.EventSystems
                         distance = Vector3.Dot(fwd, t.position - ray.origin) / Vector3.Dot(fwd, ray.direction);
                     }
                     if (facing && distance >= 0f)
-                        hits.Add(new RaycastResult { gameObject = go, distance = distance, depth = d, sortingOrder = root.sortingOrder, screenPosition = sp, m_camera = cam, m_root = root });
+                        hits.Add(new RaycastResult { gameObject = go, distance = distance, depth = d, sortingOrder = root.sortingOrder, m_camera = cam, m_root = root });
                 }
             }
             for (int i = 0; i < t.childCount; i++) Visit(t.GetChild(i), root, cam, sp, ref depth, hits);
@@ -387,7 +377,5 @@ namespace UnityEngine.EventSystems
             Camera cam = canvas != null ? canvas.eventCamera : null;
             return cam != null ? (Vector2)cam.WorldToScreenPoint(centre) : (Vector2)centre;
         }
-        /// <summary>The topmost raycast-target UI object under a screen point, or null.</summary>
-        public static GameObject TopmostAt(Vector2 screenPoint) => EventSystem.Raycast(screenPoint).FirstOrDefault().gameObject;
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine.UI
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         // Inside the rectangle, inside every enabled mask above, and no CanvasGroup above (up to one that ignores its parents) blocks raycasts.
         internal bool Raycast(Vector2 screenPoint, Camera cam)
@@ -49,7 +48,6 @@ namespace UnityEngine.UI
         [SerializeField] TextAnchor m_Alignment;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public int fontSize { get => m_FontSize; set => m_FontSize = value; }
         public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
 
         // An estimate without font metrics: a character is half the font size wide, a line 1.15 font sizes high; lines wrap at the rectangle's width.

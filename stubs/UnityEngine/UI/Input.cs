@@ -36,7 +36,6 @@ namespace UnityEngine
         internal static Vector3 s_mouse, s_prevMouse, s_mouseDelta;
         internal static Vector2 s_scroll;
         internal static readonly List<Touch> s_touches = new List<Touch>();
-        internal static readonly Dictionary<string, float> s_axisOverride = new Dictionary<string, float>();
         static readonly float[] s_smooth = new float[2];
 
         public static bool simulateMouseWithTouches { get; set; } = true;
@@ -57,20 +56,17 @@ namespace UnityEngine
         }
 
         // The default input manager: Horizontal/Vertical from arrows and WASD (sensitivity and gravity 3, snap), mouse axes at sensitivity 0.1.
-        public static float GetAxis(string axisName) => Axis(axisName, false);
-        public static float GetAxisRaw(string axisName) => Axis(axisName, true);
-        static float Axis(string name, bool raw)
+        public static float GetAxis(string axisName)
         {
-            if (s_axisOverride.TryGetValue(name, out float v)) return v;
-            switch (name)
+            switch (axisName)
             {
-                case "Horizontal": return raw ? KeyAxis(0) : s_smooth[0];
-                case "Vertical": return raw ? KeyAxis(1) : s_smooth[1];
+                case "Horizontal": return s_smooth[0];
+                case "Vertical": return s_smooth[1];
                 case "Mouse X": return s_mouseDelta.x * 0.1f;
                 case "Mouse Y": return s_mouseDelta.y * 0.1f;
                 case "Mouse ScrollWheel": return s_scroll.y * 0.1f;
             }
-            throw new ArgumentException("Input Axis " + name + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
+            throw new ArgumentException("Input Axis " + axisName + " is not setup.\n To change the input settings use: Edit -> Settings -> Input");
         }
         static float KeyAxis(int axis) => axis == 0
             ? (GetKey(KeyCode.RightArrow) || GetKey(KeyCode.D) ? 1f : 0f) - (GetKey(KeyCode.LeftArrow) || GetKey(KeyCode.A) ? 1f : 0f)
@@ -103,7 +99,7 @@ namespace UnityEngine
         }
         internal static void Clear()
         {
-            s_keys.Clear(); Array.Clear(s_buttons, 0, 3); BeginFrame(); s_touches.Clear(); s_axisOverride.Clear();
+            s_keys.Clear(); Array.Clear(s_buttons, 0, 3); BeginFrame(); s_touches.Clear();
             s_mouse = s_prevMouse = s_mouseDelta = Vector3.zero; s_smooth[0] = s_smooth[1] = 0f; simulateMouseWithTouches = true;
         }
     }
@@ -139,13 +135,6 @@ namespace UnityEngine
         public static void PressMouseButton(int button = 0) => Enqueue("mb" + button, () => Input.SetButton(button, true), "mb" + button + "|mp");
         public static void ReleaseMouseButton(int button = 0) => Enqueue("mb" + button + "|mp", () => Input.SetButton(button, false));
         public static void Click(Vector2 position, int button = 0) { SetMousePosition(position); PressMouseButton(button); ReleaseMouseButton(button); }
-        /// <summary>Press at from, move in steps (one a frame) to to, release there.</summary>
-        public static void Drag(Vector2 from, Vector2 to, int steps = 5, int button = 0)
-        {
-            SetMousePosition(from); PressMouseButton(button);
-            for (int i = 1; i <= steps; i++) SetMousePosition(Vector2.Lerp(from, to, (float)i / steps));
-            ReleaseMouseButton(button);
-        }
         /// <summary>Mouse wheel for one frame (y > 0: away from the user).</summary>
         public static void Scroll(Vector2 delta) => Enqueue("sc", () => Input.s_scroll += delta);
 
@@ -178,11 +167,6 @@ namespace UnityEngine
             if (i >= 0) Input.s_touches[i] = change(Input.s_touches[i]);
         }
 
-        /// <summary>Overrides an axis for GetAxis and GetAxisRaw until set again; null hands it back to keys and mouse.</summary>
-        public static void SetAxis(string axisName, float? value) => Enqueue("ax" + axisName, () =>
-        {
-            if (value.HasValue) Input.s_axisOverride[axisName] = value.Value; else Input.s_axisOverride.Remove(axisName);
-        });
         /// <summary>Types into the focused InputField after this frame's pointer events, as InputField.SimulateTyping does ('\n' submits, '\b' deletes).</summary>
         public static void TypeText(string text) => Enqueue("tx", () => EventSystem.s_typed.Add(text));
 
