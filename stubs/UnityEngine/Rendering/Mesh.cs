@@ -18,7 +18,6 @@ namespace UnityEngine
         Vector3[] m_vertices = new Vector3[0], m_normals = new Vector3[0];
         Vector4[] m_tangents = new Vector4[0];
         Vector2[] m_uv = new Vector2[0];
-        Color[] m_colors = new Color[0];
         int[][] m_indices = { new int[0] };
         MeshTopology[] m_topology = { MeshTopology.Triangles };
         Bounds m_bounds;
@@ -73,7 +72,7 @@ namespace UnityEngine
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
-            m_vertices = new Vector3[0]; m_normals = new Vector3[0]; m_tangents = new Vector4[0]; m_uv = new Vector2[0]; m_colors = new Color[0];
+            m_vertices = new Vector3[0]; m_normals = new Vector3[0]; m_tangents = new Vector4[0]; m_uv = new Vector2[0];
             m_indices = new[] { new int[0] }; m_topology = new[] { MeshTopology.Triangles };
             m_bounds = default;
         }
@@ -90,10 +89,10 @@ namespace UnityEngine
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices = true)
         {
-            var verts = new List<Vector3>(); var norms = new List<Vector3>(); var tans = new List<Vector4>(); var uvs = new List<Vector2>(); var cols = new List<Color>();
+            var verts = new List<Vector3>(); var norms = new List<Vector3>(); var tans = new List<Vector4>(); var uvs = new List<Vector2>();
             var subs = new List<int[]>(); var merged = new List<int>();
-            bool hasN = false, hasT = false, hasUv = false, hasC = false;
-            foreach (var ci in combine) if (ci.mesh != null) { hasN |= ci.mesh.m_normals.Length > 0; hasT |= ci.mesh.m_tangents.Length > 0; hasUv |= ci.mesh.m_uv.Length > 0; hasC |= ci.mesh.m_colors.Length > 0; }
+            bool hasN = false, hasT = false, hasUv = false;
+            foreach (var ci in combine) if (ci.mesh != null) { hasN |= ci.mesh.m_normals.Length > 0; hasT |= ci.mesh.m_tangents.Length > 0; hasUv |= ci.mesh.m_uv.Length > 0; }
             foreach (var ci in combine)
             {
                 Mesh m = ci.mesh;
@@ -110,14 +109,13 @@ namespace UnityEngine
                     }
                     if (hasT) { Vector4 t = i < m.m_tangents.Length ? m.m_tangents[i] : Vector4.zero; Vector3 d = mat.MultiplyVector(t).normalized; tans.Add(new Vector4(d.x, d.y, d.z, t.w)); }
                     if (hasUv) uvs.Add(i < m.m_uv.Length ? m.m_uv[i] : Vector2.zero);
-                    if (hasC) cols.Add(i < m.m_colors.Length ? m.m_colors[i] : Color.white);
                 }
                 int[] idx = m.m_indices[Mathf.Clamp(ci.subMeshIndex, 0, m.m_indices.Length - 1)];
                 var shifted = Array.ConvertAll(idx, x => x + offset);
                 if (mergeSubMeshes) merged.AddRange(shifted); else subs.Add(shifted);
             }
             Clear();
-            m_vertices = verts.ToArray(); m_normals = norms.ToArray(); m_tangents = tans.ToArray(); m_uv = uvs.ToArray(); m_colors = cols.ToArray();
+            m_vertices = verts.ToArray(); m_normals = norms.ToArray(); m_tangents = tans.ToArray(); m_uv = uvs.ToArray();
             if (mergeSubMeshes) subs.Add(merged.ToArray());
             m_indices = subs.Count > 0 ? subs.ToArray() : new[] { new int[0] };
             m_topology = new MeshTopology[m_indices.Length];
