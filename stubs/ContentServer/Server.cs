@@ -13,7 +13,9 @@ namespace ContentServer
 {
     public sealed class Server : IDisposable
     {
-        readonly HttpListener m_listener = new HttpListener();
+        // A plain socket listener, one request a connection: HttpListener's managed accept loop can crash the process
+        // when it is closed while a connection comes in, and tests start and stop servers often.
+        readonly TcpListener m_listener = new TcpListener(IPAddress.Loopback, 0);
         readonly string m_root;
         public string Url { get; }
         /// <summary>Paths asked for, in order, with the method ("GET /reeflist.json"); for tests.</summary>
@@ -21,57 +23,58 @@ namespace ContentServer
         /// <summary>How long each answer takes (a slow network); zero by default.</summary>
         public TimeSpan Delay = TimeSpan.Zero;
 
-        Server(string root, int port)
+        Server(string root)
         {
             m_root = Path.GetFullPath(root);
-            Url = "http://127.0.0.1:" + port;
-            m_listener.Prefixes.Add(Url + "/");
             m_listener.Start();
+            Url = "http://127.0.0.1:" + ((IPEndPoint)m_listener.LocalEndpoint).Port;
             new Thread(Serve) { IsBackground = true, Name = "content-server" }.Start();
         }
 
-        public static Server Start(string root)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return new Server(root, port);
-        }
+        public static Server Start(string root) => new Server(root);
 
         void Serve()
         {
-            while (m_listener.IsListening)
+            while (true)
             {
-                HttpListenerContext ctx;
-                try { ctx = m_listener.GetContext(); } catch (Exception) { return; }
-                ThreadPool.QueueUserWorkItem(_ => Answer(ctx));
+                TcpClient client;
+                try { client = m_listener.AcceptTcpClient(); } catch (Exception) { return; }
+                ThreadPool.QueueUserWorkItem(_ => { using (client) Answer(client.GetStream()); });
             }
         }
 
-        void Answer(HttpListenerContext ctx)
+        void Answer(NetworkStream stream)
         {
-            var req = ctx.Request; var res = ctx.Response;
             try
             {
-                string rel = Uri.UnescapeDataString(req.Url.AbsolutePath).TrimStart('/');
-                Requests.Enqueue(req.HttpMethod + " /" + rel);
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                string[] request = (reader.ReadLine() ?? "").Split(' ');
+                string method = request[0], ifNoneMatch = null, line;
+                while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                    if (line.StartsWith("If-None-Match:", StringComparison.OrdinalIgnoreCase)) ifNoneMatch = line.Substring(14).Trim();
+                string rel = Uri.UnescapeDataString(request.Length > 1 ? request[1].Split('?')[0] : "/").TrimStart('/');
+                Requests.Enqueue(method + " /" + rel);
                 Thread.Sleep(Delay);
                 string path = Path.GetFullPath(Path.Combine(m_root, rel));
-                if ((req.HttpMethod != "GET" && req.HttpMethod != "HEAD")) { res.StatusCode = 405; return; }
-                if (!path.StartsWith(m_root) || !File.Exists(path)) { res.StatusCode = 404; return; }
+                if (method != "GET" && method != "HEAD") { Reply(stream, "405 Method Not Allowed"); return; }
+                if (!path.StartsWith(m_root) || !File.Exists(path)) { Reply(stream, "404 Not Found"); return; }
                 byte[] bytes = File.ReadAllBytes(path);
                 if (path.EndsWith(".json")) bytes = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(bytes).Replace("{server}", Url));
                 string etag = "\"" + Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant() + "\"";
-                res.Headers["ETag"] = etag;
-                if (req.Headers["If-None-Match"] == etag) { res.StatusCode = 304; return; }
-                res.ContentLength64 = bytes.Length;
-                if (req.HttpMethod == "GET") res.OutputStream.Write(bytes, 0, bytes.Length);
+                if (ifNoneMatch == etag) { Reply(stream, "304 Not Modified", etag); return; }
+                Reply(stream, "200 OK", etag, bytes, method == "GET");
             }
-            catch (Exception) { try { res.StatusCode = 500; } catch (Exception) { } }
-            finally { try { res.Close(); } catch (Exception) { } }
+            catch (Exception) { }
         }
 
-        public void Dispose() { try { m_listener.Stop(); m_listener.Close(); } catch (ObjectDisposedException) { } }
+        static void Reply(Stream stream, string status, string etag = null, byte[] body = null, bool sendBody = false)
+        {
+            string head = "HTTP/1.1 " + status + "\r\n" + (etag != null ? "ETag: " + etag + "\r\n" : "") +
+                "Content-Length: " + (body?.Length ?? 0) + "\r\nConnection: close\r\n\r\n";
+            stream.Write(Encoding.ASCII.GetBytes(head));
+            if (sendBody) stream.Write(body);
+        }
+
+        public void Dispose() => m_listener.Stop();
     }
 }
