@@ -66,8 +66,8 @@ public class TourList : ReefItemList
             // convert values to user setting and format it
             UnitUtil.DistanceUnit uunit = AppSettings.instance.Localization.UserDistanceUnit;
             UnitUtil.DistanceUnit dunit = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
-            float depth = UnitUtil.ConvertUnit(dunit, uunit, depthInMeter);
-            float length = UnitUtil.ConvertUnit(dunit, uunit, lengthInMeter);
+            float depth = UnitUtil.ConvertUnit(dunit, uunit, depthInMeter, -1);
+            float length = UnitUtil.ConvertUnit(dunit, uunit, lengthInMeter, -1);
 
             // round
             int roundedDepth = Mathf.CeilToInt(depth);

@@ -163,7 +163,7 @@
          UnitUtil.DistanceUnit toUnit = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
          // Depth is rounded up to a whole number, so 12.1 becomes 13 and a site is never shown
          // shallower than it is.
-         int depth = Mathf.CeilToInt(UnitUtil.ConvertUnit(toUnit, fromUnit, reefElement.reefInfo.maxTourDepth));
+         int depth = Mathf.CeilToInt(UnitUtil.ConvertUnit(toUnit, fromUnit, reefElement.reefInfo.maxTourDepth, -1));
          m_maxTourDepthText.text = depth + " " + fromUnit.UnitSymbol;       
 
          GeoUtil.LatLon_DegMinSec latLon_DegMinSec = new GeoUtil.LatLon_DegMinSec(reefElement.gpsPosition.x, (double)reefElement.gpsPosition.y , 0);

@@ -45,7 +45,7 @@ public class RegionMapTests : PlayerTest
         Do("tap Reeflist/FL_KEYS002_title/Info", "wait 0.5");
         string screen = Screen;
         Assert.Contains("Anchor Wreck", screen);
-        Assert.Contains("MaxDepth: 85 ft", screen);
+        Assert.Contains("MaxDepth: 86 ft", screen);
         Do("tap CloseInfo");
         Assert.True(WaitFor(() => Screen.Contains("Back [button]") && !Screen.Contains("MaxDepth")));
     }
