@@ -59,9 +59,7 @@ public class Hotspot2 : MonoBehaviour {
 		RaycastHit hit;
 		int terrainCullingMask = 1 << LayerMask.NameToLayer("DetailTerrain");
 		if (Physics.Raycast(ray, out hit, SEARCH_RANGE, terrainCullingMask)) {
-			// Moves the hotspot up by the hit distance, which is measured from the ray origin
-			// above it, not down onto the hit point.
-			m_transform.position = m_transform.position + (Vector3.up * hit.distance);
+			m_transform.position = hit.point;
 		}
 	}
 

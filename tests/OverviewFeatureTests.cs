@@ -77,11 +77,11 @@ public class OverviewFeatureTests : PlayerTest
     {
         OpenReef();
         var markers = new[] { "h001", "h002" }.Select(id => OverviewReferences.refs.m_worldUiCanvas.transform.Find("MARKER_HOTSPOT_" + id).gameObject).ToArray();
-        // Shown when their thumbnails arrive (after the scene is initialized), then raised onto the terrain (top -5 and -14).
+        // Shown when their thumbnails arrive (after the scene is initialized), then set onto the terrain (top -5 and -14).
         Assert.True(WaitFor(() => markers.All(m => m.activeSelf)));
         Engine.RunFrames(2);
-        Assert.InRange(markers[0].transform.position.y, -4.9f, -3f);
-        Assert.InRange(markers[1].transform.position.y, -13.9f, -12f);
+        Assert.Equal(-5f, markers[0].transform.position.y, 2);
+        Assert.Equal(-14f, markers[1].transform.position.y, 2);
         Do("tap MenuToggle", "tap SettingsTab", "choose LanguageDropdown 0", "tap MenuToggle");
         Assert.Equal("SANDRINNE", markers[1].GetComponent<Hotspot2>().m_label.text);
         Do("tap MARKER_HOTSPOT_h002");
@@ -117,7 +117,7 @@ public class OverviewFeatureTests : PlayerTest
         Do("tap View2D", "wait 0.5");
         Assert.Contains("Text: 108.3 ft", Screen);
         Do("tap View2D", "tap MenuToggle", "tap HotspotsTab");
-        Assert.Contains("Length: 282 ft", Screen);
+        Assert.Contains("Length: 283 ft", Screen);
     }
 
     [Fact]
