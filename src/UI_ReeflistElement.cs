@@ -133,6 +133,8 @@ public class UI_ReeflistElement : MonoBehaviour, IPointerDownHandler, IPointerUp
     {
         EventManager.instance.unregister<UI_ReeflistElement>("onCurrentReefElementChangedDynamically", onCurrentReefElementChanged);
         if (m_reefMarker != null) m_reefMarker.gameObject.SetActive(false);
+        // A raised selected icon sits outside the marker.
+        if (m_isMarkerRaised && m_reefMarker != null) m_reefMarker.selectedIconGO.SetActive(false);
     }
 
     // Purchases may be known only after the list was built.
