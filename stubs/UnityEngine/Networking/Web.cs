@@ -106,7 +106,7 @@ namespace UnityEngine
 
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        readonly Fetch m_fetch;
+        Fetch m_fetch;
         AssetBundle m_bundle;
         bool m_bundleRead;
 
@@ -162,7 +162,8 @@ namespace UnityEngine
             }
         }
 
-        public void Dispose() => m_fetch.Release();
+        /// <summary>Unity's: every later read of the request throws.</summary>
+        public void Dispose() { m_fetch?.Release(); m_fetch = null; }
 
         /// <summary>Form-style escaping in UTF-8: "Fish & Chips" gives "Fish+%26+Chips".</summary>
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
