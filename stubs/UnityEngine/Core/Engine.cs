@@ -180,6 +180,7 @@ namespace UnityEngine
         internal static void Register(GameObject go) { s_objects.Add(go); s_roots.Add(go.transform); }
         internal static void AddRoot(Transform t) { if (!s_roots.Contains(t)) s_roots.Add(t); }
         internal static void RemoveRoot(Transform t) => s_roots.Remove(t);
+        internal static void ReplaceRoot(Transform old, Transform t) { int i = s_roots.IndexOf(old); if (i >= 0) s_roots[i] = t; }
         internal static int RootIndex(Transform t) => s_roots.Where(r => r.gameObject.m_scene == t.gameObject.m_scene).ToList().IndexOf(t);
         internal static IEnumerable<GameObject> Roots(int sceneHandle) => s_roots.Where(r => r.gameObject.m_scene == sceneHandle && !r.gameObject.m_destroyed && !r.gameObject.m_isAsset).Select(r => r.gameObject);
 

@@ -21,6 +21,7 @@ namespace UnityEngine
             CopyLocal(t);
             m_parent = t.m_parent;
             if (m_parent != null) m_parent.m_children[m_parent.m_children.IndexOf(t)] = this;
+            else Engine.ReplaceRoot(t, this);
             m_children.AddRange(t.m_children);
             foreach (var c in m_children) c.m_parent = this;
         }
