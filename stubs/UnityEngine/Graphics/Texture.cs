@@ -34,7 +34,10 @@ namespace UnityEngine
         {
             m_width = width; m_height = height; format = textureFormat;
             m_pixels = new Color32[width * height];
+            if (opaque) Array.Fill(m_pixels, new Color32(0, 0, 0, 255));
         }
+        // A format without alpha (RGB24 and the like) stores none: its pixels read opaque.
+        bool opaque => format == TextureFormat.RGB24 || format == TextureFormat.RGB565 || format == TextureFormat.DXT1 || format == TextureFormat.ETC_RGB4;
 
         /// <summary>Decodes PNG or JPEG data; the texture takes the image's size. False (and an 8x8 red-less blank) on bad data.</summary>
         public bool LoadImage(byte[] data) => LoadImage(data, false);
@@ -89,7 +92,7 @@ namespace UnityEngine
             return m_pixels[y * m_width + x];
         }
         public Color GetPixelBilinear(float u, float v) => GetPixel(Mathf.FloorToInt(u * m_width), Mathf.FloorToInt(v * m_height));
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = c; }
+        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_width && y < m_height) m_pixels[y * m_width + x] = opaque ? new Color(c.r, c.g, c.b) : c; }
         public Color[] GetPixels() => Array.ConvertAll(m_pixels, c => (Color)c);
         public Color[] GetPixels(int x, int y, int w, int h)
         {
