@@ -163,7 +163,7 @@ namespace UnityEngine
                 go.AddComponent<MeshFilter>().sharedMesh = mesh;
                 string mat = (string)m["material"] ?? "Default-Material";
                 if (!m_materials.TryGetValue(mat, out var material))
-                    m_made.Add(m_materials[mat] = material = new Material(Shader.Find("Standard")) { name = mat });
+                    m_made.Add(m_materials[mat] = material = new Material(Shader.Find("Standard")) { name = mat, color = Color.white, mainTexture = null });
                 go.AddComponent<MeshRenderer>().sharedMaterial = material;
             }
             Bounds bounds = mesh != null ? mesh.bounds : new Bounds(Vector3.zero, Vector3.one);
