@@ -91,7 +91,7 @@ namespace Player
                         User user = PlayerPrefsDatabase.instance?.getUser();
                         if (user == null || user.isLicenseExpired()) throw new ArgumentException("the host app sends nothing before a user is logged in");
                         string[] parts = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
-                        (GameObject.Find(w[1]) ?? throw new ArgumentException("no active object " + w[1])).SendMessage(w[2], parts.Length > 3 ? parts[3] : "");
+                        Find(w[1]).SendMessage(w[2], parts.Length > 3 ? parts[3] : "");
                         Settle();
                         break;
                     }

@@ -172,11 +172,9 @@ public class AppJobTests : PlayerTest
     }
 
     // The host app sends only for a user that the app has let in: a test's own call stores one, and the app starts again.
-    void StoreUser()
+    void StoreUserAndRestart()
     {
-        Started();
-        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
-            license_expiration_date_string = "31.12.2099", accessible_reefs = new List<string> { "FL_KEYS001", "EG_HRG001" } });
+        StoreUser("31.12.2099", "FL_KEYS001", "EG_HRG001");
         Server.Dispose();
         Server = Player.Program.Start(DataPath);
     }
@@ -185,7 +183,7 @@ public class AppJobTests : PlayerTest
     [Fact]
     public void HostAppLoadsAndUnloadsReefsAndSwitchesTheWaterThroughTheIosBridge()
     {
-        StoreUser();
+        StoreUserAndRestart();
         Do("send iOS_API LoadReef {\"reefId\":\"FL_KEYS001\"}");
         Assert.True(InReef("FL_KEYS001"));
         Assert.DoesNotContain(Log, l => l.Contains("NullReferenceException"));
@@ -213,7 +211,7 @@ public class AppJobTests : PlayerTest
     [Fact]
     public void ThreeSixtyCaptureByKeysWritesItsImages()
     {
-        StoreUser();
+        StoreUserAndRestart();
         Do("send iOS_API LoadReefById FL_KEYS001");
         Assert.True(InReef("FL_KEYS001"));
         Do("key KeypadPlus", "drag 640 360 300 0", "key KeypadPlus", "key KeypadEnter");
@@ -228,8 +226,8 @@ public class AppJobTests : PlayerTest
     public void SampleHotspotIsPushedReadBackWithItsPhotoAndListedFromThePreviewPanel()
     {
         Started();
-        Engine.LoadScene(3);
-        Assert.True(WaitFor(() => SceneName == "preview" && AWS_Util.instance.IdentityId != null));
+        OpenPreview();
+        Assert.True(WaitFor(() => AWS_Util.instance.IdentityId != null));
         Do("tap PushSampleHotspot");
         Assert.True(WaitFor(() => Logged("Sync Success") && Logged("File uploaded: ")));
         Do("tap GetSampleHotspot");

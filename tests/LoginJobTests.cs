@@ -7,9 +7,7 @@ public class LoginJobTests : PlayerTest
 {
     void StoreUserAndRestart(string expires, params string[] reefs)
     {
-        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
-            license_expiration_date_string = expires, accessible_reefs = new List<string>(reefs) });
+        StoreUser(expires, reefs);
         Engine.LoadScene(0);
         Engine.RunFrames(2);
     }
@@ -92,9 +90,7 @@ public class LoginRegionTests : PlayerTest
 
     void StoreUserAndRestart(params string[] reefs)
     {
-        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
-            license_expiration_date_string = "31.12.2099", accessible_reefs = new List<string>(reefs) });
+        StoreUser("31.12.2099", reefs);
         Engine.LoadScene(0);
     }
 

@@ -25,9 +25,7 @@ public class RegionMapJobTests : PlayerTest
     /// <summary>A user stored by the test's own call (the licence stand-in refuses every login) leads to the list of regions.</summary>
     internal static void StoreUserAndOpenRegionList(Action<string[]> doLines)
     {
-        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
-        PlayerPrefsDatabase.instance.setUser(new User { name = "diver", password = "secret", is_license_activated = true,
-            license_expiration_date_string = "31.12.2099", accessible_reefs = new List<string> { "FL_KEYS001", "EG_HRG001" } });
+        StoreUser("31.12.2099", "FL_KEYS001", "EG_HRG001");
         Engine.LoadScene(0);
         Assert.True(WaitFor(() => SceneName == "LoaderScene" && Screen.Contains("Count: [2]")));
         doLines(new[] { "tap Skip" });
