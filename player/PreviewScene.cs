@@ -44,7 +44,7 @@ namespace Player
             // its three buttons and the image that shows the photo fetched back.
             var panel = Kit.Ui("AWS_Tests", canvas).Place(0.35f, 0.02f, 0.98f, 0.28f);
             var tests = panel.Add<AWS_Tests>(("m_image", Kit.Image(panel.transform, "Photo").gameObject.Place(0.78f, 0f, 1f, 1f)),
-                ("m_hotspotPhoto", new Texture2D(8, 6) { name = "SamplePhoto" }),
+                ("m_hotspotPhoto", new Texture2D(8, 6) { name = "SamplePhoto" }), ("m_sampleHotspotId", ""),
                 ("m_sampleHotspot", JsonUtility.FromJson<UserHotspot>("{\"reefId\":\"FL_KEYS001\",\"title\":\"Sample hotspot\",\"description\":\"Coral head by the mooring line\"}")));
             string[] calls = { "PushSampleHotspot", "GetSampleHotspot", "ListSampleHotspots" };
             for (int i = 0; i < calls.Length; i++)

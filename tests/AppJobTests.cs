@@ -228,6 +228,8 @@ public class AppJobTests : PlayerTest
         Started();
         OpenPreview();
         Assert.True(WaitFor(() => AWS_Util.instance.IdentityId != null));
+        Do("tap GetSampleHotspot");
+        Assert.True(Logged("Retrieving local Hotspot '' failed"));
         Do("tap PushSampleHotspot");
         Assert.True(WaitFor(() => Logged("Sync Success") && Logged("File uploaded: ")));
         Do("tap GetSampleHotspot");
