@@ -42,19 +42,19 @@ public static class AWS_Loader
 				};
 	
 			AWS_Util.instance.S3Client.GetObjectAsync(request, (result) => {
-				// Completion is flagged only when HandleException returns false.
+				// Flag the request as being completed to exit the yield in the caller, also on a
+				// failure, which leaves Response null.
+				IsDone();
+
 				if (!AWS_Util.HandleException(result.Exception))
 				{
-					// Flag the request as being completed to exit the yield in the caller
-					IsDone();
-
 					m_response = result.Response;
 				}
 			});
 		}		
 	
 		/// <summary>
-		/// Null until the request has completed.
+		/// Null until the request has completed, and after a failed one.
 		/// </summary>
 		public Amazon.S3.Model.GetObjectResponse Response { get { return m_response; } }
 	}
@@ -75,11 +75,12 @@ public static class AWS_Loader
 				};
 	
 			AWS_Util.instance.S3Client.PostObjectAsync(request, (result) => {
+				// Flag the request as being completed to exit the yield in the caller, also on a
+				// failure, which leaves Response null.
+				IsDone();
+
 				if (!AWS_Util.HandleException(result.Exception))
 				{
-					// Flag the request as being completed to exit the yield in the caller
-					IsDone();
-
 					m_response = result.Response;
 				}
 			});

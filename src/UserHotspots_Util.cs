@@ -76,10 +76,12 @@ public class UserHotspots_Util {
     public static void LoadAllPhotosFromS3(UserHotspot hotspot, Action successCallback)
     {
         var photos = new List<Texture2D>();
-        // The callback fires once every photo has arrived. Textures are stored in arrival order,
-        // not in the order of the photo ids. A null texture never calls back, so that case never
-        // completes, and an empty photo list never calls back either.
+        // The callback fires once every photo has arrived (a null texture counts as arrived), or
+        // at once for an empty photo list. Textures are stored in arrival order, not in the order
+        // of the photo ids.
         var count = hotspot.photos.Length;
+        if (count == 0 && successCallback != null)
+            successCallback();
 
         for (int i = 0; i < hotspot.photos.Length; i++)
         {
@@ -143,7 +145,7 @@ public class UserHotspots_Util {
     {
         AWS.GetImageFromS3(PHOTO_BUCKET, photoId, delegate(Texture2D txt)
         {
-            if (successCallback != null && txt != null)
+            if (successCallback != null)
             {
                 successCallback(txt);
             }

@@ -241,6 +241,18 @@ public class AppJobTests : PlayerTest
         Assert.True(WaitFor(() => Logged("Get Hotspots:")));
         Assert.True(Logged("Received list of Hotspots (0)"));
     }
+
+    [Fact]
+    public void S3WaitsEndOnAMissingPhotoAndForAHotspotWithoutPhotos()
+    {
+        Started();
+        var get = new AWS_Loader.S3Request(UserHotspots_Util.PHOTO_BUCKET, "missing.jpg");
+        Assert.True(WaitFor(() => !get.keepWaiting));
+        Assert.Null(get.Response);
+        bool loaded = false;
+        UserHotspots_Util.LoadAllPhotosFromS3(new UserHotspot(AWS_Util.instance.IdentityId) { photos = new string[0] }, () => loaded = true);
+        Assert.True(loaded);
+    }
 }
 
 // The authoring tools on the data their fields take, each on a bare engine as a test adds it.
