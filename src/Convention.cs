@@ -68,7 +68,7 @@ public static class Convention {
 
     public static string GetReefIdFromProductId(string productId) {
         Match match = Regex.Match(productId, Patterns.PRODUCT_ID, RegexOptions.IgnoreCase);
-        return match.Success ? match.Groups[0].Value : null;
+        return match.Success ? match.Groups[4].Value : null;
     }
 
     public static bool IsAppBundleId(string bundleId) {
