@@ -74,7 +74,7 @@ public class InternetConnectionState : MonoBehaviour
         try
         {
             // This is a blocking lookup that keeps only the first address. Any failure gives null.
-            tConnectedIPAddress = System.Net.Dns.GetHostEntry(url).AddressList[0].ToString();
+            tConnectedIPAddress = System.Net.Dns.GetHostAddresses(url)[0].ToString();
         }
         catch
         {
@@ -95,7 +95,8 @@ public class InternetConnectionState : MonoBehaviour
         }
         else
         {
-            string pingURL = AppInitializer.instance.ReefListUrl.Split('/')[2];
+            // Ping takes a numeric address, so the list URL's host name is resolved first.
+            string pingURL = getHostByName(new System.Uri(AppInitializer.instance.ReefListUrl).DnsSafeHost);
 
             if (pingURL == null)
             {

@@ -111,6 +111,7 @@ public class AppJobTests : PlayerTest
         try
         {
             Restart();
+            Player.Kit.Set(AppInitializer.instance, "m_reefListUrl", AppInitializer.instance.ReefListUrl.Replace("127.0.0.1", "localhost"));
             EventManager.instance.register("onIsOnlineNetworkStateUpdated", heard);
             RegionMapJobTests.StoreUserAndOpenRegionList(Do);
             Assert.True(WaitFor(() => online != null));
