@@ -1131,6 +1131,14 @@ public static class Loader
                 if (www == null)
                 {
                     Debug.LogWarning("Download canceled");
+                    // A cancelled picture is skipped as a failed one is, so the chain still ends
+                    // with its callback.
+                    if (progressCallback != null)
+                        progressCallback(currPictureIdx+1, correspondingPicturePaths.Count);
+                    if (++currPictureIdx < correspondingPicturePaths.Count && !cancelAllDownloads_helper.cancelAllDownloads)
+                        createThumbnailsRecursivelyOneAfterAnother(cancelAllDownloads_helper, correspondingPicturePaths, saveThumbnailPaths, currPictureIdx, allThumbnailsCreatedCallback, progressCallback);
+                    else
+                        allThumbnailsCreatedCallback();
                 }
                 else if (www.error != null)
                 {

@@ -81,6 +81,17 @@ public class LoginJobTests : PlayerTest
         Assert.False(LocalDataManager.isLocalReefBundleAvailable("EG_HRG002"));
     }
 
+    [Fact]
+    public void CancelWhileThumbnailsAreMadeEndsTheDownload()
+    {
+        StoreUserAndRestart("31.12.2099", "FL_KEYS001", "FL_KEYS002");
+        UI_LoginScreen.DOWNLOAD_ALL_CONTENT_INSTANTLY();
+        // A local picture is being read for its thumbnail.
+        Assert.True(WaitFor(() => UnityEngine.Object.FindObjectsOfType<WWW_Helper_Mono>().Any(h => (Player.Kit.Get(h, "m_www") as WWW)?.url.Contains("/pictures/") == true), 20f));
+        Do("tap CancelButton");
+        Assert.True(WaitFor(() => Log.Contains("all thumbnails created")));
+    }
+
     static object Kit(Type t, string field) => Player.Kit.Get(UnityEngine.Object.FindObjectOfType(t), field);
 }
 
