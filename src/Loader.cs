@@ -776,7 +776,8 @@ public static class Loader
         {
             // The quotes are trimmed on both sides so an ETag stored with or without quotes still
             // compares equal.
-            string remoteEtag = remoteRequest.GetResponseHeader("ETag").Trim('"');
+            // A response without an ETag is never equal, so the remote copy is loaded.
+            string remoteEtag = remoteRequest.GetResponseHeader("ETag")?.Trim('"');
             string localEtag = localRequest.text.Trim('"');
             status.m_isEqual = remoteEtag == localEtag;
             if (!status.m_isEqual)

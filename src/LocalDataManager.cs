@@ -281,9 +281,8 @@ public static class LocalDataManager
 
         try
         {
-            // Reading the ETAG header sits inside the try, so a response without that header fails
-            // here and the save is skipped unless throwException is set.
-            Write(path, request.bytes, request.responseHeaders["ETAG"].Trim('"'));
+            // A response without an ETAG header is saved without an etag file.
+            Write(path, request.bytes, request.responseHeaders.ContainsKey("ETAG") ? request.responseHeaders["ETAG"].Trim('"') : null);
         }
         catch (Exception e)
         {
@@ -300,7 +299,7 @@ public static class LocalDataManager
 
         try
         {
-            Write(path, request.downloadHandler.data, request.GetResponseHeader("ETAG").Trim('"'));
+            Write(path, request.downloadHandler.data, request.GetResponseHeader("ETAG")?.Trim('"'));
         }
         catch (Exception e)
         {

@@ -57,6 +57,16 @@ public class OverviewTests : PlayerTest
     }
 
     [Fact]
+    public void ReefServedWithoutETagIsCachedAndLoadedAgainAfterTheCheck()
+    {
+        Server.ETags = false;
+        OpenReef();
+        Assert.True(File.Exists(Path.Combine(DataPath, "reef_bundle", "FL_KEYS001_001.bundle")));
+        OpenReef();
+        Assert.True(Logged("Remote file for FL_KEYS001_001.bundle"));
+    }
+
+    [Fact]
     public void DepthMarkersShowTheirDepthInTheUsersUnit()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));

@@ -1,5 +1,5 @@
 // Stand-in for the app's content server: serves a folder over HTTP on 127.0.0.1 (GET and HEAD) with an ETag
-// (hash of the bytes), 304 on If-None-Match and 404 for what it lacks. In .json files the token {server}
+// (hash of the bytes; none while ETags is off), 304 on If-None-Match and 404 for what it lacks. In .json files the token {server}
 // stands for the server's own address, so served lists can link to the server.
 using System;
 using System.IO;
@@ -22,6 +22,8 @@ namespace ContentServer
         public readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
         /// <summary>How long each answer takes (a slow network); zero by default.</summary>
         public TimeSpan Delay = TimeSpan.Zero;
+        /// <summary>Whether answers carry the ETag (a server may send none); on by default.</summary>
+        public bool ETags = true;
 
         Server(string root)
         {
@@ -62,7 +64,7 @@ namespace ContentServer
                 if (path.EndsWith(".json")) bytes = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(bytes).Replace("{server}", Url));
                 string etag = "\"" + Convert.ToHexString(MD5.HashData(bytes)).ToLowerInvariant() + "\"";
                 if (ifNoneMatch == etag) { Reply(stream, "304 Not Modified", etag); return; }
-                Reply(stream, "200 OK", etag, bytes, method == "GET");
+                Reply(stream, "200 OK", ETags ? etag : null, bytes, method == "GET");
             }
             catch (Exception) { }
         }
