@@ -320,9 +320,9 @@ public static class LocalDataManager
             foreach (string file in files)
             {
                 string filename = Path.GetFileName(file);
-                // Matches by name prefix, so this also deletes bundles for any other reef whose ID
-                // starts with reefID, along with their every version.
-                if (filename.StartsWith(reefID))
+                // Matches the ID before the last "_" (the version), so every version of this reef
+                // goes, but not the bundles of another reef whose ID starts with reefID.
+                if (filename.StartsWith(reefID) && filename.LastIndexOf('_') == reefID.Length)
                 {
                     File.Delete(file);
                 }

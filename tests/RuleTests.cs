@@ -91,3 +91,17 @@ public class SingletonTests : EngineTest
         Assert.True(SingletonBehaviour_DontDestroy<Probe>.init(first));
     }
 }
+
+public class LocalDataTests : EngineTest
+{
+    [Fact]
+    public void DeletingAReefsBundlesKeepsThoseOfAReefWhoseIdBeginsWithIt()
+    {
+        string dir = Path.Combine(DataPath, "reef_bundle");
+        Directory.CreateDirectory(dir);
+        foreach (string file in new[] { "FL_KEYS001_001.bundle", "FL_KEYS001_002.bundle.etag", "FL_KEYS0012_001.bundle" })
+            File.WriteAllText(Path.Combine(dir, file), "");
+        LocalDataManager.deleteReefAssetBundle("FL_KEYS001");
+        Assert.Equal(new[] { "FL_KEYS0012_001.bundle" }, Directory.GetFiles(dir).Select(Path.GetFileName));
+    }
+}
