@@ -315,8 +315,13 @@ public static class Loader
         if (HandleError(www))
         {
             resultProcessor(www);
-            www.Dispose();
         }
+        else
+        {
+            // A failed read reaches the processor as null, as a missing file does.
+            resultProcessor(null);
+        }
+        www.Dispose();
     }
 
     /// <summary>

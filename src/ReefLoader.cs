@@ -496,9 +496,10 @@ public class ReefLoader : MonoBehaviour
 
     public static ReefList parseReeflist(string rawString, Format dataFormat)
     {
-        // A null parse result or a null reefs list throws in the loop below rather than returning
-        // null.
+        // A null parse result (empty text) is returned as null, which the callers check.
         ReefList reeflist = ParseData<ReefList>(rawString, dataFormat);
+        if (reeflist == null)
+            return null;
 
         LocalDataManager.LocalAssetbundleVersionCodeHelper localVersionHelper = new LocalDataManager.LocalAssetbundleVersionCodeHelper();
         localVersionHelper.init();
