@@ -587,6 +587,7 @@ public class AWS_Util : MonoBehaviour
                 response.ResponseStream.CopyTo(buffer);
                 data = buffer.ToArray();
             }
+            response.ResponseStream.Dispose();
             // 1x1 starting size; LoadImage resizes the texture to the decoded image.
             Texture2D tex = new Texture2D(1, 1);
             tex.LoadImage(data);

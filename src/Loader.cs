@@ -64,7 +64,7 @@ public static class Loader
             {
                 // TimeSpan ticks are 100 ns, so seconds are scaled by 10,000,000; 2.5 s becomes
                 // 25,000,000 ticks.
-                m_timeout = new TimeSpan((int)(timeoutInSeconds * 10000000));
+                m_timeout = new TimeSpan((long)(timeoutInSeconds * 10000000));
             }
             else
             {

@@ -135,6 +135,9 @@ public class UserHotspots_Util {
                     hotspots[i] = JsonUtility.FromJson<UserHotspot>(document.ToJson());
                 }
 
+                if (usersOwn)
+                    hotspots = Array.FindAll(hotspots, hotspot => hotspot.userId == AWS.IdentityId);
+
                 if (callback != null)
                     callback(hotspots);
             }
