@@ -86,9 +86,9 @@ public class LoginJobTests : PlayerTest
     {
         StoreUserAndRestart("31.12.2099", "FL_KEYS001", "FL_KEYS002");
         UI_LoginScreen.DOWNLOAD_ALL_CONTENT_INSTANTLY();
-        // A local picture is being read for its thumbnail.
-        Assert.True(WaitFor(() => UnityEngine.Object.FindObjectsOfType<WWW_Helper_Mono>().Any(h => (Player.Kit.Get(h, "m_www") as WWW)?.url.Contains("/pictures/") == true), 20f));
-        Do("tap CancelButton");
+        // While a local picture is read for its thumbnail, the Cancel button's handler runs (a tap would take frames).
+        Assert.True(WaitFor(() => WWW_Helper.wwwHelperMonos.Any(h => (Player.Kit.Get(h, "m_www") as WWW)?.url.Contains("/pictures/") == true), 20f));
+        UnityEngine.Object.FindObjectOfType<UI_LoginScreen>().cancelAllDownloads();
         Assert.True(WaitFor(() => Log.Contains("all thumbnails created")));
     }
 
