@@ -105,6 +105,8 @@ public class UI_RelativePosition : MonoBehaviour
     {
         if (!m_isInit)
         {
+            // Set first, so two rects that target each other stop at the one already started.
+            m_isInit = true;
             m_rectTransform = GetComponent<RectTransform>();
             m_relativePosition = this;
             if (m_relativeAnchorTarget != null)
@@ -115,11 +117,9 @@ public class UI_RelativePosition : MonoBehaviour
                 {
                     // Makes sure the target's cache is filled, since its Awake may not have run
                     // yet.
-                    m_relativeAnchorTarget_RelativePosition.tryInit();    //maybe an error because UI_RelativePosition is set by circular reference. 
+                    m_relativeAnchorTarget_RelativePosition.tryInit();
                 }
             }
-
-            m_isInit = true;
         }
     }
 
@@ -177,7 +177,7 @@ public class UI_RelativePosition : MonoBehaviour
                 }
                 else if (m_anchorVertical == AnchorVertical.TOP)
                 {
-                    m_rectTransform.position = new Vector3(m_rectTransform.position.x, (((relativeAnchorOwner.position.y / m_canvas.scaleFactor) + (relativeAnchorOwner.rect.height * (1f - relativeAnchorOwner.pivot.y)) + (m_rectTransform.rect.height * (1f - m_rectTransform.pivot.y)) + m_verticalOffset) * m_canvas.scaleFactor), m_rectTransform.position.z);
+                    m_rectTransform.position = new Vector3(m_rectTransform.position.x, (((relativeAnchorOwner.position.y / m_canvas.scaleFactor) + (relativeAnchorOwner.rect.height * (1f - relativeAnchorOwner.pivot.y)) + (m_rectTransform.rect.height * m_rectTransform.pivot.y) + m_verticalOffset) * m_canvas.scaleFactor), m_rectTransform.position.z);
 
                     m_rectTransform.ForceUpdateRectTransforms();
                 }
@@ -192,21 +192,22 @@ public class UI_RelativePosition : MonoBehaviour
                 #region horizontal
                 if (m_anchorHorizontal == AnchorHorizontal.LEFT)
                 {
-                    // Unlike the vertical case, the horizontal math works in world units and is
-                    // not divided by the canvas scaleFactor, so offsets scale differently.
-                    m_rectTransform.position = new Vector3((relativeAnchorOwner.position.x - (relativeAnchorOwner.rect.width * (1f - relativeAnchorOwner.pivot.x)) - (m_rectTransform.rect.width * m_rectTransform.pivot.x) - m_horizontalOffset), m_rectTransform.position.y, m_rectTransform.position.z);
+                    // As in the vertical case, the x math is done in canvas units and then scaled
+                    // back. The target's left edge minus this rect's right part gives a position
+                    // left of the target.
+                    m_rectTransform.position = new Vector3((((relativeAnchorOwner.position.x / m_canvas.scaleFactor) - (relativeAnchorOwner.rect.width * relativeAnchorOwner.pivot.x) - (m_rectTransform.rect.width * (1f - m_rectTransform.pivot.x)) - m_horizontalOffset) * m_canvas.scaleFactor), m_rectTransform.position.y, m_rectTransform.position.z);
 
                     m_rectTransform.ForceUpdateRectTransforms();
                 }
                 else if (m_anchorHorizontal == AnchorHorizontal.RIGHT)
                 {
-                    m_rectTransform.position = new Vector3((relativeAnchorOwner.position.x + (relativeAnchorOwner.rect.width * (1f - relativeAnchorOwner.pivot.x)) + (m_rectTransform.rect.width * m_rectTransform.pivot.x) + m_horizontalOffset), m_rectTransform.position.y, m_rectTransform.position.z);
+                    m_rectTransform.position = new Vector3((((relativeAnchorOwner.position.x / m_canvas.scaleFactor) + (relativeAnchorOwner.rect.width * (1f - relativeAnchorOwner.pivot.x)) + (m_rectTransform.rect.width * m_rectTransform.pivot.x) + m_horizontalOffset) * m_canvas.scaleFactor), m_rectTransform.position.y, m_rectTransform.position.z);
 
                     m_rectTransform.ForceUpdateRectTransforms();
                 }
                 else if (m_anchorHorizontal == AnchorHorizontal.CENTER)
                 {
-                    m_rectTransform.position = new Vector3((relativeAnchorOwner.position.x - (relativeAnchorOwner.rect.width * (relativeAnchorOwner.pivot.x - 0.5f)) - (m_rectTransform.rect.width * (0.5f - m_rectTransform.pivot.x)) + m_horizontalOffset), m_rectTransform.position.y, m_rectTransform.position.z);
+                    m_rectTransform.position = new Vector3((((relativeAnchorOwner.position.x / m_canvas.scaleFactor) - (relativeAnchorOwner.rect.width * (relativeAnchorOwner.pivot.x - 0.5f)) - (m_rectTransform.rect.width * (0.5f - m_rectTransform.pivot.x)) + m_horizontalOffset) * m_canvas.scaleFactor), m_rectTransform.position.y, m_rectTransform.position.z);
 
                     m_rectTransform.ForceUpdateRectTransforms();
                 }

@@ -90,3 +90,29 @@ public class SingletonTests : EngineTest
         Assert.True(SingletonBehaviour_DontDestroy<Probe>.init(first));
     }
 }
+
+public class RelativePositionTests : EngineTest
+{
+    static RectTransform Rect(Transform parent, Vector2 size, Vector2 pivot)
+    {
+        var rt = new GameObject("rect", typeof(RectTransform)).GetComponent<RectTransform>();
+        rt.SetParent(parent, false);
+        (rt.sizeDelta, rt.pivot) = (size, pivot);
+        return rt;
+    }
+
+    [Fact]
+    public void LeftAndTopPlaceTheRectBesideTheTargetInCanvasUnits()
+    {
+        var canvas = new GameObject("canvas", typeof(RectTransform)).AddComponent<Canvas>();
+        canvas.scaleFactor = 2f;
+        var target = Rect(canvas.transform, new Vector2(100f, 50f), Vector2.one);
+        target.position = new Vector3(640f, 360f, 0f);
+        var own = Rect(canvas.transform, new Vector2(40f, 20f), Vector2.zero);
+        var rel = own.gameObject.AddComponent<UI_RelativePosition>();
+        (rel.anchorHorizontal, rel.anchorVertical, rel.relativeAnchorTarget) = (UI_RelativePosition.AnchorHorizontal.LEFT, UI_RelativePosition.AnchorVertical.TOP, target);
+        Engine.RunFrames(1);
+        // Its right edge (x + 40 * 2) on the target's left edge (640 - 100 * 2), its bottom on the target's top (360).
+        Assert.Equal(new Vector2(360f, 360f), (Vector2)own.position);
+    }
+}
