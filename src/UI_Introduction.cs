@@ -93,7 +93,7 @@
          {     Debug.Log(m_currentIntroductionState.flag);    }
 
          // if debug scene then jump instantly to idle map
-         if (((GameObject.Find("2D_UI_Preview_WS") || GameObject.Find("2D_UI_Selection_Y40")) && (m_currentIntroductionState!=null && (m_currentIntroductionState.flag==IntroductionState.Flags.START || m_currentIntroductionState.flag == IntroductionState.Flags.DIVE_INTO_OVERVIEW))) || (m_currentIntroductionState.flag == IntroductionState.Flags.OVERVIEW_BEGIN))
+         if (((GameObject.Find("2D_UI_Preview_WS") || GameObject.Find("2D_UI_Selection_Y40")) && (m_currentIntroductionState!=null && (m_currentIntroductionState.flag==IntroductionState.Flags.START || m_currentIntroductionState.flag == IntroductionState.Flags.DIVE_INTO_OVERVIEW))) || (m_currentIntroductionState!=null && m_currentIntroductionState.flag == IntroductionState.Flags.OVERVIEW_BEGIN))
          {
              changeIntroductionState(IntroductionState.Flags.IDLE_REGIONMAP);
          }
