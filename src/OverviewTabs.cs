@@ -146,10 +146,12 @@ public class OverviewTabs : MonoBehaviour {
 
 	void TogglePanel(GameObject panel, bool enable) {
 		// While the menu is closed, selecting a tab opens the menu and restores the last active
-		// tab instead of switching panels.
+		// tab, if one was recorded yet, instead of switching panels.
 		if (!m_infoPanel.activeSelf) {
 			ShowPanel(enable);
-			m_tabToggleGroup.NotifyToggleOn(m_activeToggle);
+			if (m_activeToggle != null) {
+				m_tabToggleGroup.NotifyToggleOn(m_activeToggle);
+			}
 			return;
 		}
 
