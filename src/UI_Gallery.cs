@@ -493,10 +493,10 @@ public class UI_Gallery : MonoBehaviour
             // Reloading is skipped when the same picture is still shown.
             if (m_previousPicIdx != idx || m_pictureHolder.texture == null)
             {
-                if (m_pictureHolder.texture != null)
+                // The previous texture is destroyed only when the gallery loaded it itself: one
+                // cached on a Picture or taken from Resources is left to its owner, as in hideGallery.
+                if (m_pictureHolder.texture != null && !m_loadFullImageFromResources && !m_pictures.Exists(p => p.fullImage == m_pictureHolder.texture))
                 {
-                    // The previous texture is destroyed even when it came from a Picture cache or
-                    // from Resources.
                     Destroy(m_pictureHolder.texture);
                 }
 
