@@ -109,6 +109,11 @@ public class HotspotList : ReefItemList
                 removeItems.Add(m_hotspotItems[i]);
             }
         }
+        // Items left over from an earlier fill with more hotspots go as well.
+        for (int i = hotspots.Count; i < m_hotspotItems.Count; i++)
+        {
+            removeItems.Add(m_hotspotItems[i]);
+        }
 
         // Removal is collected first and applied afterwards, so the index pass above stays
         // aligned.

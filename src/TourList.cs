@@ -102,6 +102,13 @@ public class TourList : ReefItemList
                 Debug.LogWarning("No Thumbnail found for Tour " + tour.id);
             }
         }
+
+        // Items left over from an earlier fill with more tours are destroyed.
+        for (int i = m_tourItems.Count - 1; i >= tours.Count; i--)
+        {
+            Destroy(m_tourItems[i].gameObject);
+            m_tourItems.RemoveAt(i);
+        }
     }
 
 }
