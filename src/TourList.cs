@@ -53,9 +53,9 @@ public class TourList : ReefItemList
 
             // calculate values
             int lengthInMeter = tour.m_tourController.TourLength;
-            // DeepestPoint has a negative y below the surface, so negating it gives a positive
-            // depth in meters.
-            float depthInMeter = -tour.m_tourController.DeepestPoint.y;
+            // DeepestPoint has a negative y below the surface and lies 1.5 m lower for the camera,
+            // so negating it and taking that off gives the tour's depth in meters.
+            float depthInMeter = -tour.m_tourController.DeepestPoint.y - 1.5f;
             // A time from the data wins. Only a missing or zero time is replaced by the estimate,
             // and this writes back into the tour data.
             if (tour.divetime <= 0)

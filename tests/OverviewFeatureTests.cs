@@ -99,7 +99,7 @@ public class OverviewFeatureTests : PlayerTest
         Assert.Equal((line.positionCount + 19) / 20, tour.GetComponentsInChildren<MeshFilter>().Length);
         Do("tap MenuToggle", "tap HotspotsTab");
         Assert.Contains("Length: 86 m", Screen);
-        Assert.Contains("DeepestPoint: 14 m", Screen);
+        Assert.Contains("DeepestPoint: 12 m", Screen);
         Assert.Contains("Duration: 45 min", Screen);
     }
 
