@@ -71,7 +71,6 @@ public class UI_OverviewController : MonoBehaviour
 
         OverviewReferences.refs.UI_LoadingScreen.showLoadingScreen( UI_LoadingScreen.LoadingDirection.RegionMapToOverview );
 
-        m_ControlToggle.gameObject.SetActive( false );
         m_waterLook = FindObjectOfType<WaterLook>();
 
         m_divemodeButtonTransform = m_divemodeButton.transform;
@@ -85,6 +84,8 @@ public class UI_OverviewController : MonoBehaviour
         } else {
             m_controlToggleORresetViewButtonEnabledInScene = false;
         }
+        // Hidden only after the scene setup above is recorded.
+        m_ControlToggle.gameObject.SetActive( false );
 
         // Registered in Awake but removed in OnDisable, so after the first disable the overview
         // will not re-enable its canvases on a later initialization.
