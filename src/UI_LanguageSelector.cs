@@ -42,6 +42,8 @@ public class UI_LanguageSelector : MonoBehaviour
         {
             m_dropdown.options.Add(new Dropdown.OptionData(GetTranslation(language)));
         }
+        // The caption shows the new option even when the value below stays the same.
+        m_dropdown.RefreshShownValue();
 
         onLanguageChange(AppSettings.instance.Localization.UserLanguage);
     }
