@@ -86,7 +86,8 @@ public class SettingsPanel : MonoBehaviour
         int versionCode = 0;
 
         // Reads versionCode from the Android PackageManager through JNI. This needs an Android
-        // player, so it runs only when m_appMetaInfo is set.
+        // player, so elsewhere the code stays 0.
+#if UNITY_ANDROID && !UNITY_EDITOR
         AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 
         AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
@@ -98,6 +99,7 @@ public class SettingsPanel : MonoBehaviour
         AndroidJavaObject packageInfo = packageManager.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
         
         versionCode = (int) packageInfo.Get<int>("versionCode");
+#endif
 
         // The build number in brackets shows only in development builds, e.g. "1.4.2 (57)".
         // Release builds show only the flavor and version.
