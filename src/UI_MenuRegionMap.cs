@@ -62,6 +62,7 @@ public class UI_MenuRegionMap : MonoBehaviour
     }
     private void OnDisable() {
 
+        EventManager.instance.unregister( "OnReefListUIInitialized" , onReefListUIInitialized );
         EventManager.instance.unregister<bool>( "onToggleFilterMenu" , onToggleFilterMenu );
 
         EventManager.instance.unregister<UI_ReeflistElement>( "OnShowReefInfoScreen" , onShowReefInfoScreen );
