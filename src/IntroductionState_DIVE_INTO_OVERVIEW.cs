@@ -51,10 +51,16 @@ public class IntroductionState_DIVE_INTO_OVERVIEW : IntroductionState
             m_correspondingGO.SetActive(false);
         }
 
-        // Moves the hint back under this state's object before the copy is destroyed, so a later
-        // init can find and reuse it.
-        m_clickHereTransform.SetParent(m_correspondingGO.transform);
-        GameObject.Destroy(m_loadReefButtonTransform.gameObject);
+        // A step left before the reef list was built has no copy yet and stops waiting for it.
+        EventManager.instance.unregister("OnReefListUIInitialized", on_UI_Reeflist_Initialized);
+        if (m_isInitialized)
+        {
+            // Moves the hint back under this state's object before the copy is destroyed, so a
+            // later init can find and reuse it.
+            m_clickHereTransform.SetParent(m_correspondingGO.transform);
+            GameObject.Destroy(m_loadReefButtonTransform.gameObject);
+            m_isInitialized = false;
+        }
     }
 
     public override void update()
