@@ -43,6 +43,7 @@ public class AppJobTests : PlayerTest
         Assert.Contains("Willkommen! Bitte melde dich an.", Screen);
         OpenMap("EG_HRG000");
         Assert.Equal("m", AppSettings.instance.Localization.UserDistanceUnit.UnitSymbol);
+        Assert.NotEqual("", GameObject.Find("SafetyTip").GetComponent<UnityEngine.UI.Text>().text); // English stands in for German
         Do("tap MenuToggle", "tap Settings");
         Assert.Contains("LanguageDropdown [dropdown 0 Deutsch]", Screen);
     }
