@@ -53,9 +53,9 @@ public class TourList : ReefItemList
 
             // calculate values
             int lengthInMeter = tour.m_tourController.TourLength;
-            // DeepestPoint has a negative y below the surface, so negating it gives a positive
-            // depth in meters.
-            float depthInMeter = -tour.m_tourController.DeepestPoint.y;
+            // DeepestPoint has a negative y below the surface and lies 1.5 m lower for the camera,
+            // so negating it and taking that off gives the tour's depth in meters.
+            float depthInMeter = -tour.m_tourController.DeepestPoint.y - 1.5f;
             // A time from the data wins. Only a missing or zero time is replaced by the estimate,
             // and this writes back into the tour data.
             if (tour.divetime <= 0)
@@ -101,6 +101,13 @@ public class TourList : ReefItemList
             {
                 Debug.LogWarning("No Thumbnail found for Tour " + tour.id);
             }
+        }
+
+        // Items left over from an earlier fill with more tours are destroyed.
+        for (int i = m_tourItems.Count - 1; i >= tours.Count; i--)
+        {
+            Destroy(m_tourItems[i].gameObject);
+            m_tourItems.RemoveAt(i);
         }
     }
 
