@@ -89,6 +89,7 @@ public class PerspectiveCameraController : MonoBehaviour
         }
 
         initCamera(Camera.main);
+        setupCameraTarget();
         // Runs once; later calls do nothing unless forced.
         initStartupCameraSetup();
     }

@@ -146,6 +146,16 @@ public class OverviewTests : PlayerTest
     }
 
     [Fact]
+    public void ACameraControllerWakingInTheBuiltReefTakesTheStartPose()
+    {
+        OpenReef();
+        Do("drag 640 360 200 0", "wait 0.5");
+        OverviewReferences.refs.perspectiveCameraController.SetActive(false);
+        new GameObject("PerspectiveCameraController").AddComponent<PerspectiveCameraController>();
+        Assert.Equal(OverviewSceneIndex.instance.m_cameraStartTransform.position, Cam.position);
+    }
+
+    [Fact]
     public void CameraStaysWithinItsBoundsIn3DAnd2D()
     {
         OpenReef();
