@@ -134,6 +134,7 @@ public class MainCameraManager : MonoBehaviour
             // The MainCamera tag is moved so that Camera.main resolves to the active camera.
             m_mainCameraPerspectiveGameObject.tag = "Untagged";
             m_mainCameraTopDownGameObject.tag = "MainCamera";
+            m_mainCameraTopDownCamera.enabled = true;
             m_mainCameraPerspectiveGameObject.SetActive(false);
             m_mainCameraTopDownGameObject.SetActive(true);
 
@@ -150,6 +151,7 @@ public class MainCameraManager : MonoBehaviour
         {
             m_mainCameraPerspectiveGameObject.tag = "MainCamera";
             m_mainCameraTopDownGameObject.tag = "Untagged";
+            m_mainCameraPerspectiveCamera.enabled = true;
             m_mainCameraPerspectiveGameObject.SetActive(true);
             m_mainCameraTopDownGameObject.SetActive(false);
 

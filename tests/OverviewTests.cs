@@ -259,5 +259,8 @@ public class OverviewTests : PlayerTest
         Do("key Escape");
         Assert.DoesNotContain("FAQTab", Screen);
         Assert.Contains("MenuToggle [ ]", Screen);
+        // The menu opened in 2D, the view switched to 3D and, once the menu is closed, back: the 2D camera renders again.
+        Do("tap View2D", "tap MenuToggle", "tap View2D", "tap MenuToggle", "tap View2D");
+        Assert.True(MainCameraManager.instance.mainCameraTopDown.isActiveAndEnabled);
     }
 }
