@@ -398,7 +398,8 @@ public class PerspectiveCameraController : MonoBehaviour
 
             Ray  ray         = new Ray(m_prevCameraPositon, rayDir);
             
-            if(rayLength < 0.01f) {
+            // Only a move too short to have a direction is not swept; a slow one still is.
+            if(rayLength < 0.00001f) {
                 break;
             }
 

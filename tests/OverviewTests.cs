@@ -163,6 +163,11 @@ public class OverviewTests : PlayerTest
         Engine.RunSeconds(1f);
         // The collision sweep keeps the camera (radius 0.3) on the reef's top at y -5 as it slides on.
         Assert.Equal(-4.7f, Cam.position.y, 1);
+        // Close to the reef each finger step moves the camera less than 0.01: slow pans still add up.
+        Vector3 p = Cam.position;
+        for (int i = 0; i < 5; i++) Do("drag2 640 360 10 0");
+        Engine.RunSeconds(1f);
+        Assert.True(p.x - Cam.position.x > 0.2f, "slow pan " + Cam.position);
         for (int i = 0; i < 12; i++) Do("pinch 640 360 500 10");
         Engine.RunSeconds(1f);
         // The outer bounds: 1.75 times the largest extent of the model around it, above its floor.
