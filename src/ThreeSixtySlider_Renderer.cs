@@ -340,9 +340,9 @@ public class ThreeSixtySlider_Renderer : MonoBehaviour
     private void playAndCapture(bool captureScreenshot)
     {
 
-        // Runs until m_maxImageCount steps have been issued, then stops the clip and hands the
-        // camera back.
-        if (m_currentImageCount >= m_maxImageCount)
+        // Runs until m_maxImageCount steps have been issued, or at once when no clip was built,
+        // then stops the clip and hands the camera back.
+        if (m_currentImageCount >= m_maxImageCount || m_animation["test"] == null)
         {
             m_renderMode = Render_Mode.OFF;
             m_animation.Stop("test");

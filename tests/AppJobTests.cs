@@ -214,6 +214,9 @@ public class AppJobTests : PlayerTest
         StoreUserAndRestart();
         Do("send iOS_API LoadReefById FL_KEYS001");
         Assert.True(InReef("FL_KEYS001"));
+        // Without two waypoints there is no path: play hands the camera straight back.
+        Do("key Space", "frames 2");
+        Assert.True(OverviewReferences.refs.perspectiveCameraController.activeInHierarchy);
         Do("key KeypadPlus", "drag 640 360 300 0", "key KeypadPlus", "key KeypadEnter");
         string dir = Path.Combine(DataPath, "threesixty", "FL_KEYS001");
         Assert.True(WaitFor(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == 60, 30f));
