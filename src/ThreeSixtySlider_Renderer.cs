@@ -390,7 +390,8 @@ public class ThreeSixtySlider_Renderer : MonoBehaviour
             {
                 cameraToUse.clearFlags = CameraClearFlags.SolidColor;
             }
-            takeScreenshot(cameraToUse, m_width, m_height, getScreenShotName(m_currentImageCount));
+            // The step that started this has already counted itself.
+            takeScreenshot(cameraToUse, m_width, m_height, getScreenShotName(m_currentImageCount - 1));
             yield return new WaitForEndOfFrame();
             cameraToUse.clearFlags = cameraClearFlags;
         }

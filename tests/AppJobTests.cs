@@ -221,7 +221,7 @@ public class AppJobTests : PlayerTest
         string dir = Path.Combine(DataPath, "threesixty", "FL_KEYS001");
         Assert.True(WaitFor(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == 60, 30f));
         var image = new Texture2D(2, 2);
-        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "60.png"))));
+        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "0.png"))));
         Assert.Equal((800, 600), (image.width, image.height));
     }
 
