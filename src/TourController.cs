@@ -99,11 +99,11 @@ public class TourController : MonoBehaviour {
             GameObject cone = new GameObject("tourPoints_" + i.ToString().PadLeft(3, '0'));
             cone.transform.SetParent(transform);
             cone.transform.position = point;
-            // Near the end it aims away from the point 3 back instead. If the curve has fewer than
-            // 4 points, i-3 is negative here.
+            // Near the end it aims away from the point 3 back instead. A curve of fewer than 4
+            // points has no point 3 back, so its cone aims at the curve's last point.
             if (i + 3 >= smoothPointCount)
             {
-                cone.transform.LookAt(cone.transform.position + (cone.transform.position - smoothedPoints[i - 3]));
+                cone.transform.LookAt(i < 3 ? smoothedPoints[smoothPointCount - 1] : cone.transform.position + (cone.transform.position - smoothedPoints[i - 3]));
             }
             else
             {

@@ -97,6 +97,11 @@ public class OverviewFeatureTests : PlayerTest
         Assert.True(Vector3.Distance(new Vector3(-30f, -12f, -30f), line.GetPosition(0)) < 0.01f);
         Assert.True(Vector3.Distance(new Vector3(30f, -12f, 20f), line.GetPosition(line.positionCount - 1)) < 0.01f);
         Assert.Equal((line.positionCount + 19) / 20, tour.GetComponentsInChildren<MeshFilter>().Length);
+        // A tour of a single point: a one-point line with its one cone.
+        var single = Object.Instantiate(OverviewReferences.prefabs.m_tourPrefab).GetComponent<TourController>();
+        single.m_points = new List<Vector3> { new Vector3(0f, -10f, 0f) };
+        single.Init();
+        Assert.Equal((1, 1), (single.GetComponent<LineRenderer>().positionCount, single.GetComponentsInChildren<MeshFilter>().Length));
         Do("tap MenuToggle", "tap HotspotsTab");
         Assert.Contains("Length: 86 m", Screen);
         Assert.Contains("DeepestPoint: 14 m", Screen);
