@@ -133,6 +133,7 @@ public class DivemodeCameraController : MonoBehaviour
         m_cameraTargetRigidbody.velocity = Vector3.zero;
 
         m_checkForDivemodeColliderCollision = false;
+        m_findBestPointToGetOutOfCollider = true;
 
         EventManager.instance.unregister<int>("OnToggleSpeedmode", onTogglespeedmode);
     }
