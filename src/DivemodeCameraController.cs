@@ -232,7 +232,7 @@ public class DivemodeCameraController : MonoBehaviour
                 // Adds a push of 2 units per second toward the target, then cancels the existing
                 // velocity, so the rig moves at a steady speed rather than speeding up.
                 m_cameraTargetRigidbody.AddForce(dirFromCheckPointToBestPoint.normalized * m_cameraTargetRigidbody.mass * 2, ForceMode.Impulse);
-                m_cameraTargetRigidbody.AddForce(-m_cameraTargetRigidbody.velocity, ForceMode.Impulse);
+                m_cameraTargetRigidbody.AddForce(-m_cameraTargetRigidbody.velocity * m_cameraTargetRigidbody.mass, ForceMode.Impulse);
             }
             else
             {
