@@ -90,7 +90,7 @@ public class MobileInputDevice : IInputDevice, IInput
         // only start from NONE, so it begins one frame later.
         if (Input.touchCount == 2)
         {
-            if (Input.touches[1].phase != TouchPhase.Canceled || Input.touches[1].phase != TouchPhase.Ended)
+            if (Input.touches[1].phase != TouchPhase.Canceled && Input.touches[1].phase != TouchPhase.Ended)
             {
                 if (m_state == State.ORBIT)
                 {
@@ -109,7 +109,7 @@ public class MobileInputDevice : IInputDevice, IInput
         // finger, unless the first finger began on UI.
         if (!touchHandled && Input.touchCount == 1)
         {
-            if (Input.touches[0].phase != TouchPhase.Canceled || Input.touches[0].phase != TouchPhase.Ended)
+            if (Input.touches[0].phase != TouchPhase.Canceled && Input.touches[0].phase != TouchPhase.Ended)
             {
                 if (m_state == State.NONE && !m_firstPressDownOnUI_touchcount_1)
                 {
@@ -124,7 +124,7 @@ public class MobileInputDevice : IInputDevice, IInput
                 touchHandled = true;
             }
         }
-        // With no touches, whichever gesture is active ends.
+        // With no touches, or with the fingers lifting, whichever gesture is active ends.
         if (!touchHandled)
         {
             if (m_state == State.ORBIT)
