@@ -216,11 +216,14 @@ public class AppJobTests : PlayerTest
         StoreUserAndRestart();
         Do("send iOS_API LoadReefById FL_KEYS001");
         Assert.True(InReef("FL_KEYS001"));
+        // Without two waypoints there is no path: play hands the camera straight back.
+        Do("key Space", "frames 2");
+        Assert.True(OverviewReferences.refs.perspectiveCameraController.activeInHierarchy);
         Do("key KeypadPlus", "drag 640 360 300 0", "key KeypadPlus", "key KeypadEnter");
         string dir = Path.Combine(DataPath, "threesixty", "FL_KEYS001");
         Assert.True(WaitFor(() => Directory.Exists(dir) && Directory.GetFiles(dir, "*.png").Length == 60, 30f));
         var image = new Texture2D(2, 2);
-        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "60.png"))));
+        Assert.True(image.LoadImage(File.ReadAllBytes(Path.Combine(dir, "0.png"))));
         Assert.Equal((800, 600), (image.width, image.height));
     }
 

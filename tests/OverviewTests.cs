@@ -156,6 +156,16 @@ public class OverviewTests : PlayerTest
     }
 
     [Fact]
+    public void ACameraControllerWakingInTheBuiltReefTakesTheStartPose()
+    {
+        OpenReef();
+        Do("drag 640 360 200 0", "wait 0.5");
+        OverviewReferences.refs.perspectiveCameraController.SetActive(false);
+        new GameObject("PerspectiveCameraController").AddComponent<PerspectiveCameraController>();
+        Assert.Equal(OverviewSceneIndex.instance.m_cameraStartTransform.position, Cam.position);
+    }
+
+    [Fact]
     public void CameraStaysWithinItsBoundsIn3DAnd2D()
     {
         OpenReef();
@@ -163,6 +173,11 @@ public class OverviewTests : PlayerTest
         Engine.RunSeconds(1f);
         // The collision sweep keeps the camera (radius 0.3) on the reef's top at y -5 as it slides on.
         Assert.Equal(-4.7f, Cam.position.y, 1);
+        // Close to the reef each finger step moves the camera less than 0.01: slow pans still add up.
+        Vector3 p = Cam.position;
+        for (int i = 0; i < 5; i++) Do("drag2 640 360 10 0");
+        Engine.RunSeconds(1f);
+        Assert.True(p.x - Cam.position.x > 0.2f, "slow pan " + Cam.position);
         for (int i = 0; i < 12; i++) Do("pinch 640 360 500 10");
         Engine.RunSeconds(1f);
         // The outer bounds: 1.75 times the largest extent of the model around it, above its floor.
@@ -259,5 +274,8 @@ public class OverviewTests : PlayerTest
         Do("key Escape");
         Assert.DoesNotContain("FAQTab", Screen);
         Assert.Contains("MenuToggle [ ]", Screen);
+        // The menu opened in 2D, the view switched to 3D and, once the menu is closed, back: the 2D camera renders again.
+        Do("tap View2D", "tap MenuToggle", "tap View2D", "tap MenuToggle", "tap View2D");
+        Assert.True(MainCameraManager.instance.mainCameraTopDown.isActiveAndEnabled);
     }
 }
