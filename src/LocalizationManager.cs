@@ -72,11 +72,13 @@ public class LocalizationManager : MonoBehaviour
         {
             SystemLanguage language = getSystemLanguageFromReeflistLanguageCode(languages[i].code);
 
-            // Dictionary.Add throws if two entries map to the same language. Unknown codes map to
-            // English, so an unknown code next to "en" is enough to cause this.
-            titles.Add(language, languages[i].title);
-            descriptions.Add(language, languages[i].description);
-            excerpts.Add(language, languages[i].excerpt);
+            // Unknown codes map to English: such an entry fills the English texts only while no
+            // other entry has, and an "en" entry takes them over.
+            if (titles.ContainsKey(language) && languages[i].code.ToLower() != "en")
+                continue;
+            titles[language] = languages[i].title;
+            descriptions[language] = languages[i].description;
+            excerpts[language] = languages[i].excerpt;
 
             string regionString = string.Empty;
             if (languages[i].region != null && languages[i].region.Length > 0)
@@ -99,7 +101,7 @@ public class LocalizationManager : MonoBehaviour
                 }
             }
 
-            localized_regions.Add(language, regionString);
+            localized_regions[language] = regionString;
         }
         addLanguage(key_title, titles);
         addLanguage(key_description, descriptions);

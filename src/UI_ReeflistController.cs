@@ -752,7 +752,10 @@ public class UI_ReeflistController : MonoBehaviour
                     foreach (var langItem in hotspotItem.languages)
                     {
                         SystemLanguage mappedLanguage = LocalizationManager.instance.getSystemLanguageFromReeflistLanguageCode(langItem.code);
-                        language_keys.Add(mappedLanguage, langItem.title);
+                        // as in LocalizationManager.addLanguage: an unknown code (English) replaces no earlier entry
+                        if (language_keys.ContainsKey(mappedLanguage) && langItem.code.ToLower() != "en")
+                            continue;
+                        language_keys[mappedLanguage] = langItem.title;
                     }
 
                     LocalizationManager.instance.addLanguage(hotspot_key, language_keys);

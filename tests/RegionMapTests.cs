@@ -27,6 +27,20 @@ public class RegionMapTests : PlayerTest
         Assert.Equal(new[] { "FL_KEYS003", "FL_KEYS002", "FL_KEYS001" }, markersWestToEast);
     }
 
+    // A language the app does not offer stands in for English only where no English entry is.
+    [Fact]
+    public void AnUnofferedLanguageBesideEnglishKeepsTheReefsTexts()
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        var reef = ReefLoader.instance.ReefList.Get("FL_KEYS002");
+        reef.languages.Insert(0, new Reef.LanguageContent { code = "fr", title = "Épave de l'ancre", region = new[] { "Keys" } });
+        reef.hotspots[0].languages.Insert(0, new ReefList.LanguageItem { code = "fr", title = "Proue" });
+        OpenFloridaMap();
+        Assert.Contains("Anchor Wreck", Screen);
+        Assert.Equal("Ankerwrack", LocalizationManager.instance.GetTranslation(SystemLanguage.German, "FL_KEYS002_title"));
+        Assert.Equal("Bow", LocalizationManager.instance.GetTranslation(SystemLanguage.English, "FL_KEYS002_hotspot_0_title"));
+    }
+
     [Fact]
     public void SearchNarrowsTheListAndClearingRestoresIt()
     {
