@@ -170,6 +170,7 @@ public static class ReefDataUtil
             
         // even newly generated thumbnails are compressed in a png, so make sure to extract the picture in a readable
         // format here, so that it can be downscaled while still having the maximum resolution available
+        Texture2D cachedImage = picture.fullImage;
         GetPicture(reefId, picture, texture => {
             if (texture == null)
             {
@@ -201,9 +202,11 @@ public static class ReefDataUtil
                 RegisterLoadedTexture(thumbImage);
 
                 callback.Invoke(thumbImage);
-                // The full picture is destroyed after the callback, yet picture.fullImage may
-                // still point at it, and a destroyed Unity object compares equal to null.
-                UnityEngine.Object.Destroy(texture);
+                // The full picture loaded for this thumbnail is destroyed after the callback (a
+                // destroyed Unity object compares equal to null, so picture.fullImage reads as not
+                // loaded); one already cached on the picture stays for whoever shows it.
+                if (texture != cachedImage)
+                    UnityEngine.Object.Destroy(texture);
 
                 thumbnailTimer.Finish("Thumbnail Assigned", true);
             }); },

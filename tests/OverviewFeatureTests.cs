@@ -46,6 +46,21 @@ public class OverviewFeatureTests : PlayerTest
         Assert.Equal(8, Find<RawImage>("Picture").texture.width);
     }
 
+    // A picture already loaded for showing keeps its full image when its thumbnail is made from it.
+    [Fact]
+    public void ThumbnailMadeFromALoadedPictureLeavesItsFullImage()
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        var picture = new Reef.Picture { link = "p1.jpg" };
+        Texture2D thumb = null;
+        ReefDataUtil.GetPicture("FL_KEYS001", picture, t => { });
+        Assert.True(WaitFor(() => picture.fullImage != null));
+        ReefDataUtil.GetOrCreateThumbnail("FL_KEYS001", picture, t => thumb = t);
+        Assert.True(WaitFor(() => thumb != null));
+        Engine.RunFrames(1);
+        Assert.True(picture.fullImage != null);
+    }
+
     [Fact]
     public void PlanModeDrawsInThePickedColourOnTheViewAndOnAGalleryMapAndSavesThePlan()
     {
