@@ -155,8 +155,9 @@ public class ThreadedTextureScale {
         threads = Mathf.Max(1, threads);
 
         for (int i = 0; i < threads; i++) {
+            // The last thread also takes the rows left over when threads does not divide the height.
             ThreadData threadData = new ThreadData(slice * i,
-                                                   (i + 1) * slice);
+                                                   i == threads - 1 ? m_newHeight : (i + 1) * slice);
 
             // Workers only read m_texColors and each writes only its own rows of m_newColors, so
             // only the finish counter needs the lock.

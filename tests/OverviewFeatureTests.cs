@@ -246,6 +246,17 @@ public class OverviewFeatureRuleTests : EngineTest
         Assert.True(File.Exists(thumb));
     }
 
+    // Scaling on threads that do not divide the height: the last one takes the rows left over (RGB24 reads opaque).
+    [Fact]
+    public void ThreadedScaleFillsEveryRow()
+    {
+        var target = new Texture2D(1, 1);
+        bool done = false;
+        CoroutineHelper.Start(new ThreadedTextureScale(new Texture2D(4, 4, TextureFormat.RGB24, false), target, 2, 3).ThreadedScale(2), () => done = true);
+        Assert.True(Engine.RunUntil(() => done, 5f));
+        Assert.Equal(1f, target.GetPixel(1, 2).a);
+    }
+
     // UI_Planmode.getColor: six hue bands, saturation 0.5 keeps the hue, higher brightens, lower darkens (unclamped).
     [Theory]
     [InlineData(0f, 0.5f, 1f, 0f, 0f)]
