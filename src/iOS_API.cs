@@ -11,8 +11,8 @@ public class iOS_API : MonoBehaviour
   void Awake()
   {
     iOS_API[] apis = FindObjectsOfType<iOS_API>();
-    // When several instances exist, this one survives and destroys the others. In that case this
-    // instance is not marked DontDestroyOnLoad here.
+    // When several instances exist, this one survives, destroys the others and is kept in their
+    // place.
     if (apis.Length > 1)
     {
       foreach (iOS_API api in apis)
@@ -20,6 +20,7 @@ public class iOS_API : MonoBehaviour
         if (api != this)
           Destroy(api.gameObject);
       }
+      DontDestroyOnLoad(gameObject);
     }
     else
     {
