@@ -72,11 +72,14 @@ public class MemoryMonitor : MonoBehaviour
         {
             Debug.LogWarning("On Pause Start, Closing File");
             // The file is closed during pause and reopened in append mode afterwards, so one
-            // session keeps a single file.
-            CloseFile();
+            // session keeps a single file. After StopMonitoring it is closed already.
+            if (m_writer != null)
+                CloseFile();
         }
-        else
+        else if (m_writer == null)
         {
+            // Only a closed file is reopened: Unity also sends an unpause as the object starts,
+            // after Awake opened the file.
             Debug.LogWarning("On Pause End, Opening File");
             OpenFile(true);
         }
