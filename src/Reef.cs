@@ -236,13 +236,11 @@ public class Reef {
 			get {
 				if (!this.m_parsed) {
 					bool result = ColorUtility.TryParseHtmlString(this.color, out this._color);
-					// The parse is attempted only once. A failed parse returns black on that first
-					// read, but later reads return the unparsed _color, whose default value is
-					// transparent black.
+					// The parse is attempted only once. A failed parse keeps black for every read.
 					this.m_parsed = true;
 
 					if (!result) {
-						return Color.black;
+						return this._color = Color.black;
 					}
 				}
 				return this._color;
