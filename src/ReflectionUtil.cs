@@ -16,6 +16,11 @@ public static class ReflectionUtil {
     public static void SetValue(object owner, string attribute, object value) {
         Type t = owner.GetType();
         FieldInfo fieldInfo = t.GetField(attribute, BINDING_FLAGS);
+
+        if(fieldInfo == null) {
+            throw new NullReferenceException("Field [" + attribute + "] was not found on Type " + t);
+        }
+
         fieldInfo.GetValue(owner);
         // FieldInfo.SetValue throws ArgumentException when value cannot be assigned to the field's
         // type.
