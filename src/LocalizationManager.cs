@@ -96,8 +96,8 @@ public class LocalizationManager : MonoBehaviour
                 }
                 else
                 {
-                    // With one region, the ", " inside the bold tag is removed, giving "<b>A</b>".
-                    regionString = regionString.Replace(", ", string.Empty);
+                    // With one region, the ", " closing the bold tag is removed, giving "<b>A</b>".
+                    regionString = regionString.Replace(", </b>", "</b>");
                 }
             }
 

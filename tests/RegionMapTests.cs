@@ -27,18 +27,20 @@ public class RegionMapTests : PlayerTest
         Assert.Equal(new[] { "FL_KEYS003", "FL_KEYS002", "FL_KEYS001" }, markersWestToEast);
     }
 
-    // A language the app does not offer stands in for English only where no English entry is.
+    // A language the app does not offer stands in for English only where no English entry is; a single region keeps its own comma.
     [Fact]
     public void AnUnofferedLanguageBesideEnglishKeepsTheReefsTexts()
     {
         Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
         var reef = ReefLoader.instance.ReefList.Get("FL_KEYS002");
-        reef.languages.Insert(0, new Reef.LanguageContent { code = "fr", title = "Épave de l'ancre", region = new[] { "Keys" } });
+        reef.languages[0].region = new[] { "Florida Keys, USA" };
+        reef.languages.Insert(0, new Reef.LanguageContent { code = "fr", title = "Épave de l'ancre" });
         reef.hotspots[0].languages.Insert(0, new ReefList.LanguageItem { code = "fr", title = "Proue" });
         OpenFloridaMap();
         Assert.Contains("Anchor Wreck", Screen);
         Assert.Equal("Ankerwrack", LocalizationManager.instance.GetTranslation(SystemLanguage.German, "FL_KEYS002_title"));
         Assert.Equal("Bow", LocalizationManager.instance.GetTranslation(SystemLanguage.English, "FL_KEYS002_hotspot_0_title"));
+        Assert.Equal("<b>Florida Keys, USA</b>", LocalizationManager.instance.GetTranslation(SystemLanguage.English, "FL_KEYS002_region"));
     }
 
     [Fact]
