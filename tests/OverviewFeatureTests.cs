@@ -46,6 +46,21 @@ public class OverviewFeatureTests : PlayerTest
         Assert.Equal(8, Find<RawImage>("Picture").texture.width);
     }
 
+    // A picture already loaded for showing keeps its full image when its thumbnail is made from it.
+    [Fact]
+    public void ThumbnailMadeFromALoadedPictureLeavesItsFullImage()
+    {
+        Assert.True(WaitFor(() => AppInitializer.instance.IsInitialized));
+        var picture = new Reef.Picture { link = "p1.jpg" };
+        Texture2D thumb = null;
+        ReefDataUtil.GetPicture("FL_KEYS001", picture, t => { });
+        Assert.True(WaitFor(() => picture.fullImage != null));
+        ReefDataUtil.GetOrCreateThumbnail("FL_KEYS001", picture, t => thumb = t);
+        Assert.True(WaitFor(() => thumb != null));
+        Engine.RunFrames(1);
+        Assert.True(picture.fullImage != null);
+    }
+
     [Fact]
     public void PlanModeDrawsInThePickedColourOnTheViewAndOnAGalleryMapAndSavesThePlan()
     {
@@ -234,6 +249,17 @@ public class OverviewFeatureRuleTests : EngineTest
             new List<string> { good + ".missing", good }, new List<string> { thumb + ".missing", thumb }, 0, () => done = true);
         Assert.True(Engine.RunUntil(() => done, 10f));
         Assert.True(File.Exists(thumb));
+    }
+
+    // Scaling on threads that do not divide the height: the last one takes the rows left over (RGB24 reads opaque).
+    [Fact]
+    public void ThreadedScaleFillsEveryRow()
+    {
+        var target = new Texture2D(1, 1);
+        bool done = false;
+        CoroutineHelper.Start(new ThreadedTextureScale(new Texture2D(4, 4, TextureFormat.RGB24, false), target, 2, 3).ThreadedScale(2), () => done = true);
+        Assert.True(Engine.RunUntil(() => done, 5f));
+        Assert.Equal(1f, target.GetPixel(1, 2).a);
     }
 
     // UI_Planmode.getColor: six hue bands, saturation 0.5 keeps the hue, higher brightens, lower darkens (unclamped).
