@@ -170,11 +170,10 @@ public class OverviewSceneIndex : MonoBehaviour
         // check above requires it to exist.
         m_divemodeAdditionalCollidersGO = m_internal.Find("DivemodeAdditionalColliders").gameObject;
         m_divemodeAdditionalCollidersGO.SetActive(false);//assuming all children need activation before andywork
-        // GetComponentsInChildren is called after deactivation but still returns these colliders
-        // because the default overload only skips inactive ones when includeInactive is false and
-        // the search starts on the object itself; the list is filled once and never cleared, so
+        // GetComponentsInChildren is called after deactivation, so it must include inactive
+        // objects to find these colliders; the list is filled once and never cleared, so
         // calling Init twice duplicates entries.
-        foreach (Collider col in m_divemodeAdditionalCollidersGO.GetComponentsInChildren<Collider>())
+        foreach (Collider col in m_divemodeAdditionalCollidersGO.GetComponentsInChildren<Collider>(true))
         {
             m_divemodeAdditionalCollidersColliders.Add(col);
         }
