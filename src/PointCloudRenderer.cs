@@ -41,12 +41,12 @@ public class PointCloudRenderer : MonoBehaviour {
         // kept for large coordinates.
         m_startOffset = new Vector3( xPos, yPos, zPos );
         m_points = new ParticleSystem.Particle[m_pointsCount];
-        for( int j = 0; j < positions.Length; j += ( 5 * skip ) ) {
+        // A sampled row needs its x, y and z, so a short last row (e.g. the empty entry after a
+        // final newline) ends the loop.
+        for( int j = 0; j + 2 < positions.Length; j += ( 5 * skip ) ) {
             xPos = 0f;
             yPos = 0f;
             zPos = 0f;
-            // When the entry count is not a multiple of 5, j + 2 can run past the end of the
-            // array.
             data = positions[j];
             float.TryParse( data, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowDecimalPoint, System.Globalization.CultureInfo.InvariantCulture, out xPos );
             data = positions[j + 1];
@@ -65,9 +65,9 @@ public class PointCloudRenderer : MonoBehaviour {
         for( int i = 0; i < vertices.Length; ++i ) {
             indices[i] = i;
         }
-        // Throws if the MeshFilter has no sharedMesh. This clears the old mesh asset instead of
-        // destroying it.
-        mf.sharedMesh.Clear();
+        // Clears the filter's own copy of the old mesh (made if it had none or shares an asset),
+        // so a shared mesh asset is left as it is.
+        mf.mesh.Clear();
         mesh.vertices = vertices;
         // Point topology draws each vertex once, and the index array is simply 0 to n-1.
         mesh.SetIndices( indices, MeshTopology.Points, 0 );

@@ -293,7 +293,7 @@ public class AppJobToolTests : EngineTest
     [Fact]
     public void PointCloudKeepsEveryHundredthRowAroundTheFirst()
     {
-        var go = Shape("PointCloud", new Mesh());
+        var go = Shape("PointCloud", null);
         var particles = go.AddComponent<ParticleSystem>();
         string rows = string.Join("\n", Enumerable.Range(0, 1000).Select(i => (500 + i) + "," + (20 + 2 * i) + ",-3,7,1"));
         var cloud = Player.Kit.Set(Player.Kit.Set(go.AddComponent<PointCloudRenderer>(), "m_pointCloud", new TextAsset(rows)), "m_particleSystem", particles);
@@ -303,6 +303,13 @@ public class AppJobToolTests : EngineTest
         Assert.Equal(Enumerable.Range(0, 10).Select(k => new Vector3(100f * k, 200f * k, 0f)), mesh.vertices);
         Assert.Equal(mesh.vertices, ((ParticleSystem.Particle[])Player.Kit.Get(cloud, "m_points")).Select(p => p.position));
         Assert.Equal(10, particles.particleCount);
+
+        // Loaded again from a file that ends in a newline, with its mesh shared by another object.
+        Shape("Copy", mesh);
+        Player.Kit.Set(cloud, "m_pointCloud", new TextAsset(rows + "\n"));
+        cloud.load();
+        Assert.Equal(mesh.vertices, go.GetComponent<MeshFilter>().sharedMesh.vertices);
+        Assert.Equal(10, mesh.vertexCount);
     }
 
     [Fact]
