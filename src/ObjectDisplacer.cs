@@ -355,7 +355,7 @@ public class ObjectDisplacer : MonoBehaviour {
                 }
                 foreach( Transform x in meshes ) {
                     if( m_displacementPrefab.Count > 0 ) {
-                        worldObjects.AddRange( UV_to_WorldPositions( uvPositions, x ) );
+                        worldObjects.AddRange( UV_to_WorldPositions( new List<Vector2>( uvPositions ), x ) );
                     }
                 }
             }
@@ -372,18 +372,17 @@ public class ObjectDisplacer : MonoBehaviour {
                 if( wPos.position.y < m_spawnTopBoundary && wPos.position.y > m_spawnBottomBoundary ) {
                     int prefabIndex = 0;
                     // Starting at 0 means that if every weight is 0, or every prefab is null,
-                    // index 0 is used.
+                    // index 0 is used. An entry without a prefab never wins.
                     float maxProbability = 0f;
                     for( int i = 0; i < m_displacementPrefab.Count; i++ ) {
                         float randProb = Random.value * m_displacementPrefab[i].probability;
-                        if( randProb > maxProbability ) {
+                        if( randProb > maxProbability && m_displacementPrefab[i].gameObject != null ) {
                             maxProbability = randProb;
                             prefabIndex = i;
                         }
                     }
-                    // Always true for list entries created by the constructors. A null prefab
-                    // GameObject at the chosen index makes Instantiate throw.
-                    if( m_displacementPrefab[prefabIndex] != null ) {
+                    // False only when index 0 was kept without a prefab; nothing is placed then.
+                    if( m_displacementPrefab[prefabIndex].gameObject != null ) {
                         WorldObjectInstance worldObj = createWorldObjectInstance(wPos, m_heightOffset, m_randomization, m_minScale, m_maxScale, m_displacementPrefab[prefabIndex], m_displacementParent);
                         m_displacedWorldObjectInstances.Add( worldObj);
                     }
@@ -551,10 +550,11 @@ public class ObjectDisplacer : MonoBehaviour {
                     //Barycentric brute-force
                     Vector3 P = (1f - Mathf.Sqrt(A)) * vertex0 + Mathf.Sqrt(A) * (1f - B) * vertex1 + Mathf.Sqrt(A) * B * vertex2;
 
-                    // calculate the displacement point in relation to UV space
-                    float DxV0 = ( P - vertex0 ).sqrMagnitude;
-                    float DxV1 = ( P - vertex1 ).sqrMagnitude;
-                    float DxV2 = ( P - vertex2 ).sqrMagnitude;
+                    // calculate the displacement point in relation to UV space: the barycentric
+                    // weights of P, which already sum to 1
+                    float DxV0 = 1f - Mathf.Sqrt(A);
+                    float DxV1 = Mathf.Sqrt(A) * (1f - B);
+                    float DxV2 = Mathf.Sqrt(A) * B;
                     float totalDistSqr = DxV0 + DxV1 + DxV2;
                     DxV0 = DxV0 / totalDistSqr;
                     DxV1 = DxV1 / totalDistSqr;

@@ -275,19 +275,28 @@ public class AppJobToolTests : EngineTest
             for (int y = 0; y < 8; y++) mask.SetPixel(x, y, new Color(0f, 0f, 0f, x < 4 ? 0f : 1f));
         var displacer = new GameObject("Displacer").AddComponent<ObjectDisplacer>();
         displacer.displacementTarget = Shape("Seabed", Square(10f)).transform;
+        Shape("Seabed2", Square(10f), displacer.displacementTarget, 20f);
         var rocks = new ObjectDisplacer.DisplaceableObject { displacementMask = mask, displacementMethod = ObjectDisplacer.DisplaceableObject.DisplacementMethodProjection.UV_SPACE,
             density = 0.5f, randomization = 0f, heightOffset = 0f };
         rocks.displacementPrefab.Add(new ObjectDisplacer.DisplaceableObject.DisplacementPrefab(Shape("Rock", Square(1f)), 1f, 1f));
+        rocks.displacementPrefab.Add(new ObjectDisplacer.DisplaceableObject.DisplacementPrefab(null, 1f, 1f));
         displacer.displaceableObjects.Add(rocks);
 
         rocks.displaceObjectsOnMeshes(displacer.displacementTarget, displacer.transform, 0);
         var placed = rocks.displacedWorldObjectInstances.Select(i => i.transform.position.x).Distinct().OrderBy(x => x);
-        Assert.Equal(10, rocks.displacedWorldObjectInstances.Count);
-        Assert.Equal(new[] { 0f, 2.5f }, placed);
+        Assert.Equal(20, rocks.displacedWorldObjectInstances.Count);
+        Assert.Equal(new[] { 0f, 2.5f, 20f, 22.5f }, placed);
         rocks.combine();
         var parent = displacer.transform.Find("Mask_0");
         Assert.Equal(1, parent.childCount);
-        Assert.Equal(40, parent.Find("CombinedMesh_0").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(80, parent.Find("CombinedMesh_0").GetComponent<MeshFilter>().sharedMesh.vertexCount);
+
+        // Spread over the faces, rocks land only where the mask is clear: x under 4.375 on each seabed.
+        rocks.displacementMethod = ObjectDisplacer.DisplaceableObject.DisplacementMethodProjection.WORLD_SPACE_POLYGON;
+        rocks.density = 0.1f;
+        rocks.displaceObjectsOnMeshes(displacer.displacementTarget, displacer.transform, 0);
+        Assert.NotEmpty(rocks.displacedWorldObjectInstances);
+        Assert.All(rocks.displacedWorldObjectInstances, i => Assert.InRange(i.transform.position.x % 20f, 0f, 4.375f));
     }
 
     [Fact]
