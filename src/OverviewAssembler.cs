@@ -162,9 +162,9 @@ public class OverviewAssembler : SceneAssembler
     {
         int hotspotNumber = -1;
         // Reads the three characters after the first one. A name shorter than four characters
-        // throws. If those characters don't parse, TryParse sets the number to 0, which still
-        // passes the check below, so such a name yields prefix + "000".
-        Int32.TryParse(name.Substring(1, 3), out hotspotNumber);
+        // throws. If those characters don't parse, the name itself is the id.
+        if (!Int32.TryParse(name.Substring(1, 3), out hotspotNumber))
+            hotspotNumber = -1;
 
         if (hotspotNumber > -1)
         {
@@ -302,15 +302,16 @@ public class OverviewAssembler : SceneAssembler
 		public Hotspot2 m_hotspotController; // optional
 		
 		/// <summary>
-		/// Two definitions are equal when their picture links match, so the same link is queued
-		/// only once. GetHashCode is not overridden, so this equality holds only for Contains and
-		/// similar linear searches, not hashed collections.
+		/// Two definitions are equal when their picture links and hotspots match, so the same link
+		/// is queued only once for each hotspot. GetHashCode is not overridden, so this equality
+		/// holds only for Contains and similar linear searches, not hashed collections.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
 			if (obj is ThumnbailLoadingDefinition)
 			{
-				return m_picture.link == ((ThumnbailLoadingDefinition)obj).m_picture.link;
+				return m_picture.link == ((ThumnbailLoadingDefinition)obj).m_picture.link
+					&& m_hotspotController == ((ThumnbailLoadingDefinition)obj).m_hotspotController;
 			}
 			return false;
 		}
