@@ -102,6 +102,8 @@ public class WaterLook : MonoBehaviour {
     }
     private void OnDestroy() {
         M_IS_WATER_ON = true;
+        Destroy(m_waterLookMaterial);
+        Destroy(m_postProcessRenderTexture2);
     }
 
 
