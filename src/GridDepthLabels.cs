@@ -51,6 +51,9 @@ public class GridDepthLabels : MonoBehaviour
 			if (_r.name.StartsWith("mr"))
 			{
 				GameObject _go = new GameObject(_r.name);
+				_go.transform.position = _r.transform.position;
+				_go.transform.rotation = _r.transform.rotation;
+				_go.transform.localScale = _r.transform.lossyScale;
 				_go.layer = _detailLayer;
 				MeshCollider _collider = _go.AddComponent<MeshCollider>();
 				_collider.sharedMesh = _r.GetComponent<MeshFilter>().sharedMesh;
