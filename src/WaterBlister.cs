@@ -113,6 +113,10 @@ public class WaterBlister : MonoBehaviour
         this.m_blisterBackToFrontEmissionModule.rate = new ParticleSystem.MinMaxCurve(1f);
         this.m_blisterUpToDownEmissionModule.rate = new ParticleSystem.MinMaxCurve(1f);
         this.m_blisterDownToUpEmissionModule.rate = new ParticleSystem.MinMaxCurve(1f);
+
+        // The camera may have moved while this was off, so motion is measured from here.
+        if (MainCameraManager.instance != null && MainCameraManager.instance.currentMainCameraTransform != null)
+            this.m_lastCameraPos = MainCameraManager.instance.currentMainCameraTransform.position;
     }
 
     void OnDisable()
