@@ -1134,22 +1134,14 @@ public static class Loader
         {
             WWW_Helper.asynch_WWW_request(correspondingPicturePaths[currPictureIdx], (WWW www) =>
             {
-                if (www == null)
+                if (www == null || www.error != null)
                 {
-                    Debug.LogWarning("Download canceled");
-                    // A cancelled picture is skipped as a failed one is, so the chain still ends
-                    // with its callback.
-                    if (progressCallback != null)
-                        progressCallback(currPictureIdx+1, correspondingPicturePaths.Count);
-                    if (++currPictureIdx < correspondingPicturePaths.Count && !cancelAllDownloads_helper.cancelAllDownloads)
-                        createThumbnailsRecursivelyOneAfterAnother(cancelAllDownloads_helper, correspondingPicturePaths, saveThumbnailPaths, currPictureIdx, allThumbnailsCreatedCallback, progressCallback);
+                    if (www == null)
+                        Debug.LogWarning("Download canceled");
                     else
-                        allThumbnailsCreatedCallback();
-                }
-                else if (www.error != null)
-                {
-                    Debug.LogError(www.error + " [" + www.url + "]");
-                    // A picture that fails to load is skipped, so the rest still get thumbnails.
+                        Debug.LogError(www.error + " [" + www.url + "]");
+                    // A picture that fails to load or whose read is cancelled is skipped, so the
+                    // rest still get thumbnails and the chain ends with its callback.
                     if (progressCallback != null)
                         progressCallback(currPictureIdx+1, correspondingPicturePaths.Count);
                     if (++currPictureIdx < correspondingPicturePaths.Count && !cancelAllDownloads_helper.cancelAllDownloads)

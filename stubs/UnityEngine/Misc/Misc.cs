@@ -81,22 +81,6 @@ namespace UnityEngine
             return true;
         }
     }
-
-    /// <summary>Java objects through JNI; there is no Java VM here, so, as Unity off an Android device, making one throws.</summary>
-    public class AndroidJavaObject : IDisposable
-    {
-        internal AndroidJavaObject() { }
-        internal static Exception NoVm(string type) => new Exception("JNI: Init'd " + type + " with null ptr!");
-        public T Call<T>(string methodName, params object[] args) => throw NoVm(GetType().Name);
-        public T Get<T>(string fieldName) => throw NoVm(GetType().Name);
-        public T GetStatic<T>(string fieldName) => throw NoVm(GetType().Name);
-        public void Dispose() { }
-    }
-
-    public class AndroidJavaClass : AndroidJavaObject
-    {
-        public AndroidJavaClass(string className) => throw NoVm("AndroidJavaClass");
-    }
 }
 
 namespace UnityEngine.Rendering
