@@ -12,7 +12,7 @@ public class ConventionTests
         Assert.False(Convention.IsReefId(null));
         Assert.Null(Convention.GetReefId(null));
         Assert.Equal("FL", Convention.GetRegionId("FL_KEYS012"));
-        Assert.Equal("FL_ABCD001", Convention.GetReefIdFromProductId("com.cyralix.ar.FL_ABCD001"));
+        Assert.Equal("FL_ABCD001", Convention.GetReefIdFromProductId("com.example.ar.FL_ABCD001"));
     }
 
     [Fact]
