@@ -31,8 +31,7 @@ public class AppInfo : MonoBehaviour
     {
         get
         {
-            string buildId = m_buildTypeIdentifier;
-            return buildId;
+            return m_buildTypeIdentifier;
         }
     }
     [SerializeField]
@@ -249,9 +248,9 @@ public class AppInfo : MonoBehaviour
                 else
                 {
                     LoginSceneReferences.instance.refs.UI_loadingScreen.disableLoadingScreen();
-                    UI_LoginScreen loginScr = FindObjectOfType<UI_LoginScreen>();
-                    loginScr.loadingInternalPanel.SetActive(false);
-                    loginScr.retryLoadRegionPanel.SetActive(true);
+                    UI_LoginScreen loginScreen = FindObjectOfType<UI_LoginScreen>();
+                    loginScreen.loadingInternalPanel.SetActive(false);
+                    loginScreen.retryLoadRegionPanel.SetActive(true);
                     Debug.LogWarning("Couldnt load given region: " + regionId);
                 }
                 return;
@@ -284,9 +283,9 @@ public class AppInfo : MonoBehaviour
             String[] scenePaths = nextRegionSceneAssetBundle.GetAllScenePaths();
             // Only the first scene in the bundle is loaded, by file name without its extension. A
             // bundle with no scenes throws.
-            String scenePath = Path.GetFileNameWithoutExtension(scenePaths[0]);
+            String sceneName = Path.GetFileNameWithoutExtension(scenePaths[0]);
 
-            SceneManager.LoadScene(scenePath);
+            SceneManager.LoadScene(sceneName);
             m_currentLoadedRegionSceneId = regionId;
 
             // The old bundle is unloaded after the new scene load is requested, and Unload(false)
