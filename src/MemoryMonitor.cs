@@ -32,7 +32,7 @@ public class MemoryMonitor : MonoBehaviour
 
     // Used in determining the memory sample being logged
     private int m_startFrameCount;
-    private List<string> m_message = new List<string>();
+    private List<string> m_messages = new List<string>();
 
 
     // Called when the script instance is being loaded.
@@ -124,8 +124,7 @@ public class MemoryMonitor : MonoBehaviour
             // before the log can be read.
             throw new InvalidOperationException("Cannot retrieve log while monitoring");
         }
-        string result = File.ReadAllText(m_currentFilePath);
-        return result;
+        return File.ReadAllText(m_currentFilePath);
     }
 
     /// <summary>
@@ -177,13 +176,13 @@ public class MemoryMonitor : MonoBehaviour
     private void WriteToLog(MemorySample memorySample)
     {
         // Log messages are collected between frames and joined onto the same line as the sample.
-        string line = memorySample.ToString() + ";" + string.Join(";", m_message.ToArray());
+        string line = memorySample.ToString() + ";" + string.Join(";", m_messages.ToArray());
         WriteLine(line);
 
         // Clear the messages
-        if (m_message.Count > 0)
+        if (m_messages.Count > 0)
         {
-            m_message = new List<string>();
+            m_messages = new List<string>();
         }
     }
 
@@ -204,11 +203,11 @@ public class MemoryMonitor : MonoBehaviour
         if (type == LogType.Exception)
         {
             // Newlines are replaced so each entry stays on one line of the file.
-            m_message.Add(type + " [" + Time.frameCount + "]:: " + logString.Replace("\n", " \\ ") + " --- [" + stackTrace.Replace("\n", " > ") + "]");
+            m_messages.Add(type + " [" + Time.frameCount + "]:: " + logString.Replace("\n", " \\ ") + " --- [" + stackTrace.Replace("\n", " > ") + "]");
         }
         else
         {
-            m_message.Add(type + " [" + Time.frameCount + "]:: " + logString.Replace("\n", " \\ "));
+            m_messages.Add(type + " [" + Time.frameCount + "]:: " + logString.Replace("\n", " \\ "));
         }
 
     }
