@@ -86,8 +86,8 @@ public class PlayerPrefsDatabase : MonoBehaviour {
 
     // INTROS
     public void updateIntroductionState(IntroductionState.Flags newState) {
-        int i_newPlayer = (int)newState;
-        PlayerPrefs.SetInt(PlayerPrefsDatabase.m_introductionStatePlayerPrefsKey, i_newPlayer);
+        int stateValue = (int)newState;
+        PlayerPrefs.SetInt(PlayerPrefsDatabase.m_introductionStatePlayerPrefsKey, stateValue);
     }
 
     public IntroductionState.Flags getCurrentIntroductionState() {
@@ -142,11 +142,10 @@ public class PlayerPrefsDatabase : MonoBehaviour {
     }
 
     public void setUser(User user) {
-        // The variable holds the serialized User despite its name. It is logged in full, so every
-        // field of the user shows up in the log.
-        string isoLangAsString = Serializer.Json.Get<User>(user, false);
-        Debug.Log(isoLangAsString);
-        PlayerPrefs.SetString(PlayerPrefsDatabase.m_userDataPlayerPrefsKey, isoLangAsString);
+        // The serialized User is logged in full, so every field of the user shows up in the log.
+        string userAsString = Serializer.Json.Get<User>(user, false);
+        Debug.Log(userAsString);
+        PlayerPrefs.SetString(PlayerPrefsDatabase.m_userDataPlayerPrefsKey, userAsString);
     }
 
     public void deleteUser() {
@@ -268,9 +267,9 @@ public class PlayerPrefsDatabase : MonoBehaviour {
     /// status was stored.
     /// </summary>
     public void updateSubscription(string productId, Func<SubscriptionStatus, SubscriptionStatus> processSubscription) {
-        var json = getSubscriptionStatus(productId);
-        json = processSubscription(json);
-        PlayerPrefs.SetString(productId, JsonUtility.ToJson(json));
+        var status = getSubscriptionStatus(productId);
+        status = processSubscription(status);
+        PlayerPrefs.SetString(productId, JsonUtility.ToJson(status));
     }
 
     public SubscriptionStatus getSubscriptionStatus(string productId) {
