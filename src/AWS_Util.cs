@@ -210,9 +210,7 @@ public class AWS_Util : MonoBehaviour
 
     public Amazon.CognitoSync.SyncManager.Dataset GetCognitoSyncDataset(string datasetName)
     {
-        Amazon.CognitoSync.SyncManager.Dataset dataset = CognitoSync.OpenOrCreateDataset(datasetName);
-
-        return dataset;
+        return CognitoSync.OpenOrCreateDataset(datasetName);
     }
 
     /// <summary>
@@ -355,20 +353,20 @@ public class AWS_Util : MonoBehaviour
             // Per-iteration locals, so each callback captures its own file and request.
             FileObject file = files[i];
             
-            var putObjectRequest = new PostObjectRequest()
+            var postObjectRequest = new PostObjectRequest()
             {
                 Bucket = bucketName,
                 Key = file.m_key,
                 InputStream = new MemoryStream(file.m_data)
             };
 
-            S3Client.PostObjectAsync(putObjectRequest, (post_result) =>
+            S3Client.PostObjectAsync(postObjectRequest, (post_result) =>
             {
                 if (!HandleException(post_result.Exception))
                 {
-                    GetFileEtagFromS3(putObjectRequest.Bucket, putObjectRequest.Key, (etag) =>
+                    GetFileEtagFromS3(postObjectRequest.Bucket, postObjectRequest.Key, (etag) =>
                     {
-                        Debug.Log("File uploaded: " + putObjectRequest.Key + " --- (" + etag + ")");
+                        Debug.Log("File uploaded: " + postObjectRequest.Key + " --- (" + etag + ")");
 
                         if (callback != null)
                         {
@@ -514,13 +512,13 @@ public class AWS_Util : MonoBehaviour
     
     public void LambdaInvoke(string functionName, string eventType, IJSONObject payload, System.Action<InvokeResponse,string> callback = null, System.Action<System.Exception> error_callback = null)
     {
-        var ldata = new LambdaPayload
+        var lambdaPayload = new LambdaPayload
         {
             eventType = eventType,
             m_payload = payload
         };
 
-        string payloadString = ldata.ToString();
+        string payloadString = lambdaPayload.ToString();
 
         LambdaInvoke(functionName, payloadString, callback, error_callback);
     }
