@@ -55,8 +55,7 @@ public class UserHotspots_Util {
     public static List<UserHotspot> ListCognitoSyncHotspots(Predicate<UserHotspot> match)
     {
         var cognitoRecords = AWS.ListItemsOnCognitoSync<UserHotspot>(DATASET_USER_HOTSPOTS);
-        var hotspots = cognitoRecords.ConvertAll(record => record.data).FindAll(match);
-        return hotspots;
+        return cognitoRecords.ConvertAll(record => record.data).FindAll(match);
     }
 
     public static void GetHotspotFromDynamoDb(string hotspotId, Action<UserHotspot> dataCallback)
@@ -146,11 +145,11 @@ public class UserHotspots_Util {
 
     public static void GetHotspotImageFromS3(string photoId, Action<Texture2D> successCallback)
     {
-        AWS.GetImageFromS3(PHOTO_BUCKET, photoId, delegate(Texture2D txt)
+        AWS.GetImageFromS3(PHOTO_BUCKET, photoId, delegate(Texture2D photo)
         {
             if (successCallback != null)
             {
-                successCallback(txt);
+                successCallback(photo);
             }
         });
     }
