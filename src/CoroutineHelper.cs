@@ -12,8 +12,8 @@ public class CoroutineHelper : MonoBehaviour
     public static void Start(IEnumerator coroutine, System.Action callback = null)
     {
         GameObject helper = new GameObject("Coroutine_Helper");
-        CoroutineHelper serv = helper.AddComponent<CoroutineHelper>();
-        serv.StartCoroutine(Run(coroutine, () => 
+        CoroutineHelper runner = helper.AddComponent<CoroutineHelper>();
+        runner.StartCoroutine(Run(coroutine, () => 
         {
             Destroy(helper);
 
