@@ -56,20 +56,20 @@ public static class ReflectionUtil {
     }
 
     public static string ListFields(object owner) {
-        FieldInfo[] methods = owner.GetType().GetFields(BINDING_FLAGS);
+        FieldInfo[] fields = owner.GetType().GetFields(BINDING_FLAGS);
         string s = "Methods:\n";
-        foreach (var method in methods) {
-            s += method.Name + " (" + (method.IsPublic ? "public" : "private") + " " + (method.IsStatic ? "static" : string.Empty) + ")\n";
+        foreach (var field in fields) {
+            s += field.Name + " (" + (field.IsPublic ? "public" : "private") + " " + (field.IsStatic ? "static" : string.Empty) + ")\n";
         }
 
         return s;
     }
 
     public static string ListProperties(object owner) {
-        PropertyInfo[] methods = owner.GetType().GetProperties(BINDING_FLAGS);
+        PropertyInfo[] properties = owner.GetType().GetProperties(BINDING_FLAGS);
         string s = "Methods:\n";
-        foreach (var method in methods) {
-            s += method.Name + "\n";
+        foreach (var property in properties) {
+            s += property.Name + "\n";
         }
 
         return s;
