@@ -64,7 +64,7 @@ public static class Loader
             {
                 // TimeSpan ticks are 100 ns, so seconds are scaled by 10,000,000; 2.5 s becomes
                 // 25,000,000 ticks.
-                m_timeout = new TimeSpan((long)(timeoutInSeconds * 10000000));
+                m_timeout = new TimeSpan((long)(timeoutInSeconds * TimeSpan.TicksPerSecond));
             }
             else
             {
@@ -210,9 +210,9 @@ public static class Loader
             string streamingAssetsTexturePath = LocalDataManager.getStreamingAssetsTexturePath(ReefInfo.instance.m_reef.id.ToUpper(), Path.GetFileName(settings.url));
             Debug.Log("sa: " + streamingAssetsTexturePath);
             GameObject go = new GameObject();
-            WWW_Helper_Mono wwww_helperMono = go.AddComponent<WWW_Helper_Mono>();
+            WWW_Helper_Mono wwwHelperMono = go.AddComponent<WWW_Helper_Mono>();
 
-            yield return wwww_helperMono.StartCoroutine(wwww_helperMono.asynchRequest((streamingAssetsTexturePath.Contains("://") ? "" : LocalDataManager.FILE_PREFIX) + streamingAssetsTexturePath, new WWW_Helper.Callback((WWW www) => {
+            yield return wwwHelperMono.StartCoroutine(wwwHelperMono.asynchRequest((streamingAssetsTexturePath.Contains("://") ? "" : LocalDataManager.FILE_PREFIX) + streamingAssetsTexturePath, new WWW_Helper.Callback((WWW www) => {
                 Texture2D texture = www.texture;
                 if (string.IsNullOrEmpty(www.error) && texture != null)
                 {
@@ -727,11 +727,11 @@ public static class Loader
             case CacheMode.CacheWhenPossible:
             default:
                 {
-                    RemoteFileVersionStatus remoteAndLocalAreTheSame = new RemoteFileVersionStatus();
+                    RemoteFileVersionStatus versionStatus = new RemoteFileVersionStatus();
                     // The ETag check runs on ReefLoader's MonoBehaviour, which ReefLoader.instance
                     // must provide.
-                    yield return ReefLoader.instance.StartCoroutine(CheckForNewFileVersion(remoteUrl, cacheUrl, remoteAndLocalAreTheSame));
-                    callback(remoteAndLocalAreTheSame.LocalShouldBeUsed);
+                    yield return ReefLoader.instance.StartCoroutine(CheckForNewFileVersion(remoteUrl, cacheUrl, versionStatus));
+                    callback(versionStatus.LocalShouldBeUsed);
                     break;
                 }
         }
