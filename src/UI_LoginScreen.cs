@@ -463,16 +463,16 @@ public class UI_LoginScreen : MonoBehaviour {
                 }
             };
 
-            List<string> regionDictorariesIdsToLoad = new List<string>();
+            List<string> regionIdsToLoad = new List<string>();
 
             if (ReefLoader.instance.RegionList != null) {
                 foreach (RegionList.RegionItem regionItem in ReefLoader.instance.RegionList.regions) {
-                    regionDictorariesIdsToLoad.Add(regionItem.info.id);
+                    regionIdsToLoad.Add(regionItem.info.id);
                 }
             }
 
-            if (regionDictorariesIdsToLoad.Count > 0) {
-                Loader.loadRegionSceneAssetBundle_recursively_oneAfterAnother(0, regionDictorariesIdsToLoad, () => {
+            if (regionIdsToLoad.Count > 0) {
+                Loader.loadRegionSceneAssetBundle_recursively_oneAfterAnother(0, regionIdsToLoad, () => {
                     recursiveAppContentDownloadFunction();
                 });
             }
