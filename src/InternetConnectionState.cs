@@ -7,7 +7,7 @@ using System.Net;
 /// </summary>
 public class InternetConnectionState : MonoBehaviour
 {
-    private float m_pastedTime;
+    private float m_timeUntilNextPing;
     private bool m_isOnline;
     private float m_timeout = 5;
     private float m_pingFrequency_RegionMap = 10;
@@ -46,12 +46,12 @@ public class InternetConnectionState : MonoBehaviour
         //지역 선택하면서만 ping을 날린다.
         if (AppInfo.instance.appState == AppInfo.AppState.REGION)
         {
-            m_pastedTime -= Time.deltaTime;
-            if (m_pastedTime <= 0)
+            m_timeUntilNextPing -= Time.deltaTime;
+            if (m_timeUntilNextPing <= 0)
             {
-                // m_pastedTime starts at 0, so the first ping goes out on the first region frame
-                // and then every 10 seconds.
-                m_pastedTime = m_pingFrequency_RegionMap;
+                // m_timeUntilNextPing starts at 0, so the first ping goes out on the first region
+                // frame and then every 10 seconds.
+                m_timeUntilNextPing = m_pingFrequency_RegionMap;
                 //ping을 주기적으로 날린다.
                 isOnline_Async(isOnline_AsyncCallback);
             }
