@@ -112,7 +112,7 @@ public class UI_Payment : MonoBehaviour
         int reefCount = ReefLoader.instance.ReefList.reefs.Count;
         // Rounds the reef count down to a multiple of five, for example 23 becomes 20, shown as 20
         // and 20+.
-        float reefCount5 = ((float)reefCount) / 5.0f;
+        float reefCount5 = reefCount / 5.0f;
         reefCount = ((int)reefCount5) * 5;
         m_reefCount_1.text = reefCount.ToString();
         m_reefCount_2.text = reefCount+"+";
