@@ -21,7 +21,7 @@ public class LoadingDefinition : MonoBehaviour
 
     public bool HasBeenUsed
     {
-        get { return m_hasBeenUsed;; }
+        get { return m_hasBeenUsed; }
     }
 
     public string ReefId
