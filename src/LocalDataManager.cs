@@ -474,9 +474,7 @@ public static class LocalDataManager
             // Splitting on '_' takes the last segment of the whole path. Because this path is
             // built from the current AssetBundleVersion, the result is always that version.
             string[] filepathSplit = filepath.Split('_');
-            string assetbundleVersionCode = filepathSplit[filepathSplit.Length - 1].Split('.')[0];
-
-            return assetbundleVersionCode;
+            return filepathSplit[filepathSplit.Length - 1].Split('.')[0];
         }
     }
     #endregion
