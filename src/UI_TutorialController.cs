@@ -55,22 +55,22 @@ public class UI_TutorialController : MonoBehaviour
 	{
 		int mobileInputTutorialState = PlayerPrefsDatabase.instance.getMobileInputTutorialState();
 		m_mobileInputTutorialState = (MobileInputTutorialState)mobileInputTutorialState;
-		Transform transform = base.transform.Find("MobileInputTutorials");
+		Transform mobileInputTutorialsTransform = transform.Find("MobileInputTutorials");
 		// Stored state 0 to 3 is the next step to show. NONE (4) or more means the guide was
 		// finished, so the combined hint shows instead.
 		if (mobileInputTutorialState < 4)
 		{
 			m_updateTutorialState = true;
-			m_mobileInputTutorials[0] = transform.Find("Rotate").gameObject;
-			m_mobileInputTutorials[1] = transform.Find("Drag").gameObject;
-			m_mobileInputTutorials[2] = transform.Find("ZoomIn").gameObject;
-			m_mobileInputTutorials[3] = transform.Find("ZoomOut").gameObject;
-			m_mobileInputTutorialsCongratulation = transform.Find("Congratulation").gameObject;
+			m_mobileInputTutorials[0] = mobileInputTutorialsTransform.Find("Rotate").gameObject;
+			m_mobileInputTutorials[1] = mobileInputTutorialsTransform.Find("Drag").gameObject;
+			m_mobileInputTutorials[2] = mobileInputTutorialsTransform.Find("ZoomIn").gameObject;
+			m_mobileInputTutorials[3] = mobileInputTutorialsTransform.Find("ZoomOut").gameObject;
+			m_mobileInputTutorialsCongratulation = mobileInputTutorialsTransform.Find("Congratulation").gameObject;
 			m_mobileInputTutorials[mobileInputTutorialState].SetActive(true);
 		}
 		else
 		{
-			m_mobileInputTutorialsAllAtOnce = transform.Find("AllAtOnce").gameObject;
+			m_mobileInputTutorialsAllAtOnce = mobileInputTutorialsTransform.Find("AllAtOnce").gameObject;
 			m_mobileInputTutorialsAllAtOnce.SetActive(true);
 			m_updateMobileInputTutorialsAllAtOnce = true;
 		}
@@ -102,18 +102,18 @@ public class UI_TutorialController : MonoBehaviour
 				return;
 			}
 			Vector3 position = MainCameraManager.instance.currentMainCameraTransform.position;
-			Vector3 vector = position - m_lastCamPos;
+			Vector3 cameraMove = position - m_lastCamPos;
 			// Splits the camera's movement into right, up and forward parts along its own axes.
-			Vector3 vector2 = Vector3.Project(vector, MainCameraManager.instance.currentMainCameraTransform.right);
-			Vector3 vector3 = Vector3.Project(vector, MainCameraManager.instance.currentMainCameraTransform.up);
-			Vector3 vector4 = Vector3.Project(vector, MainCameraManager.instance.currentMainCameraTransform.forward);
+			Vector3 moveRight = Vector3.Project(cameraMove, MainCameraManager.instance.currentMainCameraTransform.right);
+			Vector3 moveUp = Vector3.Project(cameraMove, MainCameraManager.instance.currentMainCameraTransform.up);
+			Vector3 moveForward = Vector3.Project(cameraMove, MainCameraManager.instance.currentMainCameraTransform.forward);
 			// True for forward or zero movement, and also for backward movement under half a unit,
 			// e.g. back 0.3 gives 0.7 > 0.3.
-			bool flag = (vector4 + MainCameraManager.instance.currentMainCameraTransform.forward).magnitude > vector4.magnitude;
+			bool movedForward = (moveForward + MainCameraManager.instance.currentMainCameraTransform.forward).magnitude > moveForward.magnitude;
 			if (m_mobileInputTutorialState == MobileInputTutorialState.SHOW_MOBILE_INPUT_TUT_DRAG)
 			{
 				// A drag counts once the sideways or vertical part outweighs the forward part.
-				if (vector3.magnitude > vector4.magnitude || vector2.magnitude > vector4.magnitude)
+				if (moveUp.magnitude > moveForward.magnitude || moveRight.magnitude > moveForward.magnitude)
 				{
 					incrementMobileInputTutorialState();
 				}
@@ -121,13 +121,13 @@ public class UI_TutorialController : MonoBehaviour
 			else if (m_mobileInputTutorialState == MobileInputTutorialState.SHOW_MOBILE_INPUT_TUT_ZOOM_IN)
 			{
 				// A zoom needs the forward part to outweigh both others, with the direction given
-				// by flag.
-				if (vector3.magnitude < vector4.magnitude && vector2.magnitude < vector4.magnitude && flag)
+				// by movedForward.
+				if (moveUp.magnitude < moveForward.magnitude && moveRight.magnitude < moveForward.magnitude && movedForward)
 				{
 					incrementMobileInputTutorialState();
 				}
 			}
-			else if (m_mobileInputTutorialState == MobileInputTutorialState.SHOW_MOBILE_INPUT_TUT_ZOOM_OUT && vector3.magnitude < vector4.magnitude && vector2.magnitude < vector4.magnitude && !flag)
+			else if (m_mobileInputTutorialState == MobileInputTutorialState.SHOW_MOBILE_INPUT_TUT_ZOOM_OUT && moveUp.magnitude < moveForward.magnitude && moveRight.magnitude < moveForward.magnitude && !movedForward)
 			{
 				incrementMobileInputTutorialState();
 			}
@@ -157,10 +157,10 @@ public class UI_TutorialController : MonoBehaviour
 	/// </summary>
 	private void incrementMobileInputTutorialState()
 	{
-		int num = (int)m_mobileInputTutorialState;
-		num++;
-		m_mobileInputTutorialState = (MobileInputTutorialState)num;
-		PlayerPrefsDatabase.instance.setMobileInputTutorialState(num);
+		int nextState = (int)m_mobileInputTutorialState;
+		nextState++;
+		m_mobileInputTutorialState = (MobileInputTutorialState)nextState;
+		PlayerPrefsDatabase.instance.setMobileInputTutorialState(nextState);
 		if (m_mobileInputTutorialState == MobileInputTutorialState.NONE)
 		{
 			// Reaching NONE ends the guide with a 3-second congratulation.
@@ -169,10 +169,10 @@ public class UI_TutorialController : MonoBehaviour
 		}
 		else
 		{
-			m_mobileInputTutorials[num].SetActive(true);
+			m_mobileInputTutorials[nextState].SetActive(true);
 		}
-		// Hides the finished step. At NONE, num - 1 is 3, which hides ZoomOut.
-		m_mobileInputTutorials[num - 1].SetActive(false);
+		// Hides the finished step. At NONE, nextState - 1 is 3, which hides ZoomOut.
+		m_mobileInputTutorials[nextState - 1].SetActive(false);
 	}
 
 	private IEnumerator showAndDisableCongratulationTutorial(float timeWhenDisabling)
