@@ -58,7 +58,7 @@ public class UI_TutorialController : MonoBehaviour
 		Transform mobileInputTutorialsTransform = transform.Find("MobileInputTutorials");
 		// Stored state 0 to 3 is the next step to show. NONE (4) or more means the guide was
 		// finished, so the combined hint shows instead.
-		if (mobileInputTutorialState < 4)
+		if (mobileInputTutorialState < (int)MobileInputTutorialState.NONE)
 		{
 			m_updateTutorialState = true;
 			m_mobileInputTutorials[0] = mobileInputTutorialsTransform.Find("Rotate").gameObject;
