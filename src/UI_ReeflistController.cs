@@ -721,7 +721,7 @@ public class UI_ReeflistController : MonoBehaviour
             uiReeflistElem.reefExcerpt = excerpt_key;
             uiReeflistElem.reefName = title_key;
             uiReeflistElem.reefID = reefItem.id;
-            uiReeflistElem.gpsPosition = new Vector2((float)reefItem.gps.lat, (float)reefItem.gps.lon);
+            uiReeflistElem.gpsPosition = new Vector2(reefItem.gps.lat, reefItem.gps.lon);
             // Stays transparent until the thumbnail arrives.
             uiReeflistElem.reefImage.color = Color.clear;
             ReefDataUtil.getReefThumbImageLinear(reefItem.id, thumbImage =>
@@ -798,14 +798,14 @@ public class UI_ReeflistController : MonoBehaviour
 		ReefList.Item current_item = work_list[0];
 		int forRemovalIdx = 0;
 
-		Vector2 current_posOnMap = new Vector2((float)current_item.gps.lat, (float)current_item.gps.lon);
+		Vector2 current_posOnMap = new Vector2(current_item.gps.lat, current_item.gps.lon);
         Vector2 current_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(current_posOnMap);
 
 
         for (int i = 0; i < work_list.Count; i++)
 		{
 			ReefList.Item i_item = work_list[i];
-			Vector2 i_posOnMap = new Vector2((float)i_item.gps.lat, (float)i_item.gps.lon);
+			Vector2 i_posOnMap = new Vector2(i_item.gps.lat, i_item.gps.lon);
             Vector2 i_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(i_posOnMap);
 
             if (sartSortingFromTop)
@@ -840,14 +840,14 @@ public class UI_ReeflistController : MonoBehaviour
 			float nearestDist = float.MaxValue;
 
 			ReefList.Item setReef = retVal[serOffsetIdx];
-			Vector2 setpos_onmap = new Vector2((float)setReef.gps.lat, (float)setReef.gps.lon);
+			Vector2 setpos_onmap = new Vector2(setReef.gps.lat, setReef.gps.lon);
             Vector2 setpos_onmapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(setpos_onmap);
 
 
             for (int j = 0; j < work_list.Count; j++)
 				{
 					ReefList.Item j_item = work_list[j];
-					Vector2 j_posOnMap = new Vector2((float)j_item.gps.lat, (float)j_item.gps.lon);
+					Vector2 j_posOnMap = new Vector2(j_item.gps.lat, j_item.gps.lon);
                     Vector2 j_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(j_posOnMap);
 
                     Vector2 deltaVector = j_posOnMapWorldCoords - setpos_onmapWorldCoords;
