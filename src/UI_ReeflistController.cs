@@ -325,9 +325,9 @@ public class UI_ReeflistController : MonoBehaviour
 		var availableLocations   = new List<string> ();
 
 
-		Transform languageMenu = RegionMapReferences.instance.refs.UI_reeflistController.transform.parent.Find ("Filter");
-		if (languageMenu != null) {
-			Transform menu = languageMenu.Find ("Menu");
+		Transform filterTransform = RegionMapReferences.instance.refs.UI_reeflistController.transform.parent.Find ("Filter");
+		if (filterTransform != null) {
+			Transform menu = filterTransform.Find ("Menu");
 			if (menu != null) {
 
 				Transform scrollView = menu.Find ("Scroll View");
@@ -339,12 +339,12 @@ public class UI_ReeflistController : MonoBehaviour
 						Transform content = viewPort.Find ("Content");
 						if (content != null) {
 
-							Transform languagesMenuContent = content.Find ("LocationsMenu");
-							if(languagesMenuContent != null)
+							Transform locationsMenu = content.Find ("LocationsMenu");
+							if(locationsMenu != null)
 							{
-								for(int i=0; i<languagesMenuContent.childCount; i++)
+								for(int i=0; i<locationsMenu.childCount; i++)
 								{
-									string locationName = UI_Filter.parseCityNameFromToggleName(languagesMenuContent.GetChild(i).name);
+									string locationName = UI_Filter.parseCityNameFromToggleName(locationsMenu.GetChild(i).name);
 									availableLocations.Add(locationName);
 								}
 							}
