@@ -784,7 +784,7 @@ public class UI_ReeflistController : MonoBehaviour
     }
 
 	// sorting
-	List<ReefList.Item> sortByPosition(List<ReefList.Item> list, bool sartSortingFromTop = true)
+	List<ReefList.Item> sortByPosition(List<ReefList.Item> list, bool startSortingFromTop = true)
 	{
 		List<ReefList.Item> work_list = new List<ReefList.Item>();
 		foreach(var item in list)
@@ -808,7 +808,7 @@ public class UI_ReeflistController : MonoBehaviour
 			Vector2 i_posOnMap = new Vector2(i_item.gps.lat, i_item.gps.lon);
             Vector2 i_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(i_posOnMap);
 
-            if (sartSortingFromTop)
+            if (startSortingFromTop)
             {
                 if (i_posOnMapWorldCoords.y > current_posOnMapWorldCoords.y)
                 {
@@ -832,14 +832,14 @@ public class UI_ReeflistController : MonoBehaviour
 		retVal.Add(current_item);
 		work_list.RemoveAt(forRemovalIdx);
 
-		for (int serOffsetIdx = 0; serOffsetIdx < (list.Count - 1); serOffsetIdx++)
+		for (int lastSortedIdx = 0; lastSortedIdx < (list.Count - 1); lastSortedIdx++)
 		{
 			// in each iteration, we search for the closest element to the last added to the output list, remove it from input list and add it to output list
 			ReefList.Item nearestElement = new ReefList.Item();
 			int nearestIdx = -1;
 			float nearestDist = float.MaxValue;
 
-			ReefList.Item setReef = retVal[serOffsetIdx];
+			ReefList.Item setReef = retVal[lastSortedIdx];
 			Vector2 setpos_onmap = new Vector2(setReef.gps.lat, setReef.gps.lon);
             Vector2 setpos_onmapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(setpos_onmap);
 
@@ -909,14 +909,14 @@ public class UI_ReeflistController : MonoBehaviour
 		retVal.Add(current_item);
 		work_list.RemoveAt(forRemovalIdx);
 
-		for (int serOffsetIdx = 0; serOffsetIdx < (list.Count - 1); serOffsetIdx++)
+		for (int lastSortedIdx = 0; lastSortedIdx < (list.Count - 1); lastSortedIdx++)
 		{
 			// in each iteration, we search for the closest element to the last added to the output list, remove it from input list and add it to output list
 			UI_ReeflistElement nearestElement = null;
 			int nearestIdx = -1;
 			float nearestDist = float.MaxValue;
 
-			UI_ReeflistElement setReef = retVal[serOffsetIdx];
+			UI_ReeflistElement setReef = retVal[lastSortedIdx];
 			Vector2 setpos_onmap = setReef.reefMarker.rectTransform.anchoredPosition;
 
 			for (int j = 0; j < work_list.Count; j++)
