@@ -411,9 +411,8 @@ public class UI_ReeflistController : MonoBehaviour
 		// Stores the selected reef's index in the full list in a static field, so it survives
 		// reloading this scene. The handler removes itself after the first unload.
 		if (m_filteredReefElementsReferenceList.Count > 0) {
-			UI_ReeflistElement tReef = m_filteredReefElementsReferenceList [m_scrollTargetIdx];
-			int tIdx = getIndexOfReef (tReef.reefID);
-			M_STARTING_SELECTED_IDX = tIdx;
+			UI_ReeflistElement targetReef = m_filteredReefElementsReferenceList [m_scrollTargetIdx];
+			M_STARTING_SELECTED_IDX = getIndexOfReef (targetReef.reefID);
 		}
 		SceneManager.sceneUnloaded -= onSceneUnloaded;
 	}
