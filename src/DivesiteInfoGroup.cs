@@ -56,7 +56,7 @@ public class DivesiteInfoGroup : MonoBehaviour {
 
 		// Widens the spacing after the degree and minute signs and between latitude and longitude,
 		// to fit this label's layout.
-		m_gpsLabel.text = new GeoUtil.LatLon_DegMinSec((double)reef.lat, (double)reef.lon, 0).toDegMinDecString().Replace(" ", "  ").Replace("°", "° ").Replace("'", "' ");
+		m_gpsLabel.text = new GeoUtil.LatLon_DegMinSec(reef.lat, reef.lon, 0).toDegMinDecString().Replace(" ", "  ").Replace("°", "° ").Replace("'", "' ");
 	}
 
 	/// <summary>

@@ -54,6 +54,6 @@ public class ReefInfoPanel : MonoBehaviour {
 		m_reefExcerptField.text     = content.excerpt;
 		m_reefDescriptionField.text = content.description;
 		// Widens the gap between the coordinate parts for display.
-		m_reefGpsField.text         = new GeoUtil.LatLon_DegMinSec((double)reef.lat, (double)reef.lon, 0).toDegMinDecString().Replace(" ", "   ");
+		m_reefGpsField.text         = new GeoUtil.LatLon_DegMinSec(reef.lat, reef.lon, 0).toDegMinDecString().Replace(" ", "   ");
 	}
 }

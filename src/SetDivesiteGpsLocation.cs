@@ -17,7 +17,7 @@ public class SetDivesiteGpsLocation : MonoBehaviour
 	/// ReefInfo.
 	/// </summary>
 	void OnSceneInitialized() {
-		m_label.text = new GeoUtil.LatLon_DegMinSec((double)ReefInfo.instance.m_reef.lat, (double)ReefInfo.instance.m_reef.lon, 0).toDegMinDecString();
+		m_label.text = new GeoUtil.LatLon_DegMinSec(ReefInfo.instance.m_reef.lat, ReefInfo.instance.m_reef.lon, 0).toDegMinDecString();
 	}
 
 	void Awake() {

@@ -166,7 +166,7 @@
          int depth = Mathf.CeilToInt(UnitUtil.ConvertUnit(toUnit, fromUnit, reefElement.reefInfo.maxTourDepth, -1));
          m_maxTourDepthText.text = depth + " " + fromUnit.UnitSymbol;       
 
-         GeoUtil.LatLon_DegMinSec latLon_DegMinSec = new GeoUtil.LatLon_DegMinSec(reefElement.gpsPosition.x, (double)reefElement.gpsPosition.y , 0);
+         GeoUtil.LatLon_DegMinSec latLon_DegMinSec = new GeoUtil.LatLon_DegMinSec(reefElement.gpsPosition.x, reefElement.gpsPosition.y , 0);
          string _latSign    = latLon_DegMinSec.m_lat_sign ? "N" : "S";
          string _latDeg     = latLon_DegMinSec.m_lat_deg.ToString();
          string _latMin     = latLon_DegMinSec.m_lat_min.ToString();
