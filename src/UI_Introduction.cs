@@ -153,8 +153,8 @@
          m_joystickParentGO = OverviewReferences.refs.UI_JoysticksGO;
          // Copies of the joysticks are made under the intro overlay so the real controls show
          // through it; Update keeps them in line with the originals.
-         m_joystickLeftCpy = (Transform)Instantiate(m_joystickLeft, m_divemodeIntro.transform);
-         m_joystickRightCpy = (Transform)Instantiate(m_joystickRight, m_divemodeIntro.transform);
+         m_joystickLeftCpy = Instantiate(m_joystickLeft, m_divemodeIntro.transform);
+         m_joystickRightCpy = Instantiate(m_joystickRight, m_divemodeIntro.transform);
          m_joystickLeftCpyGO = m_joystickLeftCpy.gameObject;
          m_joystickRightCpyGO = m_joystickRightCpy.gameObject;
 
