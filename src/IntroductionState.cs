@@ -22,67 +22,67 @@
      public static IntroductionState getState(UI_Introduction uiIntroduction, IntroductionState.Flags introState_Flag, GameObject correspondingGO)
      {
          // The object may be null; the subclasses check for that before using it.
-         IntroductionState modifiedInstance = null;
+         IntroductionState state = null;
          switch (introState_Flag)
          {
              case IntroductionState.Flags.START:
-                 modifiedInstance   = new IntroductionState_START(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_START(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.DIVE_INTO_OVERVIEW:
-                 modifiedInstance   = new IntroductionState_DIVE_INTO_OVERVIEW(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_DIVE_INTO_OVERVIEW(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.OVERVIEW_BEGIN:
-                 modifiedInstance   = new IntroductionState_OVERVIEW_BEGIN(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_OVERVIEW_BEGIN(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.OVERVIEW_NAVIGATION:
-                 modifiedInstance   = new IntroductionState_OVERVIEW_NAVIGATION(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_OVERVIEW_NAVIGATION(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.OVERVIEW_SHADER:
-                 modifiedInstance   = new IntroductionState_OVERVIEW_SHADER(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_OVERVIEW_SHADER(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.OVERVIEW_DIVE_MODE:
-                 modifiedInstance   = new IntroductionState_OVERVIEW_DIVE_MODE(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_OVERVIEW_DIVE_MODE(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.OVERVIEW_END:
-                 modifiedInstance   = new IntroductionState_OVERVIEW_END(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_OVERVIEW_END(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.REEFLIST_FUNCTIONALITY:
-                 modifiedInstance   = new IntroductionState_REEFLIST_FUNCTIONALITY(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_REEFLIST_FUNCTIONALITY(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.REGIONMAP_INTERACTION_FUNCTIONALITY:
-                 modifiedInstance   = new IntroductionState_REGIONMAP_INTERACTION_FUNCTIONALITY(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_REGIONMAP_INTERACTION_FUNCTIONALITY(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.ACTIVATE_REEF_FUNCTIONALITY:
-                 modifiedInstance   = new IntroductionState_ACTIVATE_REEF_FUNCTIONALITY(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_ACTIVATE_REEF_FUNCTIONALITY(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.REEF_INFO_FUNCTIONALITY:
-                 modifiedInstance   = new IntroductionState_REEF_INFO_FUNCTIONALITY(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_REEF_INFO_FUNCTIONALITY(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.END_MESSAGE:
-                 modifiedInstance   = new IntroductionState_END_MESSAGE(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_END_MESSAGE(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.END:
-                 modifiedInstance   = new IntroductionState_END(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_END(uiIntroduction, correspondingGO);
                  break;
 
              case IntroductionState.Flags.IDLE_REGIONMAP:
-                 modifiedInstance   = new IntroductionState_IDLE_REGIONMAP(uiIntroduction, correspondingGO);
+                 state = new IntroductionState_IDLE_REGIONMAP(uiIntroduction, correspondingGO);
                  break;
          }
 
-         return modifiedInstance;
+         return state;
      }
      #endregion
 
