@@ -29,8 +29,8 @@
      {
          // Only one instance is kept across scene loads; any later copy destroys itself before it
          // sets anything up.
-         UI_Introduction[] tmp = FindObjectsOfType<UI_Introduction>();
-         if (tmp.Length>1)
+         UI_Introduction[] instances = FindObjectsOfType<UI_Introduction>();
+         if (instances.Length>1)
          {
              Destroy(this.gameObject);
              return;
@@ -45,8 +45,8 @@
              IntroductionState.Flags flag;
              if (GeneralUtil.enumTryParse(go.name, out flag, false))
              {
-                 IntroductionState intr = IntroductionState.getState(this, flag, go);
-                 m_allIntroductionStates.Add(flag, intr);
+                 IntroductionState state = IntroductionState.getState(this, flag, go);
+                 m_allIntroductionStates.Add(flag, state);
              }
          }
 
