@@ -41,9 +41,9 @@ public class IntroductionState_ACTIVATE_REEF_FUNCTIONALITY : IntroductionState
         // nothing.
         GameObject.Destroy(m_activateReefButtonTransform.GetComponent<UnityEngine.EventSystems.EventTrigger>());
         GameObject.Destroy(m_activateReefButtonTransform.GetComponent<UnityEngine.UI.Button>());
-        Transform arrow1 = m_correspondingGO.transform.Find("Arrow");
-        arrow1.SetParent(m_activateReefButtonTransform);
-        arrow1.position = m_activateReefButtonTransform.position;
+        Transform arrow = m_correspondingGO.transform.Find("Arrow");
+        arrow.SetParent(m_activateReefButtonTransform);
+        arrow.position = m_activateReefButtonTransform.position;
     }
 
     public override void deinit()
@@ -57,8 +57,8 @@ public class IntroductionState_ACTIVATE_REEF_FUNCTIONALITY : IntroductionState
         // the copy.
         if(m_elem != null)
         {
-            Transform arrow2 = m_activateReefButtonTransform.Find("Arrow");
-            arrow2.SetParent(m_correspondingGO.transform);
+            Transform arrow = m_activateReefButtonTransform.Find("Arrow");
+            arrow.SetParent(m_correspondingGO.transform);
             GameObject.Destroy(m_activateReefButtonTransform.gameObject);
         }
     }

@@ -32,8 +32,8 @@ public class IntroductionState_OVERVIEW_DIVE_MODE : IntroductionState
             // Goal is 15 units up and right of the real button; the arrow sits 8 units further
             // right of that goal.
             m_toPos = diveButtonBase.position + (new Vector3(1, 1, 0) * 15);
-            Transform arrow3 = m_correspondingGO.transform.Find("Arrow");
-            arrow3.position = m_toPos+ new Vector3(8, 0, 0);
+            Transform arrow = m_correspondingGO.transform.Find("Arrow");
+            arrow.position = m_toPos+ new Vector3(8, 0, 0);
         }
     }
 

@@ -35,10 +35,10 @@ public class IntroductionState_REEF_INFO_FUNCTIONALITY : IntroductionState
 
         GameObject.Destroy(m_reefInfoButtonTransform.GetComponent<UnityEngine.EventSystems.EventTrigger>());
         GameObject.Destroy(m_reefInfoButtonTransform.GetComponent<UnityEngine.UI.Button>());
-        Transform arrow1 = m_correspondingGO.transform.Find("Arrow");
+        Transform arrow = m_correspondingGO.transform.Find("Arrow");
         // Sets the arrow before reparenting it, so the copy carries it along.
-        arrow1.position = m_reefInfoButtonTransform.position;
-        arrow1.SetParent(m_reefInfoButtonTransform);
+        arrow.position = m_reefInfoButtonTransform.position;
+        arrow.SetParent(m_reefInfoButtonTransform);
     }
 
     public override void deinit()
@@ -49,8 +49,8 @@ public class IntroductionState_REEF_INFO_FUNCTIONALITY : IntroductionState
         }
 
         // The arrow is moved back before the copy is destroyed so the next init can find it again.
-        Transform arrow2 = m_reefInfoButtonTransform.Find("Arrow");
-        arrow2.SetParent(m_correspondingGO.transform);
+        Transform arrow = m_reefInfoButtonTransform.Find("Arrow");
+        arrow.SetParent(m_correspondingGO.transform);
         GameObject.Destroy(m_reefInfoButtonTransform.gameObject);
     }
 
