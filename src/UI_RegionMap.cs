@@ -136,8 +136,7 @@ public class UI_RegionMap : MonoBehaviour
 
         //calculate relative distances around marker 0
         Vector2 WGS84_conv_distance = WGS84_coord_conv - m_absoluteOriginPosition;
-        Vector2 pos = m_unityOriginPosition + new Vector2(WGS84_conv_distance.x * m_scaleFactor.x, WGS84_conv_distance.y * m_scaleFactor.y);
-        return pos;
+        return m_unityOriginPosition + new Vector2(WGS84_conv_distance.x * m_scaleFactor.x, WGS84_conv_distance.y * m_scaleFactor.y);
     }
 
     /// <summary>
