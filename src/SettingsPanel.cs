@@ -98,7 +98,7 @@ public class SettingsPanel : MonoBehaviour
 
         AndroidJavaObject packageInfo = packageManager.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
         
-        versionCode = (int) packageInfo.Get<int>("versionCode");
+        versionCode = packageInfo.Get<int>("versionCode");
 #endif
 
         // The build number in brackets shows only in development builds, e.g. "1.4.2 (57)".
