@@ -21,10 +21,10 @@ public class GpsMarker : MonoBehaviour
 		const double semimajoraxis = R; // 6378137
 		// Longitude of the central meridian; at zero, x is simply R times the longitude in
 		// radians.
-		double y0 = 0d;                 // degree
+		double lon0 = 0d;               // degree
 		double latrad = gps.m_lat * Mathf.Deg2Rad;
 		double lonrad = gps.m_lon * Mathf.Deg2Rad;
-		double x = semimajoraxis * (lonrad - y0);
+		double x = semimajoraxis * (lonrad - lon0);
 		// Mercator y = R * ln((1 + sin lat) / cos lat); it grows without bound toward the poles,
 		// and at exactly ±90° cos is zero and the result is infinite.
 		double y = semimajoraxis * Math.Log((Math.Sin(latrad) + 1d) / Math.Cos(latrad));
