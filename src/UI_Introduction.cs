@@ -29,8 +29,8 @@
      {
          // Only one instance is kept across scene loads; any later copy destroys itself before it
          // sets anything up.
-         UI_Introduction[] tmp = FindObjectsOfType<UI_Introduction>();
-         if (tmp.Length>1)
+         UI_Introduction[] instances = FindObjectsOfType<UI_Introduction>();
+         if (instances.Length>1)
          {
              Destroy(this.gameObject);
              return;
@@ -45,8 +45,8 @@
              IntroductionState.Flags flag;
              if (GeneralUtil.enumTryParse(go.name, out flag, false))
              {
-                 IntroductionState intr = IntroductionState.getState(this, flag, go);
-                 m_allIntroductionStates.Add(flag, intr);
+                 IntroductionState state = IntroductionState.getState(this, flag, go);
+                 m_allIntroductionStates.Add(flag, state);
              }
          }
 
@@ -153,8 +153,8 @@
          m_joystickParentGO = OverviewReferences.refs.UI_JoysticksGO;
          // Copies of the joysticks are made under the intro overlay so the real controls show
          // through it; Update keeps them in line with the originals.
-         m_joystickLeftCpy = (Transform)Instantiate(m_joystickLeft, m_divemodeIntro.transform);
-         m_joystickRightCpy = (Transform)Instantiate(m_joystickRight, m_divemodeIntro.transform);
+         m_joystickLeftCpy = Instantiate(m_joystickLeft, m_divemodeIntro.transform);
+         m_joystickRightCpy = Instantiate(m_joystickRight, m_divemodeIntro.transform);
          m_joystickLeftCpyGO = m_joystickLeftCpy.gameObject;
          m_joystickRightCpyGO = m_joystickRightCpy.gameObject;
 

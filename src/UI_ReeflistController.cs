@@ -325,9 +325,9 @@ public class UI_ReeflistController : MonoBehaviour
 		var availableLocations   = new List<string> ();
 
 
-		Transform languageMenu = RegionMapReferences.instance.refs.UI_reeflistController.transform.parent.Find ("Filter");
-		if (languageMenu != null) {
-			Transform menu = languageMenu.Find ("Menu");
+		Transform filterTransform = RegionMapReferences.instance.refs.UI_reeflistController.transform.parent.Find ("Filter");
+		if (filterTransform != null) {
+			Transform menu = filterTransform.Find ("Menu");
 			if (menu != null) {
 
 				Transform scrollView = menu.Find ("Scroll View");
@@ -339,12 +339,12 @@ public class UI_ReeflistController : MonoBehaviour
 						Transform content = viewPort.Find ("Content");
 						if (content != null) {
 
-							Transform languagesMenuContent = content.Find ("LocationsMenu");
-							if(languagesMenuContent != null)
+							Transform locationsMenu = content.Find ("LocationsMenu");
+							if(locationsMenu != null)
 							{
-								for(int i=0; i<languagesMenuContent.childCount; i++)
+								for(int i=0; i<locationsMenu.childCount; i++)
 								{
-									string locationName = UI_Filter.parseCityNameFromToggleName(languagesMenuContent.GetChild(i).name);
+									string locationName = UI_Filter.parseCityNameFromToggleName(locationsMenu.GetChild(i).name);
 									availableLocations.Add(locationName);
 								}
 							}
@@ -411,9 +411,8 @@ public class UI_ReeflistController : MonoBehaviour
 		// Stores the selected reef's index in the full list in a static field, so it survives
 		// reloading this scene. The handler removes itself after the first unload.
 		if (m_filteredReefElementsReferenceList.Count > 0) {
-			UI_ReeflistElement tReef = m_filteredReefElementsReferenceList [m_scrollTargetIdx];
-			int tIdx = getIndexOfReef (tReef.reefID);
-			M_STARTING_SELECTED_IDX = tIdx;
+			UI_ReeflistElement targetReef = m_filteredReefElementsReferenceList [m_scrollTargetIdx];
+			M_STARTING_SELECTED_IDX = getIndexOfReef (targetReef.reefID);
 		}
 		SceneManager.sceneUnloaded -= onSceneUnloaded;
 	}
@@ -721,7 +720,7 @@ public class UI_ReeflistController : MonoBehaviour
             uiReeflistElem.reefExcerpt = excerpt_key;
             uiReeflistElem.reefName = title_key;
             uiReeflistElem.reefID = reefItem.id;
-            uiReeflistElem.gpsPosition = new Vector2((float)reefItem.gps.lat, (float)reefItem.gps.lon);
+            uiReeflistElem.gpsPosition = new Vector2(reefItem.gps.lat, reefItem.gps.lon);
             // Stays transparent until the thumbnail arrives.
             uiReeflistElem.reefImage.color = Color.clear;
             ReefDataUtil.getReefThumbImageLinear(reefItem.id, thumbImage =>
@@ -784,7 +783,7 @@ public class UI_ReeflistController : MonoBehaviour
     }
 
 	// sorting
-	List<ReefList.Item> sortByPosition(List<ReefList.Item> list, bool sartSortingFromTop = true)
+	List<ReefList.Item> sortByPosition(List<ReefList.Item> list, bool startSortingFromTop = true)
 	{
 		List<ReefList.Item> work_list = new List<ReefList.Item>();
 		foreach(var item in list)
@@ -798,17 +797,17 @@ public class UI_ReeflistController : MonoBehaviour
 		ReefList.Item current_item = work_list[0];
 		int forRemovalIdx = 0;
 
-		Vector2 current_posOnMap = new Vector2((float)current_item.gps.lat, (float)current_item.gps.lon);
+		Vector2 current_posOnMap = new Vector2(current_item.gps.lat, current_item.gps.lon);
         Vector2 current_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(current_posOnMap);
 
 
         for (int i = 0; i < work_list.Count; i++)
 		{
 			ReefList.Item i_item = work_list[i];
-			Vector2 i_posOnMap = new Vector2((float)i_item.gps.lat, (float)i_item.gps.lon);
+			Vector2 i_posOnMap = new Vector2(i_item.gps.lat, i_item.gps.lon);
             Vector2 i_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(i_posOnMap);
 
-            if (sartSortingFromTop)
+            if (startSortingFromTop)
             {
                 if (i_posOnMapWorldCoords.y > current_posOnMapWorldCoords.y)
                 {
@@ -832,22 +831,22 @@ public class UI_ReeflistController : MonoBehaviour
 		retVal.Add(current_item);
 		work_list.RemoveAt(forRemovalIdx);
 
-		for (int serOffsetIdx = 0; serOffsetIdx < (list.Count - 1); serOffsetIdx++)
+		for (int lastSortedIdx = 0; lastSortedIdx < (list.Count - 1); lastSortedIdx++)
 		{
 			// in each iteration, we search for the closest element to the last added to the output list, remove it from input list and add it to output list
 			ReefList.Item nearestElement = new ReefList.Item();
 			int nearestIdx = -1;
 			float nearestDist = float.MaxValue;
 
-			ReefList.Item setReef = retVal[serOffsetIdx];
-			Vector2 setpos_onmap = new Vector2((float)setReef.gps.lat, (float)setReef.gps.lon);
+			ReefList.Item setReef = retVal[lastSortedIdx];
+			Vector2 setpos_onmap = new Vector2(setReef.gps.lat, setReef.gps.lon);
             Vector2 setpos_onmapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(setpos_onmap);
 
 
             for (int j = 0; j < work_list.Count; j++)
 				{
 					ReefList.Item j_item = work_list[j];
-					Vector2 j_posOnMap = new Vector2((float)j_item.gps.lat, (float)j_item.gps.lon);
+					Vector2 j_posOnMap = new Vector2(j_item.gps.lat, j_item.gps.lon);
                     Vector2 j_posOnMapWorldCoords = RegionMapReferences.instance.refs.UI_regionMap.calcReefMarkerPositionOnRegionMap(j_posOnMap);
 
                     Vector2 deltaVector = j_posOnMapWorldCoords - setpos_onmapWorldCoords;
@@ -909,14 +908,14 @@ public class UI_ReeflistController : MonoBehaviour
 		retVal.Add(current_item);
 		work_list.RemoveAt(forRemovalIdx);
 
-		for (int serOffsetIdx = 0; serOffsetIdx < (list.Count - 1); serOffsetIdx++)
+		for (int lastSortedIdx = 0; lastSortedIdx < (list.Count - 1); lastSortedIdx++)
 		{
 			// in each iteration, we search for the closest element to the last added to the output list, remove it from input list and add it to output list
 			UI_ReeflistElement nearestElement = null;
 			int nearestIdx = -1;
 			float nearestDist = float.MaxValue;
 
-			UI_ReeflistElement setReef = retVal[serOffsetIdx];
+			UI_ReeflistElement setReef = retVal[lastSortedIdx];
 			Vector2 setpos_onmap = setReef.reefMarker.rectTransform.anchoredPosition;
 
 			for (int j = 0; j < work_list.Count; j++)
