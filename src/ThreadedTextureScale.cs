@@ -199,8 +199,8 @@ public class ThreadedTextureScale {
                 var xLerp = x * m_ratioX - xFloor;
 
                 m_newColors[yw + x] = TextureScaleUtil.ColorLerpUnclamped(
-                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[(int)(y1 + xFloor)], m_texColors[(int)(y1 + xFloor + 1)], xLerp),
-                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[(int)(y2 + xFloor)], m_texColors[(int)(y2 + xFloor + 1)], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[y1 + xFloor], m_texColors[y1 + xFloor + 1], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[y2 + xFloor], m_texColors[y2 + xFloor + 1], xLerp),
                     y * m_ratioY - yFloor);
             }
         }
@@ -326,8 +326,8 @@ public class NonThreadedTextureScaler {
                 var xLerp = x * ratioX - xFloor;
 
                 newColors[yw + x] = TextureScaleUtil.ColorLerpUnclamped(
-                    TextureScaleUtil.ColorLerpUnclamped(texColors[(int)(y1 + xFloor)], texColors[(int)(y1 + xFloor + 1)], xLerp),
-                    TextureScaleUtil.ColorLerpUnclamped(texColors[(int)(y2 + xFloor)], texColors[(int)(y2 + xFloor + 1)], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(texColors[y1 + xFloor], texColors[y1 + xFloor + 1], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(texColors[y2 + xFloor], texColors[y2 + xFloor + 1], xLerp),
                     y * ratioY - yFloor);
             }
         }
