@@ -242,8 +242,8 @@ public class NonThreadedTextureScaler {
     private Texture2D m_target;
     private Color32[] texColors;
     private Color32[] newColors;
-    private int w;
-    private int w2;
+    private int sourceWidth;
+    private int targetWidth;
     private float ratioX;
     private float ratioY;
 
@@ -287,8 +287,8 @@ public class NonThreadedTextureScaler {
             ratioY = ((float)m_source.height) / m_newHeight;
         }
 
-        w = m_source.width;
-        w2 = m_newWidth;
+        sourceWidth = m_source.width;
+        targetWidth = m_newWidth;
         
         return Mathf.Min(SystemInfo.processorCount, m_newHeight);
     }
@@ -317,11 +317,11 @@ public class NonThreadedTextureScaler {
     private void BilinearScale() {
         for (var y = 0; y < m_newHeight; y++) {
             int yFloor = (int)Mathf.Floor(y * ratioY);
-            var y1 = yFloor * w;
-            var y2 = (yFloor + 1) * w;
-            var yw = y * w2;
+            var y1 = yFloor * sourceWidth;
+            var y2 = (yFloor + 1) * sourceWidth;
+            var yw = y * targetWidth;
 
-            for (var x = 0; x < w2; x++) {
+            for (var x = 0; x < targetWidth; x++) {
                 int xFloor = (int)Mathf.Floor(x * ratioX);
                 var xLerp = x * ratioX - xFloor;
 
@@ -336,9 +336,9 @@ public class NonThreadedTextureScaler {
     /// <summary> does point scaling. </summary>
     private void PointScale() {
         for (var y = 0; y < m_newHeight; y++) {
-            int thisY = (int)(ratioY * y) * w;
-            var yw = y * w2;
-            for (var x = 0; x < w2; x++) {
+            int thisY = (int)(ratioY * y) * sourceWidth;
+            var yw = y * targetWidth;
+            for (var x = 0; x < targetWidth; x++) {
                 newColors[yw + x] = texColors[(int)(thisY + ratioX * x)];
             }
         }
