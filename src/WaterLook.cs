@@ -152,15 +152,11 @@ public class WaterLook : MonoBehaviour {
         float minVisibility = 1;
         float maxVisibility = 0.013f;
         float D = 1.6f;
-        var Dp = (float)1 / D;
+        var Dp = 1 / D;
 
         {
-            float currentVisibility = visibility;
-
             float A = Mathf.Pow(Mathf.Log(minVisibility / maxVisibility), Dp);
-            float retVal = 1 / Mathf.Exp(Mathf.Pow(A * currentVisibility, D));
-
-            return retVal;
+            return 1 / Mathf.Exp(Mathf.Pow(A * visibility, D));
         }
     }
 
@@ -170,9 +166,7 @@ public class WaterLook : MonoBehaviour {
         // by zero.
         float Val_0_to_1 = 1 - Mathf.Min(Mathf.Max(positiveY_value - ReefInfo.instance.m_reef.graphicSettings.startDarkeningWater, 0) / (ReefInfo.instance.m_reef.graphicSettings.endDarkeningWater - ReefInfo.instance.m_reef.graphicSettings.startDarkeningWater), 1);
         // Fourth power, so halfway through the darkening band gives 0.5^4 = 0.0625.
-        float returnVal = Mathf.Pow(Val_0_to_1, 4);
-
-        return returnVal;
+        return Mathf.Pow(Val_0_to_1, 4);
     }
 
     private void Update () {
