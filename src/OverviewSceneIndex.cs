@@ -236,11 +236,11 @@ public class OverviewSceneIndex : MonoBehaviour
                     bool highPrecision = ReefLoader.instance.Reef.mapSettings.showHighPrecisionDepthDigits;
                     if (!highPrecision)
                     {
-                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, (float)marker.transform.position.y, 0);
+                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, marker.transform.position.y, 0);
                     }
                     else
                     {
-                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, (float)marker.transform.position.y, 2);
+                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, marker.transform.position.y, 2);
                     }
                 }
 
