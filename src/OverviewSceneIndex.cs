@@ -182,10 +182,10 @@ public class OverviewSceneIndex : MonoBehaviour
 
         // The ground plane is optional; when present and lacking any collider, a convex
         // MeshCollider is added so it can be hit.
-        Transform gpTf = m_internal.Find("GroundPlane");
-        if (gpTf != null)
+        Transform groundPlaneTransform = m_internal.Find("GroundPlane");
+        if (groundPlaneTransform != null)
         {
-            m_groundPlane = gpTf.gameObject;
+            m_groundPlane = groundPlaneTransform.gameObject;
             Collider col = m_groundPlane.GetComponent<Collider>();
             if (col == null)
             {
