@@ -405,7 +405,7 @@ public class ObjectDisplacer : MonoBehaviour {
             float scale = minScale + rndScale * ( maxScale - minScale );
             float randomRotation = rndRotation * 360f;
             //create transform and move it to instantiated location, rotated along the surface normal with a random rotation around it.
-            GameObject instance = (GameObject)Object.Instantiate( dp.gameObject, worldObj.position, Quaternion.LookRotation( worldObj.normal ) * Quaternion.Euler( 90f, 0, 0f ) * Quaternion.Euler( 0, randomRotation, 0 ), parent );
+            GameObject instance = Object.Instantiate( dp.gameObject, worldObj.position, Quaternion.LookRotation( worldObj.normal ) * Quaternion.Euler( 90f, 0, 0f ) * Quaternion.Euler( 0, randomRotation, 0 ), parent );
             instance.transform.position = instance.transform.position + ( ( worldObj.normal * heightOffset ) + ( worldObj.tangent * posXRandomization ) + ( worldObj.binormal * posYRandomization ) );
             instance.transform.localScale *= dp.scale;
             Vector3 initialScale = instance.transform.localScale;
