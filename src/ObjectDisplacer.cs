@@ -216,32 +216,32 @@ public class ObjectDisplacer : MonoBehaviour {
             List<List<MeshFilter>> meshFilterLists = new List<List<MeshFilter>>();
             // Starts at -1 because the first object always opens a list and increments this to
             // index 0.
-            int maxVertexCount = -1;
+            int listIndex = -1;
             // Starts above the 64000 limit so that the first object always creates the first list.
             int vertexCount = 65000;    //standard max vertexcount
             foreach( Transform obj in objs ) {
 
                 MeshFilter[] mf = obj.GetComponentsInChildren<MeshFilter>();
-                int iterationCount = 0;
+                int objectVertexCount = 0;
                 foreach( MeshFilter meshfilter in mf ) {
-                    iterationCount += meshfilter.sharedMesh.vertexCount;
+                    objectVertexCount += meshfilter.sharedMesh.vertexCount;
                 }
-                int newVertexCount = vertexCount + iterationCount;
+                int newVertexCount = vertexCount + objectVertexCount;
                 // Opens a new list when adding this object would pass 64000 vertices. One object
                 // larger than the limit still goes whole into a single list.
                 if( newVertexCount > 64000 ) {  //64000 is the limit per combined mesh.
-                    maxVertexCount++;
+                    listIndex++;
                     vertexCount = 0;
                     meshFilterLists.Add( new List<MeshFilter>() );
                 }
                 foreach( MeshFilter mf1 in mf ) {
-                    meshFilterLists[maxVertexCount].Add( mf1 );
+                    meshFilterLists[listIndex].Add( mf1 );
                 }
-                vertexCount += iterationCount;
+                vertexCount += objectVertexCount;
             }
             int combinedCount = 0;
             // The index is reused here as a name suffix for each combined mesh.
-            maxVertexCount = 0;
+            listIndex = 0;
             foreach( List<MeshFilter> mfl in meshFilterLists ) {
                 CombineInstance[] combine = new CombineInstance[mfl.Count];
                 for( int i = 0; i < mfl.Count; i++ ) {
@@ -251,11 +251,11 @@ public class ObjectDisplacer : MonoBehaviour {
                     combine[i].transform = mfl[i].transform.localToWorldMatrix;
                 }
                 GameObject combinedMesh = new GameObject();
-                combinedMesh.name = name + "_" + maxVertexCount;
+                combinedMesh.name = name + "_" + listIndex;
                 MeshFilter mc = combinedMesh.AddComponent<MeshFilter>();
                 mc.sharedMesh = new Mesh();
                 mc.sharedMesh.CombineMeshes( combine );
-                mc.sharedMesh.name = "combined mesh " + maxVertexCount;
+                mc.sharedMesh.name = "combined mesh " + listIndex;
                 combinedMesh.transform.parent = parent;
                 MeshRenderer newMR = combinedMesh.AddComponent<MeshRenderer>();
                 // Only the first material of each group is used, so prefabs with different
@@ -263,7 +263,7 @@ public class ObjectDisplacer : MonoBehaviour {
                 // MeshRenderer.
                 newMR.sharedMaterial = mfl[0].GetComponent<MeshRenderer>().sharedMaterial;
                 combinedCount += mfl.Count;
-                maxVertexCount++;
+                listIndex++;
             }
             foreach( Transform obj in objs ) {
                 //destroy originals
@@ -340,9 +340,9 @@ public class ObjectDisplacer : MonoBehaviour {
                 // columns. A result of 0 divides by zero below.
                 int textureWidth = Mathf.RoundToInt( m_density * m_displacementMask.width );
                 int textureHeight = Mathf.RoundToInt( m_density * m_displacementMask.height );
-                for( int parts = 0; parts <= textureHeight; parts++ ) {
-                    for( int part = 0; part <= textureWidth; part++ ) {
-                        Vector2 uvPosition = new Vector2( part * 1.0f / textureWidth, parts * 1.0f / textureHeight );
+                for( int row = 0; row <= textureHeight; row++ ) {
+                    for( int column = 0; column <= textureWidth; column++ ) {
+                        Vector2 uvPosition = new Vector2( column * 1.0f / textureWidth, row * 1.0f / textureHeight );
                         // Alpha under 0.5 marks a spawn area, and opaque pixels block spawning.
                         // The same rule applies in the world-space methods through eps.
                         if( m_displacementMask.GetPixel(
