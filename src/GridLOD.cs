@@ -59,16 +59,16 @@ public class GridLOD : MonoBehaviour {
         // A default Bounds is centred at the origin, so encapsulating grows it from (0,0,0) and
         // the grid always includes the origin.
         Bounds bounds = new Bounds();
-        foreach(Transform offset in m_targets) {
+        foreach(Transform target in m_targets) {
             if(m_getTargetsAsChildren) {
-                for(int i = 0; i < offset.childCount; i++) {
+                for(int i = 0; i < target.childCount; i++) {
                     // With child targets, each child's first child holds LOD0; otherwise LOD0 is
                     // the target's own first child.
-                    MeshRenderer rend = offset.GetChild(i).GetChild(0).GetComponent<MeshRenderer>();
+                    MeshRenderer rend = target.GetChild(i).GetChild(0).GetComponent<MeshRenderer>();
                     bounds.Encapsulate(rend.bounds);
                 }
             } else {
-                MeshRenderer rend = offset.GetChild(0).GetComponent<MeshRenderer>();
+                MeshRenderer rend = target.GetChild(0).GetComponent<MeshRenderer>();
                 bounds.Encapsulate(rend.bounds);
             }
         }
@@ -121,10 +121,10 @@ public class GridLOD : MonoBehaviour {
 
         Debug.Log(m_cells.Count + " " + minXGridCoord + " " + maxXGridCoord + " " + minYGridCoord + " " + maxYGridCoord + " " + minZGridCoord + " " + maxZGridCoord);
 
-        foreach(Transform offset in m_targets) {
+        foreach(Transform target in m_targets) {
             if(m_getTargetsAsChildren) {
-                for(int i = 0; i < offset.childCount; i++) {
-                    Transform targetWithData = offset.GetChild(i);
+                for(int i = 0; i < target.childCount; i++) {
+                    Transform targetWithData = target.GetChild(i);
 
                     MeshRenderer lod0Rend = targetWithData.GetChild(0).GetComponent<MeshRenderer>();
                     MeshRenderer lod1Rend = targetWithData.GetChild(1).GetComponent<MeshRenderer>();
@@ -159,8 +159,8 @@ public class GridLOD : MonoBehaviour {
                 }
             }
             else {
-                MeshRenderer lod0Rend = offset.GetChild(0).GetComponent<MeshRenderer>();
-                MeshRenderer lod1Rend = offset.GetChild(1).GetComponent<MeshRenderer>();
+                MeshRenderer lod0Rend = target.GetChild(0).GetComponent<MeshRenderer>();
+                MeshRenderer lod1Rend = target.GetChild(1).GetComponent<MeshRenderer>();
 
                 Vector3 bCenter = lod0Rend.bounds.center;
 
@@ -176,7 +176,7 @@ public class GridLOD : MonoBehaviour {
                 pushCell.data.lod1 = lod1Rend;
 
                 if(m_lodCount > 2) {
-                    MeshRenderer lod2Rend = offset.GetChild(2).GetComponent<MeshRenderer>();
+                    MeshRenderer lod2Rend = target.GetChild(2).GetComponent<MeshRenderer>();
                     pushCell.data.lod2 = lod2Rend;
                 }
 
@@ -195,12 +195,9 @@ public class GridLOD : MonoBehaviour {
                     int normYCount = (y - m_startY);
                     int normZCount = (z - m_startZ);
 
-                    int reversedWidth = m_width;
-                    int reversedLength = m_length;
+                    int arrIndex = normXCount + normYCount * m_width + normZCount * m_width * m_length;
 
-                    int arrIndex_0 = normXCount + normYCount * reversedWidth + normZCount * reversedWidth * reversedLength;
-
-                    List<Cell> obtainedCells = m_cells[arrIndex_0];
+                    List<Cell> obtainedCells = m_cells[arrIndex];
                     foreach(var cell in obtainedCells) {
                         if(cell.containsData) {
                             // Distance is measured from the cell centre, not the object, so every
