@@ -33,66 +33,66 @@ public class WaterBlister : MonoBehaviour
         this.m_blisterLeftToRightGO = transform.Find("WaterBlister_LeftToRight").gameObject;
 
         //load particle system
-        var m_BlisterLeftToRightGO_ParticleSystemComponent = this
+        var leftToRightParticleSystem = this
             .m_blisterLeftToRightGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterLeftToRightEmissionModule = m_BlisterLeftToRightGO_ParticleSystemComponent.emission;
+        this.m_blisterLeftToRightEmissionModule = leftToRightParticleSystem.emission;
 
         //--------------------------------------------------
         //load particle system game object
         this.m_blisterRightToLeftGO = transform.Find("WaterBlister_RightToLeft").gameObject;
         
         //load particle system
-        var m_BlisterRightToLeftGO_ParticleSystemComponent = this
+        var rightToLeftParticleSystem = this
             .m_blisterRightToLeftGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterRightToLeftEmissionModule = m_BlisterRightToLeftGO_ParticleSystemComponent.emission;
+        this.m_blisterRightToLeftEmissionModule = rightToLeftParticleSystem.emission;
 
         //--------------------------------------------------
         //load particle system game object
         this.m_blisterFrontToBackGO = transform.Find("WaterBlister_FrontToBack").gameObject;
         
         //load particle system
-        var m_BlisterFrontToBackGO_ParticleSystemComponent = this
+        var frontToBackParticleSystem = this
             .m_blisterFrontToBackGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterFrontToBackEmissionModule = m_BlisterFrontToBackGO_ParticleSystemComponent.emission;
+        this.m_blisterFrontToBackEmissionModule = frontToBackParticleSystem.emission;
 
         //--------------------------------------------------
         //load particle system game object
         this.m_blisterBackToFrontGO = transform.Find("WaterBlister_BackToFront").gameObject;
         
         //load particle system
-        var m_BlisterBackToFrontGO_ParticleSystemComponent = this
+        var backToFrontParticleSystem = this
             .m_blisterBackToFrontGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterBackToFrontEmissionModule = m_BlisterBackToFrontGO_ParticleSystemComponent.emission;
+        this.m_blisterBackToFrontEmissionModule = backToFrontParticleSystem.emission;
 
         //--------------------------------------------------
         //load particle system game object
         this.m_blisterUpToDownGO = transform.Find("WaterBlister_UpToDown").gameObject;
 
         //load particle system
-        var m_BlisterUpToDownGO_ParticleSystemComponent = this
+        var upToDownParticleSystem = this
             .m_blisterUpToDownGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterUpToDownEmissionModule = m_BlisterUpToDownGO_ParticleSystemComponent.emission;
+        this.m_blisterUpToDownEmissionModule = upToDownParticleSystem.emission;
         
         //--------------------------------------------------
         //load particle system game object
         this.m_blisterDownToUpGO = transform.Find("WaterBlister_DownToUp").gameObject;
         
         //load particle system
-        var m_BlisterDownToUpGO_ParticleSystemComponent = this
+        var downToUpParticleSystem = this
             .m_blisterDownToUpGO.GetComponent<ParticleSystem>();
 
         //load emission module
-        this.m_blisterDownToUpEmissionModule = m_BlisterDownToUpGO_ParticleSystemComponent.emission;
+        this.m_blisterDownToUpEmissionModule = downToUpParticleSystem.emission;
 
         
     }
@@ -143,7 +143,7 @@ public class WaterBlister : MonoBehaviour
         var cameraPos = MainCameraManager.instance.currentMainCameraTransform.position;
         var cameraRight = MainCameraManager.instance.currentMainCameraTransform.right;
         var cameraForward = MainCameraManager.instance.currentMainCameraTransform.forward;
-        var cameraRoll = MainCameraManager.instance.currentMainCameraTransform.up;
+        var cameraUp = MainCameraManager.instance.currentMainCameraTransform.up;
 
         // Vector3.Project + comparison against the axis to recover the direction sign, the magnitude alone is always positive
         // How fast and in which direction is the camera moving?
@@ -176,15 +176,15 @@ public class WaterBlister : MonoBehaviour
 
         var absFront = 100f * frontMultiplier;
 
-        var moveVecProjAxisRoll = Vector3.Project(moveVector, cameraRoll);
-        var rollUpMultiplier = moveVecProjAxisRoll.magnitude;
-        if ((moveVecProjAxisRoll + cameraRoll).magnitude < (moveVecProjAxisRoll - cameraRoll).magnitude)
+        var moveVecProjAxisUp = Vector3.Project(moveVector, cameraUp);
+        var upMultiplier = moveVecProjAxisUp.magnitude;
+        if ((moveVecProjAxisUp + cameraUp).magnitude < (moveVecProjAxisUp - cameraUp).magnitude)
         {
             //go down
-            rollUpMultiplier = -moveVecProjAxisRoll.magnitude;
+            upMultiplier = -moveVecProjAxisUp.magnitude;
         }
 
-        var absRollUp = 100f * rollUpMultiplier;
+        var absUp = 100f * upMultiplier;
 
         //approach for using the translation pos and setting particle system emiting rate for each veriation
         this.m_blisterLeftToRightEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(absLeft + 1f);
@@ -193,8 +193,8 @@ public class WaterBlister : MonoBehaviour
         this.m_blisterRightToLeftEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(-absLeft + 1f);
         this.m_blisterFrontToBackEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(absFront + 1f);
         this.m_blisterBackToFrontEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(-absFront + 1f);
-        this.m_blisterUpToDownEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(absRollUp + 1f);
-        this.m_blisterDownToUpEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(-absRollUp + 1f);
+        this.m_blisterUpToDownEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(absUp + 1f);
+        this.m_blisterDownToUpEmissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(-absUp + 1f);
 
         // The comparison base is updated every frame, so the rates react to per-frame
         // displacement, not speed per second.
