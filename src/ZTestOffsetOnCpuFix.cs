@@ -26,11 +26,11 @@ public class ZTestOffsetOnCpuFix : MonoBehaviour {
         if (MainCameraManager.instance.cameraState == MainCameraManager.State.VIEW_3D ||
             MainCameraManager.instance.cameraState == MainCameraManager.State.DIVEMODE)
         {
-            Vector3 camToPointDir = MainCameraManager.instance.currentMainCameraTransform.position - m_defaultPosition;
-            camToPointDir.Normalize();
+            Vector3 pointToCamDir = MainCameraManager.instance.currentMainCameraTransform.position - m_defaultPosition;
+            pointToCamDir.Normalize();
             // Fixed 1-unit step along the camera direction. If the camera is at the point,
             // Normalize gives zero and no offset is added.
-            m_transform.position = m_defaultPosition + (camToPointDir * 1);
+            m_transform.position = m_defaultPosition + (pointToCamDir * 1);
         }
         else
         {
