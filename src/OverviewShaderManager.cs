@@ -645,13 +645,13 @@ public class OverviewShaderManager : MonoBehaviour
         setMaxDepth(OverviewSceneIndex.instance.m_mediumres, _maxDepth);
 
         //sets the max depth on Materials in the tours
-        Renderer[] mats = OverviewSceneIndex.instance.m_tours.GetComponentsInChildren<Renderer>();
+        Renderer[] tourRenderers = OverviewSceneIndex.instance.m_tours.GetComponentsInChildren<Renderer>();
         // Logs the number of tour renderers on every max-depth change.
-        Debug.Log(mats.Length);
-        for(int i=0; i<mats.Length; i++) {
-            for (int j = 0; j < mats[i].materials.Length; j++)
+        Debug.Log(tourRenderers.Length);
+        for(int i=0; i<tourRenderers.Length; i++) {
+            for (int j = 0; j < tourRenderers[i].materials.Length; j++)
             {
-                mats[i].materials[j].SetFloat("_MaxDepth", _maxDepth);
+                tourRenderers[i].materials[j].SetFloat("_MaxDepth", _maxDepth);
             }
         }
     }
