@@ -160,15 +160,15 @@ public class OverviewAssembler : SceneAssembler
 
     private static string ParseIdFromObjectName(string name, string prefix)
     {
-        int hotspotNumber = -1;
+        int idNumber = -1;
         // Reads the three characters after the first one. A name shorter than four characters
         // throws. If those characters don't parse, the name itself is the id.
-        if (!Int32.TryParse(name.Substring(1, 3), out hotspotNumber))
-            hotspotNumber = -1;
+        if (!Int32.TryParse(name.Substring(1, 3), out idNumber))
+            idNumber = -1;
 
-        if (hotspotNumber > -1)
+        if (idNumber > -1)
         {
-            return prefix + hotspotNumber.ToString().PadLeft(3, '0');
+            return prefix + idNumber.ToString().PadLeft(3, '0');
         }
         return name;
     }
