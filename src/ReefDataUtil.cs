@@ -410,11 +410,11 @@ public static class ReefDataUtil
         yield return new WaitForEndOfFrame();
         if (m_reefThumbImageQueue.Count > 0)
         {
-            ReefThumbImageQueueObject obj = m_reefThumbImageQueue.Dequeue();
+            ReefThumbImageQueueObject queuedRequest = m_reefThumbImageQueue.Dequeue();
             
-            GetReefThumbImage(obj.reefID, sprite =>
+            GetReefThumbImage(queuedRequest.reefID, sprite =>
             {
-                obj.callback.Invoke(sprite);
+                queuedRequest.callback.Invoke(sprite);
                 
                 // If the starter has been destroyed, the chain stops while m_isRunning stays true,
                 // so later requests only queue until a reset.
@@ -454,8 +454,8 @@ public static class ReefDataUtil
     {
         // Bundled resources take priority over the network, keyed as ReefThumbs/ followed by the
         // reef id.
-        string url = REEFTHUMB_DIR + reefID;
-        Sprite sprite = UnityEngine.Resources.Load<Sprite>(url);
+        string resourcePath = REEFTHUMB_DIR + reefID;
+        Sprite sprite = UnityEngine.Resources.Load<Sprite>(resourcePath);
         if (sprite == null)
         {
             // resources not found. load from network
