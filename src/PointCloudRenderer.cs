@@ -86,12 +86,12 @@ public class PointCloudRenderer : MonoBehaviour {
     public void update() {
         // _loadData fills m_points with one particle per sampled row, so both sizes match.
         for( int i = 0; i < m_pointsCount; i++ ){
-            Vector3 temp = m_points[i].position;
+            Vector3 position = m_points[i].position;
             // The green channel is set from the height.
-            m_points[i].position = temp;
-            Color tempC = m_points[i].color;
-            tempC.g = temp.y;
-            m_points[i].color = tempC;
+            m_points[i].position = position;
+            Color color = m_points[i].color;
+            color.g = position.y;
+            m_points[i].color = color;
         }
         m_particleSystem.SetParticles( m_points, m_points.Length );
     }
