@@ -182,10 +182,10 @@ public class OverviewSceneIndex : MonoBehaviour
 
         // The ground plane is optional; when present and lacking any collider, a convex
         // MeshCollider is added so it can be hit.
-        Transform gpTf = m_internal.Find("GroundPlane");
-        if (gpTf != null)
+        Transform groundPlaneTransform = m_internal.Find("GroundPlane");
+        if (groundPlaneTransform != null)
         {
-            m_groundPlane = gpTf.gameObject;
+            m_groundPlane = groundPlaneTransform.gameObject;
             Collider col = m_groundPlane.GetComponent<Collider>();
             if (col == null)
             {
@@ -236,11 +236,11 @@ public class OverviewSceneIndex : MonoBehaviour
                     bool highPrecision = ReefLoader.instance.Reef.mapSettings.showHighPrecisionDepthDigits;
                     if (!highPrecision)
                     {
-                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, (float)marker.transform.position.y, 0);
+                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, marker.transform.position.y, 0);
                     }
                     else
                     {
-                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, (float)marker.transform.position.y, 2);
+                        currentDepthMeter = -UnitUtil.ConvertUnit(globalUnit, localUnit, marker.transform.position.y, 2);
                     }
                 }
 

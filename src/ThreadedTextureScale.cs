@@ -199,8 +199,8 @@ public class ThreadedTextureScale {
                 var xLerp = x * m_ratioX - xFloor;
 
                 m_newColors[yw + x] = TextureScaleUtil.ColorLerpUnclamped(
-                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[(int)(y1 + xFloor)], m_texColors[(int)(y1 + xFloor + 1)], xLerp),
-                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[(int)(y2 + xFloor)], m_texColors[(int)(y2 + xFloor + 1)], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[y1 + xFloor], m_texColors[y1 + xFloor + 1], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(m_texColors[y2 + xFloor], m_texColors[y2 + xFloor + 1], xLerp),
                     y * m_ratioY - yFloor);
             }
         }
@@ -242,8 +242,8 @@ public class NonThreadedTextureScaler {
     private Texture2D m_target;
     private Color32[] texColors;
     private Color32[] newColors;
-    private int w;
-    private int w2;
+    private int sourceWidth;
+    private int targetWidth;
     private float ratioX;
     private float ratioY;
 
@@ -287,8 +287,8 @@ public class NonThreadedTextureScaler {
             ratioY = ((float)m_source.height) / m_newHeight;
         }
 
-        w = m_source.width;
-        w2 = m_newWidth;
+        sourceWidth = m_source.width;
+        targetWidth = m_newWidth;
         
         return Mathf.Min(SystemInfo.processorCount, m_newHeight);
     }
@@ -317,17 +317,17 @@ public class NonThreadedTextureScaler {
     private void BilinearScale() {
         for (var y = 0; y < m_newHeight; y++) {
             int yFloor = (int)Mathf.Floor(y * ratioY);
-            var y1 = yFloor * w;
-            var y2 = (yFloor + 1) * w;
-            var yw = y * w2;
+            var y1 = yFloor * sourceWidth;
+            var y2 = (yFloor + 1) * sourceWidth;
+            var yw = y * targetWidth;
 
-            for (var x = 0; x < w2; x++) {
+            for (var x = 0; x < targetWidth; x++) {
                 int xFloor = (int)Mathf.Floor(x * ratioX);
                 var xLerp = x * ratioX - xFloor;
 
                 newColors[yw + x] = TextureScaleUtil.ColorLerpUnclamped(
-                    TextureScaleUtil.ColorLerpUnclamped(texColors[(int)(y1 + xFloor)], texColors[(int)(y1 + xFloor + 1)], xLerp),
-                    TextureScaleUtil.ColorLerpUnclamped(texColors[(int)(y2 + xFloor)], texColors[(int)(y2 + xFloor + 1)], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(texColors[y1 + xFloor], texColors[y1 + xFloor + 1], xLerp),
+                    TextureScaleUtil.ColorLerpUnclamped(texColors[y2 + xFloor], texColors[y2 + xFloor + 1], xLerp),
                     y * ratioY - yFloor);
             }
         }
@@ -336,9 +336,9 @@ public class NonThreadedTextureScaler {
     /// <summary> does point scaling. </summary>
     private void PointScale() {
         for (var y = 0; y < m_newHeight; y++) {
-            int thisY = (int)(ratioY * y) * w;
-            var yw = y * w2;
-            for (var x = 0; x < w2; x++) {
+            int thisY = (int)(ratioY * y) * sourceWidth;
+            var yw = y * targetWidth;
+            for (var x = 0; x < targetWidth; x++) {
                 newColors[yw + x] = texColors[(int)(thisY + ratioX * x)];
             }
         }
