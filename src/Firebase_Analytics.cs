@@ -100,12 +100,12 @@ public class Firebase_Analytics : AnalyticsEventHandler
   {
     List<Parameter> result = new List<Parameter>();
 
-    result.Add(new Parameter(string.Empty, (double)transaction.product.price.LocalizedPrice));
-    result.Add(new Parameter(string.Empty, transaction.product.price.IsoCurrencyCode));
-    result.Add(new Parameter(string.Empty, transaction.product.category));
-    result.Add(new Parameter(string.Empty, transaction.product.productId));
-    result.Add(new Parameter(string.Empty, transaction.transactionId));
-    result.Add(new Parameter(string.Empty, 1.0));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterPrice, (double)transaction.product.price.LocalizedPrice));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterCurrency, transaction.product.price.IsoCurrencyCode));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterItemCategory, transaction.product.category));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterItemId, transaction.product.productId));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterTransactionId, transaction.transactionId));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterQuantity, 1.0));
 
     return result.ToArray();
   }
@@ -116,7 +116,7 @@ public class Firebase_Analytics : AnalyticsEventHandler
   /// </summary>
   public override void SendPurchaseEvent(TransactionData transaction)
   {
-    FirebaseAnalytics.LogEvent(string.Empty, GetTransactionParameters(transaction));
+    FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventEcommercePurchase, GetTransactionParameters(transaction));
   }
 
   /// <summary>
@@ -126,17 +126,17 @@ public class Firebase_Analytics : AnalyticsEventHandler
   {
     List<Parameter> result = new List<Parameter>();
 
-    result.Add(new Parameter(string.Empty, (double)product.price.LocalizedPrice));
-    result.Add(new Parameter(string.Empty, product.price.IsoCurrencyCode));
-    result.Add(new Parameter(string.Empty, product.category));
-    result.Add(new Parameter(string.Empty, product.productId));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterPrice, (double)product.price.LocalizedPrice));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterCurrency, product.price.IsoCurrencyCode));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterItemCategory, product.category));
+    result.Add(new Parameter(FirebaseAnalytics.ParameterItemId, product.productId));
 
     return result.ToArray();
   }
 
   public override void SendCheckoutEvent(ProductData product)
   {
-    FirebaseAnalytics.LogEvent(string.Empty, GetProductParameters(product));
+    FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventBeginCheckout, GetProductParameters(product));
   }
 
   #endregion
