@@ -7,12 +7,12 @@ namespace Firebase.Analytics
     {
         private string key;
         private double value;
-        private string value1;
+        private string stringValue;
 
-        public Parameter(string key, string value1)
+        public Parameter(string key, string stringValue)
         {
             this.key = key;
-            this.value1 = value1;
+            this.stringValue = stringValue;
         }
 
         public Parameter(string key, double value)
@@ -23,7 +23,7 @@ namespace Firebase.Analytics
 
         public override string ToString()
         {
-            return key + "=" + (value1 ?? value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            return key + "=" + (stringValue ?? value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 }
