@@ -11,7 +11,7 @@ public class FadeBehaviour : MonoBehaviour
   [SerializeField]
   private MeshRenderer m_imageMR;
 
-  private Material m_image;
+  private Material m_imageMaterial;
 
   [SerializeField]
   private float m_fadeAwayDist = 4.0f;
@@ -36,7 +36,7 @@ public class FadeBehaviour : MonoBehaviour
     m_transform = transform;
     if (m_imageMR != null)
     {
-      m_image = m_imageMR.material;
+      m_imageMaterial = m_imageMR.material;
     }
   }
 	
@@ -46,9 +46,9 @@ public class FadeBehaviour : MonoBehaviour
     // While the camera is off, the label is hidden and fadeValue is 0.
     if(!MainCameraManager.instance.CurrentMainCamera.enabled)
     {
-      if (m_image != null)
+      if (m_imageMaterial != null)
       {
-        m_image.SetColor("_Color", new Color(m_image.color.r, m_image.color.g, m_image.color.b, 0.0f));
+        m_imageMaterial.SetColor("_Color", new Color(m_imageMaterial.color.r, m_imageMaterial.color.g, m_imageMaterial.color.b, 0.0f));
       }
       m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, 0.0f);
       m_fadeValue = 0.0f;
@@ -64,18 +64,18 @@ public class FadeBehaviour : MonoBehaviour
       // the ramps below.
       if (dist > m_offset + m_fadeNearDist && dist < m_offset + m_fadeNearDist + m_fullDisplayDist)
       {
-        if (m_image != null)
+        if (m_imageMaterial != null)
         {
-          m_image.SetColor("_Color", new Color(m_image.color.r, m_image.color.g, m_image.color.b, 1.0f));
+          m_imageMaterial.SetColor("_Color", new Color(m_imageMaterial.color.r, m_imageMaterial.color.g, m_imageMaterial.color.b, 1.0f));
         }
         m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, 1.0f);
         m_fadeValue = 1.0f;
       }
       else if (dist < m_offset || dist > m_offset + m_fadeNearDist + m_fullDisplayDist + m_fadeAwayDist)
       {
-        if (m_image != null)
+        if (m_imageMaterial != null)
         {
-          m_image.SetColor("_Color", new Color(m_image.color.r, m_image.color.g, m_image.color.b, 0.0f));
+          m_imageMaterial.SetColor("_Color", new Color(m_imageMaterial.color.r, m_imageMaterial.color.g, m_imageMaterial.color.b, 0.0f));
         }
         m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, 0.0f);
         m_fadeValue = 0.0f;
@@ -84,26 +84,26 @@ public class FadeBehaviour : MonoBehaviour
       {
         // Fades in linearly from offset onward. For example, at distance 3.25 the alpha is (3.25 -
         // 2.5) / 1.5 = 0.5.
-        float temp = (dist - m_offset) / m_fadeNearDist;
-        if (m_image != null)
+        float alpha = (dist - m_offset) / m_fadeNearDist;
+        if (m_imageMaterial != null)
         {
-          m_image.SetColor("_Color", new Color(m_image.color.r, m_image.color.g, m_image.color.b, temp));
+          m_imageMaterial.SetColor("_Color", new Color(m_imageMaterial.color.r, m_imageMaterial.color.g, m_imageMaterial.color.b, alpha));
         }
-        m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, temp);
-        m_fadeValue = temp;
+        m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, alpha);
+        m_fadeValue = alpha;
       }
       else
       {
         // Fades out linearly past full display. For example, at distance 7.5 the alpha is 1 - (7.5
         // - 5.5) / 4 = 0.5.
-        float temp2 = dist - m_offset - m_fadeNearDist - m_fullDisplayDist;
-        float temp = 1.0f - (temp2 / m_fadeAwayDist);
-        if (m_image != null)
+        float distPastFullDisplay = dist - m_offset - m_fadeNearDist - m_fullDisplayDist;
+        float alpha = 1.0f - (distPastFullDisplay / m_fadeAwayDist);
+        if (m_imageMaterial != null)
         {
-          m_image.SetColor("_Color", new Color(m_image.color.r, m_image.color.g, m_image.color.b, temp));
+          m_imageMaterial.SetColor("_Color", new Color(m_imageMaterial.color.r, m_imageMaterial.color.g, m_imageMaterial.color.b, alpha));
         }
-        m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, temp);
-        m_fadeValue = temp;
+        m_label.color = new Color(m_label.color.r, m_label.color.g, m_label.color.b, alpha);
+        m_fadeValue = alpha;
       }
     }
   }
