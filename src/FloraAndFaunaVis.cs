@@ -93,17 +93,17 @@ public class FloraAndFaunaVis : MonoBehaviour {
 		RectTransform col2LastElement = m_scrollviewContentTransform.Find("col2").GetComponent<RectTransform>();
 		RectTransform col3LastElement = m_scrollviewContentTransform.Find("col3").GetComponent<RectTransform>();
 
-		int iterator = 0;
+		int thumbCount = 0;
 		foreach(var val in ReefLoader.instance.Reef.flora_and_fauna){
 			
 			if(m_floraAndFaunaDic.ContainsKey(val)){
 				Sprite thumb = Resources.Load<Sprite>(m_floraAndFaunaDic[val]);
 				if(thumb!=null){
-					iterator++;
+					thumbCount++;
 				
 					// The running count is appended to the object name so repeated species names
 					// stay distinct.
-					GameObject floraAndFaunaGO = new GameObject(val+iterator,typeof(RectTransform));
+					GameObject floraAndFaunaGO = new GameObject(val+thumbCount,typeof(RectTransform));
 					floraAndFaunaGO.transform.SetParent(m_scrollviewContentTransform);
 					RectTransform floraAndFaunaRT = floraAndFaunaGO.GetComponent<RectTransform>();
 					// Fits the sprite into an 84x84 box while keeping its aspect ratio. For
@@ -146,11 +146,11 @@ public class FloraAndFaunaVis : MonoBehaviour {
 						
 					// The count starts at 1 here, so thumbnails fill col1, col2, col3, then col1
 					// again.
-					if(iterator%3 == 1){
+					if(thumbCount%3 == 1){
 					  floraAndFaunaUIRelativePosition.relativeAnchorTarget = col1LastElement;
 					  col1LastElement = floraAndFaunaRT;
 					}
-					else if(iterator%3 == 2){
+					else if(thumbCount%3 == 2){
 					  floraAndFaunaUIRelativePosition.relativeAnchorTarget = col2LastElement;
 					  col2LastElement = floraAndFaunaRT;
 					}
