@@ -74,14 +74,14 @@ public class Google_Analytics : AnalyticsEventHandler
       {
         // Parameter values that are not strings come out as a null label. For example, the
         // PlanSavingMethod enum sent for a saved plan ends up null here.
-        string val = string.Empty;
+        string label = string.Empty;
         foreach (KeyValuePair<string, object> param in parameters)
         {
-          val = param.Value as string;
+          label = param.Value as string;
           break;
         }
 
-        GoogleAnalyticsV4.instance.LogEvent("User_Action", eventType.ToString(), val, 0);
+        GoogleAnalyticsV4.instance.LogEvent("User_Action", eventType.ToString(), label, 0);
       }
     }
     else
