@@ -79,8 +79,8 @@ public class WebGL_API : MonoBehaviour
   {
     if (SceneManager.GetActiveScene().buildIndex == 0) //We are inside of Region Mode
     {
-      LoadingDefinition.Serialized sLD = JsonUtility.FromJson<LoadingDefinition.Serialized>(message);
-      LoadReefById(sLD.reefId);
+      LoadingDefinition.Serialized loadingDefinition = JsonUtility.FromJson<LoadingDefinition.Serialized>(message);
+      LoadReefById(loadingDefinition.reefId);
     }
     
   }

@@ -51,8 +51,8 @@ public class iOS_API : MonoBehaviour
     // dropped.
     if (UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex == 0) //Currently only accept this command if we are in Region Mode
     {
-      LoadingDefinition.Serialized sLD = JsonUtility.FromJson<LoadingDefinition.Serialized>(message);
-      LoadReefById(sLD.reefId);
+      LoadingDefinition.Serialized loadingDefinition = JsonUtility.FromJson<LoadingDefinition.Serialized>(message);
+      LoadReefById(loadingDefinition.reefId);
     }
   }
 
