@@ -28,7 +28,7 @@ public class LocalizationKeys : ScriptableObject
 			for( int j = 0 ; j < languages.Count ; ++j ) {
 				// The values are matched to languages by position, so each values list needs at
 				// least languages.Count entries or this line throws. A duplicate language, or a
-				// duplicate key on line 282, also throws.
+				// duplicate key in the Add below, also throws.
 				idx.Add( languages[ j ], collections[ i ].values[ j ] );
 			}
 
@@ -40,30 +40,30 @@ public class LocalizationKeys : ScriptableObject
 	/// Falls back to English when the requested language is missing. A missing key, or a missing
 	/// English fallback, returns "ERROR" rather than throwing.
 	/// </summary>
-	public string Get( SystemLanguage language, string m_localizationKey ) {
+	public string Get( SystemLanguage language, string localizationKey ) {
 		try {
 			Dictionary<SystemLanguage, string> idx;
-			if (m_collectionsIndex.TryGetValue( m_localizationKey, out idx )) {
+			if (m_collectionsIndex.TryGetValue( localizationKey, out idx )) {
 				string text;
 				if (idx.TryGetValue( language, out text )) {
 					return text;
 				} else {
-					Debug.LogWarning("Couldnt find language: "+ language + " for key: " + m_localizationKey);
+					Debug.LogWarning("Couldnt find language: "+ language + " for key: " + localizationKey);
 					if (idx.TryGetValue( SystemLanguage.English, out text )) {
 						return text;
 					} else {
-						Debug.LogError("Couldnt even find english language entry for key: " + m_localizationKey);
+						Debug.LogError("Couldnt even find english language entry for key: " + localizationKey);
 						return "ERROR";
 					}
 				}
 			} else {
-				Debug.LogError("Couldnt find key: " + m_localizationKey);
+				Debug.LogError("Couldnt find key: " + localizationKey);
 				return "ERROR";
 			}
 		} catch (Exception) {
 			// Any exception here is reported as IndexOutOfRangeException, including a null key and
 			// an uninitialized index.
-			throw new IndexOutOfRangeException( "Translation for key '" + m_localizationKey + "' in Language '" + language + "' could not be found" );
+			throw new IndexOutOfRangeException( "Translation for key '" + localizationKey + "' in Language '" + language + "' could not be found" );
 		}
 	}
 
