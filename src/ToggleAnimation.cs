@@ -84,8 +84,8 @@ public class ToggleAnimation
 		    {
                 // Snaps to the target once within one unit, because the exponential Lerp below
                 // only approaches it and would never land exactly.
-                var height = Mathf.Abs(m_targetHeight - m_rectTransform.sizeDelta.y);
-                if (height < 1f)
+                var remainingHeight = Mathf.Abs(m_targetHeight - m_rectTransform.sizeDelta.y);
+                if (remainingHeight < 1f)
                 {
 					if (m_translate)
 					{
@@ -112,8 +112,8 @@ public class ToggleAnimation
 		    }
 		    else if (m_toggleAnimationState == ToggleAnimationState.OFF)
 		    {
-				var height = Mathf.Abs(0f - m_rectTransform.sizeDelta.y);
-				if (height < 1f)
+				var remainingHeight = Mathf.Abs(0f - m_rectTransform.sizeDelta.y);
+				if (remainingHeight < 1f)
 				{
 					if (m_translate)
 					{
@@ -146,8 +146,8 @@ public class ToggleAnimation
 		{
 			 if (m_toggleAnimationState == ToggleAnimationState.ON)
 		    {
-                var width = Mathf.Abs(m_targetWidth - m_rectTransform.sizeDelta.x);
-                if (width < 1f)
+                var remainingWidth = Mathf.Abs(m_targetWidth - m_rectTransform.sizeDelta.x);
+                if (remainingWidth < 1f)
                 {
 					if (m_translate)
 					{
@@ -171,8 +171,8 @@ public class ToggleAnimation
 		    }
 		    else if (m_toggleAnimationState == ToggleAnimationState.OFF)
 		    {
-				var width = Mathf.Abs(m_startWidth - m_rectTransform.sizeDelta.x);
-				if (width < 1f)
+				var remainingWidth = Mathf.Abs(m_startWidth - m_rectTransform.sizeDelta.x);
+				if (remainingWidth < 1f)
 				{
 					if (m_translate)
 					{
