@@ -248,9 +248,9 @@ public class UI_Gallery : MonoBehaviour
 
         // The large picture is applied before any thumbnails are created; if it cannot be loaded
         // the panel closes again and no thumbnail objects are made.
-        bool succcess = safeApplyTexture(m_currentPicIdx, loadFullImageFromResources);
+        bool success = safeApplyTexture(m_currentPicIdx, loadFullImageFromResources);
 
-        if (!succcess)
+        if (!success)
         {
             m_galleryContainerGO.SetActive(false);
 
