@@ -123,13 +123,13 @@ public class UI_Gallery : MonoBehaviour
                         {
                             if (LocalDataManager.isLocalReefPictureAvailable(ReefInfo.instance.m_reef.id, dPicture.link))
                             {
-                                string filepath = LocalDataManager.getLocalReefThumbnailPath(ReefInfo.instance.m_reef.id, dPicture.link);
+                                string thumbnailPath = LocalDataManager.getLocalReefThumbnailPath(ReefInfo.instance.m_reef.id, dPicture.link);
 
-                                string filepathForThumbnail = LocalDataManager.getLocalReefPicturePath(ReefInfo.instance.m_reef.id, dPicture.link);
+                                string picturePath = LocalDataManager.getLocalReefPicturePath(ReefInfo.instance.m_reef.id, dPicture.link);
 
-                                filepathsForThumbnailGeneration.Add(filepath);
+                                filepathsForThumbnailGeneration.Add(thumbnailPath);
 
-                                urlsForThumbnailGeneration.Add(filepathForThumbnail);
+                                urlsForThumbnailGeneration.Add(picturePath);
                             }
                         }
                     }
@@ -159,12 +159,9 @@ public class UI_Gallery : MonoBehaviour
             }
             else
             {
-                // In this branch the two lists are filled the other way round and passed in
-                // swapped order, so the loader still receives picture paths as sources and
-                // thumbnail paths as targets.
-                List<string> filepathsForThumbnailGeneration = new List<string>();
-
                 List<string> urlsForThumbnailGeneration = new List<string>();
+
+                List<string> filepathsForThumbnailGeneration = new List<string>();
 
                 foreach (Reef.Picture dPicture in ReefInfo.instance.m_reef.pictures)
                 {
@@ -172,20 +169,20 @@ public class UI_Gallery : MonoBehaviour
                     {
                         if (LocalDataManager.isLocalReefPictureAvailable(ReefInfo.instance.m_reef.id, dPicture.link))
                         {
-                            string filepath = LocalDataManager.getLocalReefThumbnailPath(ReefInfo.instance.m_reef.id, dPicture.link);
+                            string thumbnailPath = LocalDataManager.getLocalReefThumbnailPath(ReefInfo.instance.m_reef.id, dPicture.link);
 
-                            string filepathForThumbnail = LocalDataManager.getLocalReefPicturePath(ReefInfo.instance.m_reef.id, dPicture.link);
+                            string picturePath = LocalDataManager.getLocalReefPicturePath(ReefInfo.instance.m_reef.id, dPicture.link);
 
-                            urlsForThumbnailGeneration.Add(filepath);
+                            filepathsForThumbnailGeneration.Add(thumbnailPath);
 
-                            filepathsForThumbnailGeneration.Add(filepathForThumbnail);
+                            urlsForThumbnailGeneration.Add(picturePath);
                         }
                     }
                 }
 
-                if (filepathsForThumbnailGeneration.Count > 0)
+                if (urlsForThumbnailGeneration.Count > 0)
                 {
-                    Loader.createThumbnailsRecursivelyOneAfterAnother(new Loader.CancelAllDownloads_Helper(), filepathsForThumbnailGeneration, urlsForThumbnailGeneration, 0, () =>
+                    Loader.createThumbnailsRecursivelyOneAfterAnother(new Loader.CancelAllDownloads_Helper(), urlsForThumbnailGeneration, filepathsForThumbnailGeneration, 0, () =>
                     {
                         Debug.Log("All thumbnails for Reef: " + ReefInfo.instance.m_reef.id + " created");
 
