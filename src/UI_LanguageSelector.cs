@@ -36,7 +36,7 @@ public class UI_LanguageSelector : MonoBehaviour
         m_dropdown = GetComponent<Dropdown>();
         // The listener is added before the options are filled, so the first selection also writes
         // back the user language.
-        m_dropdown.onValueChanged.AddListener(OnLanguageChange);
+        m_dropdown.onValueChanged.AddListener(OnLanguageSelected);
         m_dropdown.options.Clear();
         foreach (var language in AppSettings.instance.Localization.AvailableLanguages)
         {
@@ -48,7 +48,7 @@ public class UI_LanguageSelector : MonoBehaviour
         onLanguageChange(AppSettings.instance.Localization.UserLanguage);
     }
 
-    private void OnLanguageChange(int index)
+    private void OnLanguageSelected(int index)
     {
         m_currentLanguage = AppSettings.instance.Localization.AvailableLanguages[index];
         AppSettings.instance.Localization.UserLanguage = m_currentLanguage;
