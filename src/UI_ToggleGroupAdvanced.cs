@@ -8,8 +8,8 @@ public class UI_ToggleGroupAdvanced : MonoBehaviour
 
 	private void Awake()
 	{
-		Toggle[] componentsInChildren = GetComponentsInChildren<Toggle>();
-		foreach (Toggle toggle in componentsInChildren)
+		Toggle[] toggles = GetComponentsInChildren<Toggle>();
+		foreach (Toggle toggle in toggles)
 		{
 			toggle.onValueChanged.AddListener(delegate
 			{
