@@ -14,9 +14,9 @@ public class UI_TabToggle : MonoBehaviour
         t.onValueChanged.AddListener(OnToggleChanged);
     }
 
-    private void OnToggleChanged(bool enabled)
+    private void OnToggleChanged(bool isOn)
     {
         // m_frame must be assigned, or this throws.
-        m_frame.SetActive(enabled);
+        m_frame.SetActive(isOn);
     }   
 }
