@@ -37,7 +37,7 @@ public class UI_VerticalContentScaler : MonoBehaviour
 
 	private void Update()
 	{
-		if (!(m_bottom == null))
+		if (m_bottom != null)
 		{
 			updateSizeDelta();
 		}
@@ -47,6 +47,6 @@ public class UI_VerticalContentScaler : MonoBehaviour
 	{
 		// Height reaches m_bottom's lower edge, e.g. y -300, height 100, pivot 0.5, offset 20
 		// gives 370.
-		m_rectTransform.sizeDelta = new Vector2(m_rectTransform.sizeDelta.x, 0f - m_bottom.anchoredPosition.y + m_bottom.rect.height * m_bottom.pivot.y + m_additionalOffset);
+		m_rectTransform.sizeDelta = new Vector2(m_rectTransform.sizeDelta.x, -m_bottom.anchoredPosition.y + m_bottom.rect.height * m_bottom.pivot.y + m_additionalOffset);
 	}
 }
