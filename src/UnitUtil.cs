@@ -25,11 +25,11 @@ public static class UnitUtil
 			Foot,
 		};	private string m_unitSymbol;
 		/// <summary>
-		/// Despite the name, this holds how many meters one local unit is, e.g. 0.3048 for feet, so
+		/// Holds how many meters one local unit is, e.g. 0.3048 for feet, so
 		/// ToSiUnits multiplies by it.
 		/// </summary>
-		private float m_SI_to_LocalUnits;
 		private float m_LocalUnits_to_SI;
+		private float m_SI_to_LocalUnits;
 
 		public string UnitSymbol { get { return m_unitSymbol; } }
 
@@ -50,16 +50,16 @@ public static class UnitUtil
 			}
 		}
 
-		public float OneUnitInMeters { get { return m_SI_to_LocalUnits; } }
+		public float OneUnitInMeters { get { return m_LocalUnits_to_SI; } }
 
 		public float ToSiUnits(float value)
 		{
-			return value * m_SI_to_LocalUnits;
+			return value * m_LocalUnits_to_SI;
 		}
 
 		public float FromSiUnits(float meters)
 		{
-			return meters * m_LocalUnits_to_SI;
+			return meters * m_SI_to_LocalUnits;
 		}
 
 		public string FormatFromSiUnits(float meters, int decimals)
@@ -72,9 +72,9 @@ public static class UnitUtil
 		public DistanceUnit(string symbol, float meters)
 		{
 			m_unitSymbol = symbol;
-			m_SI_to_LocalUnits = meters;
+			m_LocalUnits_to_SI = meters;
 			// A zero value would give an infinite inverse.
-			m_LocalUnits_to_SI = 1f / meters;
+			m_SI_to_LocalUnits = 1f / meters;
 		}
 
 		public static DistanceUnit GetMeterUnit()
@@ -196,21 +196,21 @@ public static class UnitUtil
 			MetersPerSecond,
 			Knots,
 		};	private string m_unitSymbol;
-		private float m_SI_to_LocalUnits;
 		private float m_LocalUnits_to_SI;
+		private float m_SI_to_LocalUnits;
 
 		public string UnitSymbol { get { return m_unitSymbol; } }
 
-		public float OneUnitInMeters { get { return m_SI_to_LocalUnits; } }
+		public float OneUnitInMeters { get { return m_LocalUnits_to_SI; } }
 
 		public float ToSiUnits(float value)
 		{
-			return value * m_SI_to_LocalUnits;
+			return value * m_LocalUnits_to_SI;
 		}
 
 		public float FromSiUnits(float metersPerSecond)
 		{
-			return metersPerSecond * m_LocalUnits_to_SI;
+			return metersPerSecond * m_SI_to_LocalUnits;
 		}
 
 		public string FormatFromSiUnits(float metersPerSecond, int decimals)
@@ -222,8 +222,8 @@ public static class UnitUtil
 		{
 			m_unitSymbol = symbol;
 			// As DistanceUnit: the value is how many m/s one local unit is, e.g. 0.514444 for knots.
-			m_SI_to_LocalUnits = metersPerSecond;
-			m_LocalUnits_to_SI = 1f / metersPerSecond;
+			m_LocalUnits_to_SI = metersPerSecond;
+			m_SI_to_LocalUnits = 1f / metersPerSecond;
 		}
 
 		public static SpeedUnit GetKnotsUnit()
