@@ -1,8 +1,4 @@
-#region
-
 using UnityEngine;
-
-#endregion
 
 /// <summary>
 /// Forwards input queries to one device chosen in Awake. The "OnToggleControls" event can swap the

@@ -1,13 +1,9 @@
-#region
-
 using System.Collections;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 using Touch = UnityEngine.Touch;
-
-#endregion
 
 /// <summary>
 /// Touch device. One finger orbits and two fingers drag-zoom. Start and end flags stay true until

@@ -1,12 +1,8 @@
-#region
-
 using UnityEngine;
 
 using System.Collections;
 
 using UnityEngine.EventSystems;
-
-#endregion
 
 /// <summary>
 /// Mouse and keyboard device. m_state allows one gesture at a time: left button orbits, right
