@@ -150,11 +150,11 @@ public class InputManager : MonoBehaviour, IInput
 
     public bool isPointerOverGameObject()
     {
-        return ((IInput)m_inputDevice).isPointerOverGameObject();
+        return m_inputDevice.isPointerOverGameObject();
     }
 
     public bool isPointerOverGameObject(int id)
     {
-        return ((IInput)m_inputDevice).isPointerOverGameObject(id);
+        return m_inputDevice.isPointerOverGameObject(id);
     }
 }
