@@ -9,7 +9,7 @@ using Touch = UnityEngine.Touch;
 /// Touch device. One finger orbits and two fingers drag-zoom. Start and end flags stay true until
 /// the end of the frame they fire in, so every reader in that frame sees them.
 /// </summary>
-public class MobileInputDevice : IInputDevice, IInput
+public class MobileInputDevice : IInputDevice
 {
     private enum State
     {

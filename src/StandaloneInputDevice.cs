@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 /// Mouse and keyboard device. m_state allows one gesture at a time: left button orbits, right
 /// button or LeftAlt drags, middle button or LeftControl zooms.
 /// </summary>
-public class StandaloneInputDevice : IInputDevice, IInput
+public class StandaloneInputDevice : IInputDevice
 {
     private enum Index     
     { 
