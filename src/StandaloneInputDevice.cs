@@ -139,23 +139,23 @@ public class StandaloneInputDevice : IInputDevice
     /// ONE is button 0, TWO is button 1 or LeftAlt, THREE is button 2 or LeftControl, ONE_AND_TWO
     /// is the combined pair. Any other value returns false.
     /// </summary>
-    private bool isClickedDown(StandaloneInputDevice.Index index)
+    private bool isClickedDown(Index index)
     {
         switch(index)
         {
-            case StandaloneInputDevice.Index.ONE:
+            case Index.ONE:
             {
                 return m_onClickedDown_0;
             }
-            case StandaloneInputDevice.Index.TWO:
+            case Index.TWO:
             {
                 return m_onClickedDown_1;
             }
-            case StandaloneInputDevice.Index.ONE_AND_TWO:
+            case Index.ONE_AND_TWO:
             {
                 return m_onClickedDown_0_and_1;
             }
-            case StandaloneInputDevice.Index.THREE:
+            case Index.THREE:
             {
                 return m_onClickedDown_2;
             }
@@ -166,23 +166,23 @@ public class StandaloneInputDevice : IInputDevice
         }
     }
 
-    private bool isClickedHold(StandaloneInputDevice.Index index)
+    private bool isClickedHold(Index index)
     {
         switch(index)
         {
-            case StandaloneInputDevice.Index.ONE:
+            case Index.ONE:
             {
                 return m_onClickedHold_0;
             }
-            case StandaloneInputDevice.Index.TWO:
+            case Index.TWO:
             {
                 return m_onClickedHold_1;
             }
-            case StandaloneInputDevice.Index.ONE_AND_TWO:
+            case Index.ONE_AND_TWO:
             {
                 return m_onClickedHold_0_and_1;
             }
-            case StandaloneInputDevice.Index.THREE:
+            case Index.THREE:
             {
                 return m_onClickedHold_2;
             }
@@ -193,23 +193,23 @@ public class StandaloneInputDevice : IInputDevice
         }
     }
 
-    private bool isClickedUp(StandaloneInputDevice.Index index)
+    private bool isClickedUp(Index index)
     {
         switch(index)
         {
-            case StandaloneInputDevice.Index.ONE:
+            case Index.ONE:
             {
                 return m_onClickedUp_0;
             }
-            case StandaloneInputDevice.Index.TWO:
+            case Index.TWO:
             {
                 return m_onClickedUp_1;
             }
-            case StandaloneInputDevice.Index.ONE_AND_TWO:
+            case Index.ONE_AND_TWO:
             {
                 return m_onClickedUp_0_or_1;
             }
-            case StandaloneInputDevice.Index.THREE:
+            case Index.THREE:
             {
                 return m_onClickedUp_2;
             }
@@ -240,7 +240,7 @@ public class StandaloneInputDevice : IInputDevice
     {
         if (m_state == State.NONE || m_state == State.DRAG)
         {
-            if (isClickedDown(StandaloneInputDevice.Index.TWO))
+            if (isClickedDown(Index.TWO))
             {
                 m_state = State.DRAG;
                 return true;
@@ -251,7 +251,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isDragUpdate()
     {
-        if (m_state == State.DRAG && isClickedHold(StandaloneInputDevice.Index.TWO))
+        if (m_state == State.DRAG && isClickedHold(Index.TWO))
         {
             return true;
         }
@@ -260,7 +260,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isDragEnd()
     {
-        if (m_state == State.DRAG && isClickedUp(StandaloneInputDevice.Index.TWO))
+        if (m_state == State.DRAG && isClickedUp(Index.TWO))
         {
             InputManager.instance.StartCoroutine(endState());
             return true;
@@ -282,7 +282,7 @@ public class StandaloneInputDevice : IInputDevice
     {
         if (m_state == State.NONE || m_state == State.ORBIT)
         {
-            if (isClickedDown(StandaloneInputDevice.Index.ONE))
+            if (isClickedDown(Index.ONE))
             {
                 m_state = State.ORBIT;
                 return true;
@@ -293,7 +293,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isOrbitUpdate()
     {
-        if (m_state == State.ORBIT && isClickedHold(StandaloneInputDevice.Index.ONE))
+        if (m_state == State.ORBIT && isClickedHold(Index.ONE))
         {
             return true;
         }
@@ -302,7 +302,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isOrbitEnd()
     {
-        if (m_state == State.ORBIT && isClickedUp(StandaloneInputDevice.Index.ONE))
+        if (m_state == State.ORBIT && isClickedUp(Index.ONE))
         {
             InputManager.instance.StartCoroutine(endState());
             return true;
@@ -314,7 +314,7 @@ public class StandaloneInputDevice : IInputDevice
     {
         if(m_state == State.NONE || m_state == State.ZOOM)
         {
-            if (isClickedDown(StandaloneInputDevice.Index.THREE))
+            if (isClickedDown(Index.THREE))
             {
                 m_state = State.ZOOM;
                 return true;
@@ -325,7 +325,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isZoomUpdate()
     {
-        if (m_state == State.ZOOM && isClickedHold(StandaloneInputDevice.Index.THREE))
+        if (m_state == State.ZOOM && isClickedHold(Index.THREE))
         {
             return true;
         }
@@ -334,7 +334,7 @@ public class StandaloneInputDevice : IInputDevice
 
     public bool isZoomEnd()
     {
-        if (m_state == State.ZOOM && isClickedUp(StandaloneInputDevice.Index.THREE))
+        if (m_state == State.ZOOM && isClickedUp(Index.THREE))
         {
             InputManager.instance.StartCoroutine(endState());
             return true;
