@@ -50,7 +50,7 @@ public class UI_TourListItem : MonoBehaviour
 		// White leaves the texture untinted. HideImage sets clear to make it invisible.
 		m_rawImage.color = Color.white;
 		// Refit only while shown. An inactive item is fitted by OnEnable when it is next enabled.
-		if (base.isActiveAndEnabled)
+		if (isActiveAndEnabled)
 		{
 			OnEnable();
 		}
