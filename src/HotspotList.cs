@@ -95,16 +95,16 @@ public class HotspotList : ReefItemList
         // removal shifts the indices.
         for (int i = 0; i < hotspots.Count; i++)
         {
-            var hotspotItem = hotspots[i];
+            var hotspot = hotspots[i];
 
-            Reef.LanguageContent hotspotLanguage = ReefDataUtil.GetLanguageContent(hotspotItem.languages, languageCode);
+            Reef.LanguageContent hotspotLanguage = ReefDataUtil.GetLanguageContent(hotspot.languages, languageCode);
             // Hotspots with an icon but no title in the chosen language are hidden. Entry and exit
             // markers are never listed.
-            if (hotspotItem.icon != "none" && !string.IsNullOrEmpty(hotspotItem.icon) && string.IsNullOrEmpty(hotspotLanguage.title))
+            if (hotspot.icon != "none" && !string.IsNullOrEmpty(hotspot.icon) && string.IsNullOrEmpty(hotspotLanguage.title))
             {
                 removeItems.Add(m_hotspotItems[i]);
             }
-            else if (hotspotItem.icon == "Entry" || hotspotItem.icon == "Exit" || hotspotItem.icon == "EntryExit")
+            else if (hotspot.icon == "Entry" || hotspot.icon == "Exit" || hotspot.icon == "EntryExit")
             {
                 removeItems.Add(m_hotspotItems[i]);
             }
