@@ -55,7 +55,7 @@ public static class CatmulRomSpline {
         }
 
         var controlPoints = initControllPoints(points, tangentFactor);
-        var _points2 = new List<Vector3>();
+        var splinePoints = new List<Vector3>();
 
         // splits must be at least 0; -1 would divide by zero.
         float splitInc = 1.0f / (splits + 1);
@@ -68,12 +68,12 @@ public static class CatmulRomSpline {
             for (int j = 0; j <= splits; j++)
             {
                 float t = j * splitInc;
-                _points2.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
+                splinePoints.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
             }
         }
 
-        _points2.Add(controlPoints[controlPoints.Count - 1].pos);
-        return _points2;
+        splinePoints.Add(controlPoints[controlPoints.Count - 1].pos);
+        return splinePoints;
     }
 
 
@@ -99,7 +99,7 @@ public static class CatmulRomSpline {
         }
 
         var controlPoints = initControllPoints(points, tangentFactor);
-        var _points2 = new List<Vector3>();
+        var splinePoints = new List<Vector3>();
 
         usedSplits = new int[controlPoints.Count - 1];
 
@@ -130,7 +130,7 @@ public static class CatmulRomSpline {
             // samples minus one: step 0.25 gives 4 samples, stored as 3.
             while (t < 1.0f - 0.000001f)
             {
-                _points2.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
+                splinePoints.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
                 t += splitInc;
                 j++;
             }
@@ -138,8 +138,8 @@ public static class CatmulRomSpline {
             usedSplits[i] = j ;
         }
 
-        _points2.Add(controlPoints[controlPoints.Count - 1].pos);
-        return _points2;
+        splinePoints.Add(controlPoints[controlPoints.Count - 1].pos);
+        return splinePoints;
     }
 
     public static List<Vector3> computeCatmullRomSpline(Vector3[] points, float splitIntensityPerMeter, float curvatureFactor, bool isRotation = false)
@@ -162,7 +162,7 @@ public static class CatmulRomSpline {
 
         // tangentFactor is not passed here, so tangents use the default factor of 1.
         var controlPoints = initControllPoints(points);
-        var _points2 = new List<Vector3>();
+        var splinePoints = new List<Vector3>();
 
         for (int i = 0; i < controlPoints.Count - 1; i++)
         {
@@ -181,12 +181,12 @@ public static class CatmulRomSpline {
             for (int j = 0; j <= splits; j++)
             {
                 float t = j * splitInc;
-                _points2.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
+                splinePoints.Add(computeCatmullRomInterpolatedPosition(p0, p1, t));
             }
         }
 
-        _points2.Add(controlPoints[controlPoints.Count - 1].pos);
-        return _points2;
+        splinePoints.Add(controlPoints[controlPoints.Count - 1].pos);
+        return splinePoints;
     }
 
     private static List<CatmullRomPoint> initControllPoints(Transform[] points)
