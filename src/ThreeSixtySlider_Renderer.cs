@@ -111,12 +111,12 @@ public class ThreeSixtySlider_Renderer : MonoBehaviour
             {
                 Transform mainCamera = MainCameraManager.instance.currentMainCameraTransform;
                 GameObject go = new GameObject();
-                Transform a = go.transform;
-                a.position = mainCamera.position;
-                a.rotation = mainCamera.rotation;
+                Transform waypoint = go.transform;
+                waypoint.position = mainCamera.position;
+                waypoint.rotation = mainCamera.rotation;
                 // Each waypoint is a new empty GameObject copying the current camera pose; keypad
                 // minus destroys them all.
-                m_animationPoints.Add(a);
+                m_animationPoints.Add(waypoint);
             }
             else if (Input.GetKeyDown(KeyCode.KeypadMinus))
             {
@@ -263,30 +263,30 @@ public class ThreeSixtySlider_Renderer : MonoBehaviour
                 rotSplineArray[i] = (m_animationPoints[i].rotation.eulerAngles);
             }
 
-            var splineQuaternions = CatmulRomSpline.computeCatmullRomSpline(rotSplineArray, numberOfPointsBetweenPoints, true, m_tangentFactor);
+            var splineEulerAngles = CatmulRomSpline.computeCatmullRomSpline(rotSplineArray, numberOfPointsBetweenPoints, true, m_tangentFactor);
 
             if (m_isTurntable)
             {
                 for (int i = 0; i < (numberOfPointsBetweenPoints + 1) * 2; ++i)
                 {
-                    splineQuaternions.RemoveAt(splineQuaternions.Count - 1);
+                    splineEulerAngles.RemoveAt(splineEulerAngles.Count - 1);
                 }
 
                 for (int i = 0; i < (numberOfPointsBetweenPoints + 2); ++i)
                 {
-                    splineQuaternions.RemoveAt(0);
+                    splineEulerAngles.RemoveAt(0);
                 }
             }
 
-            Keyframe[] rotXKF = new Keyframe[splineQuaternions.Count];
-            Keyframe[] rotYKF = new Keyframe[splineQuaternions.Count];
-            Keyframe[] rotZKF = new Keyframe[splineQuaternions.Count];
-            Keyframe[] rotWKF = new Keyframe[splineQuaternions.Count];
+            Keyframe[] rotXKF = new Keyframe[splineEulerAngles.Count];
+            Keyframe[] rotYKF = new Keyframe[splineEulerAngles.Count];
+            Keyframe[] rotZKF = new Keyframe[splineEulerAngles.Count];
+            Keyframe[] rotWKF = new Keyframe[splineEulerAngles.Count];
 
-            for (int i = 0; i < splineQuaternions.Count; ++i)
+            for (int i = 0; i < splineEulerAngles.Count; ++i)
             {
-                float t = (i * 1f) / (splineQuaternions.Count);
-                var rotQ = Quaternion.Euler(splineQuaternions[i]);
+                float t = (i * 1f) / (splineEulerAngles.Count);
+                var rotQ = Quaternion.Euler(splineEulerAngles[i]);
                 rotXKF[i] = new Keyframe(t, (rotQ.x));
                 rotYKF[i] = new Keyframe(t,(rotQ.y ));
                 rotZKF[i] = new Keyframe(t, (rotQ.z));
@@ -431,11 +431,11 @@ public class ThreeSixtySlider_Renderer : MonoBehaviour
         Destroy(renderTexture);
         Destroy(tex);
     }
-    private string getScreenShotName(int num)
+    private string getScreenShotName(int imageNumber)
     {
         // Images are grouped per reef id under the persistent data folder and named by frame
         // number.
-        return Application.persistentDataPath + "/threesixty" +  @"/" + ReefInfo.instance.m_reef.id + @"/" + num +  ".png";
+        return Application.persistentDataPath + "/threesixty" +  @"/" + ReefInfo.instance.m_reef.id + @"/" + imageNumber +  ".png";
     }
     private string getClipSaveFilePath()
     {
