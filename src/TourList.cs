@@ -64,18 +64,18 @@ public class TourList : ReefItemList
             }
 
             // convert values to user setting and format it
-            UnitUtil.DistanceUnit uunit = AppSettings.instance.Localization.UserDistanceUnit;
-            UnitUtil.DistanceUnit dunit = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
-            float depth = UnitUtil.ConvertUnit(dunit, uunit, depthInMeter, -1);
-            float length = UnitUtil.ConvertUnit(dunit, uunit, lengthInMeter, -1);
+            UnitUtil.DistanceUnit userUnit = AppSettings.instance.Localization.UserDistanceUnit;
+            UnitUtil.DistanceUnit meterUnit = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
+            float depth = UnitUtil.ConvertUnit(meterUnit, userUnit, depthInMeter, -1);
+            float length = UnitUtil.ConvertUnit(meterUnit, userUnit, lengthInMeter, -1);
 
             // round
             int roundedDepth = Mathf.CeilToInt(depth);
             int roundedLength = Mathf.CeilToInt(length);
 
             tourItem.SetDetails(
-                roundedLength + " " + uunit.UnitSymbol,
-                roundedDepth + " " + uunit.UnitSymbol,
+                roundedLength + " " + userUnit.UnitSymbol,
+                roundedDepth + " " + userUnit.UnitSymbol,
                 tour.divetime + " min");
 
             // hide image until thumbnail is loaded.
