@@ -38,11 +38,11 @@ public class UI_DepthLegend : MonoBehaviour {
 		// The slider spans from a tenth of initialMaxDepth up to ten times that value. For
 		// example, initialMaxDepth 300 gives 30 m at value 1 and 300 m at value 0.
 		float maxDepthInMeters = OverviewShaderManager.instance.initialMaxDepth/10.0f;
-		float meterToStartMaxDepthInMeters = OverviewShaderManager.instance.startMaxDepth;
+		float startMaxDepthInMeters = OverviewShaderManager.instance.startMaxDepth;
 
 		// This is the inverse of the mapping in onSliderValueChanged. With startMaxDepth 120 and a
 		// minimum of 30, the value is 1 - 90/270 = 0.667.
-		float normalizedSliderValue = 1 - ((meterToStartMaxDepthInMeters - maxDepthInMeters)/(maxDepthInMeters*9.0f));
+		float normalizedSliderValue = 1 - ((startMaxDepthInMeters - maxDepthInMeters)/(maxDepthInMeters*9.0f));
 		normalizedSliderValue = Mathf.Clamp(normalizedSliderValue,0,1);
 
 		// Assigning an unchanged value raises no change event, so the labels are updated directly
@@ -65,7 +65,7 @@ public class UI_DepthLegend : MonoBehaviour {
 
 	public void onSliderValueChanged(float value){
 		UnitUtil.DistanceUnit userDistanceUnit = AppSettings.instance.Localization.UserDistanceUnit;
-		UnitUtil.DistanceUnit su = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
+		UnitUtil.DistanceUnit meterUnit = UnitUtil.DistanceUnit.GetUnit(UnitUtil.DistanceUnit.Type.Meter);
 
 		float maxDepthInMeters = OverviewShaderManager.instance.initialMaxDepth/10.0f;
 		float currentMaxDepthInMeters = (maxDepthInMeters) +  ((maxDepthInMeters*9.0f)*(1.0f-value));
@@ -79,7 +79,7 @@ public class UI_DepthLegend : MonoBehaviour {
 		for(int i = m_depthLabels.Length-1; i >= 0; --i){
 			Text depthLabel = m_depthLabels[m_depthLabels.Length-1-i];
 			float depthInMeters = (deltaDepth*(i+1));
-			float depthInUserDistanceUnit = UnitUtil.ConvertUnit(su,userDistanceUnit,depthInMeters,0);
+			float depthInUserDistanceUnit = UnitUtil.ConvertUnit(meterUnit,userDistanceUnit,depthInMeters,0);
 			depthLabel.text = depthInUserDistanceUnit.ToString("n0");
 		}
 	}
