@@ -131,13 +131,13 @@ public class PerspectiveCameraController : MonoBehaviour
     }
 
     void moveToDivemodeStartPosition() {
-        var transform = OverviewSceneIndex.instance.m_cameraStartTransform;
+        var startTransform = OverviewSceneIndex.instance.m_cameraStartTransform;
         // Uses the dive-mode start pose if the scene defines one, otherwise the normal start pose.
         if(OverviewSceneIndex.instance.m_divemodeStartTransform != null) {
-            transform = OverviewSceneIndex.instance.m_divemodeStartTransform;
+            startTransform = OverviewSceneIndex.instance.m_divemodeStartTransform;
         }
 
-        initPerspectiveSettingsAndPosition(transform);
+        initPerspectiveSettingsAndPosition(startTransform);
         m_rotationPivot = findRotationPivot(m_rotationPivot, m_cameraTargetTransform.position, m_cameraTargetTransform.forward);
     }
 
@@ -527,11 +527,11 @@ public class PerspectiveCameraController : MonoBehaviour
     }
 
     public void OrientToCompassDirection(GeoUtil.Bearing bearing) {
-        var ladDir = m_cameraTargetTransform.forward;
+        var lookDir = m_cameraTargetTransform.forward;
         // When looking almost straight up or down, forward has no usable horizontal part, so the
         // up vector stands in for the heading.
-        if(Mathf.Abs(ladDir.x) < 0.1f && Mathf.Abs(ladDir.z) < 0.1f) {
-            ladDir = m_cameraTargetTransform.up;
+        if(Mathf.Abs(lookDir.x) < 0.1f && Mathf.Abs(lookDir.z) < 0.1f) {
+            lookDir = m_cameraTargetTransform.up;
         }
 
         // The north reference is turned about world up by the bearing in degrees.
@@ -539,7 +539,7 @@ public class PerspectiveCameraController : MonoBehaviour
         // Vector3.Angle has no sign, so the side of north relative to the target's right picks the
         // turn direction.
         var sign    = (Vector3.Dot(northDir, m_cameraTargetTransform.right) >= 0.0F) ? 1.0F : -1.0F;
-        var ang = sign * Vector3.Angle(Vector3.ProjectOnPlane(ladDir, Vector3.up), northDir);
+        var ang = sign * Vector3.Angle(Vector3.ProjectOnPlane(lookDir, Vector3.up), northDir);
 
         // Turns around the pivot, so the focused spot stays put while the heading changes.
         m_cameraTargetTransform.RotateAround(m_rotationPivot, Vector3.up, ang);
