@@ -431,11 +431,11 @@ public class DivemodeCameraController : MonoBehaviour
         pointsToCheck.Add(leftDown);
         for (int i = 0; i < pointsToCheck.Count; i++)
         {
-            var point2 = pointsToCheck[i];
-            if (isNewPointValid(point2, waterLook))
+            var candidate = pointsToCheck[i];
+            if (isNewPointValid(candidate, waterLook))
             {
-                Debug.Log("using simple pos: " + point2);
-                return point2;
+                Debug.Log("using simple pos: " + candidate);
+                return candidate;
             }
         }
 
