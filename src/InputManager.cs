@@ -1,8 +1,4 @@
-#region
-
 using UnityEngine;
-
-#endregion
 
 /// <summary>
 /// Forwards input queries to one device chosen in Awake. The "OnToggleControls" event can swap the
@@ -154,11 +150,11 @@ public class InputManager : MonoBehaviour, IInput
 
     public bool isPointerOverGameObject()
     {
-        return ((IInput)m_inputDevice).isPointerOverGameObject();
+        return m_inputDevice.isPointerOverGameObject();
     }
 
     public bool isPointerOverGameObject(int id)
     {
-        return ((IInput)m_inputDevice).isPointerOverGameObject(id);
+        return m_inputDevice.isPointerOverGameObject(id);
     }
 }

@@ -1,5 +1,3 @@
-#region
-
 using System.Collections;
 
 using UnityEngine;
@@ -7,13 +5,11 @@ using UnityEngine.EventSystems;
 
 using Touch = UnityEngine.Touch;
 
-#endregion
-
 /// <summary>
 /// Touch device. One finger orbits and two fingers drag-zoom. Start and end flags stay true until
 /// the end of the frame they fire in, so every reader in that frame sees them.
 /// </summary>
-public class MobileInputDevice : IInputDevice, IInput
+public class MobileInputDevice : IInputDevice
 {
     private enum State
     {
